@@ -15,6 +15,7 @@ using Sysatro.Dorvoza.OutSsg;
 using Sysatro.Dorvoza.PatLib;
 using Sysatro.Dorvoza.PluLib;
 using Sysatro.Dorvoza.TheLib;
+using Patient = Sysatro.Dorvoza.PatLib.Patient;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;

@@ -19,6 +19,7 @@ using Sysatro.Dorvoza.PluLib;
 using Sysatro.Dorvoza.ModFit;
 using Sysatro.Dorvoza.ModSim;
 using System.Diagnostics;
+using Patient = Sysatro.Dorvoza.PatLib.Patient;
 
 namespace Sysatro.Dorvoza.PlugIns
 {

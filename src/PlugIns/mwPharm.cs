@@ -299,7 +299,7 @@ namespace Sysatro.Dorvoza.PlugIns {
 
       if (caseREC != null) {
         ActiveState.caseID = SearchState.caseID = ((Object)caseREC["CaseID"]).Convert<Int32>(0);
-        LoadCase(ActiveState.caseID, load: false, clearSCE: false);
+        LoadCase(ActiveState.caseID, false, false);
         SearchState.caseREC = ActiveState.caseREC;
         if (warn) {
           DateTime cDate = ((String)caseREC["CaseDate"]).FromISO();  //Convert ISO string to DateTime
@@ -314,7 +314,7 @@ namespace Sysatro.Dorvoza.PlugIns {
     #region CopyCase
     private void CopyCase(Boolean warn = true) {
       if (SearchState.caseID == 0 || SearchState.modelID == 0) { return; }
-      LoadCase(SearchState.caseID, load: false, clearSCE: false);
+      LoadCase(SearchState.caseID, false, false);
       TWorkModel caseModel = TWorkModel.CreateFromXMLString(model.GetXML(false));
       MwpData patient = XmlTools.DeSerialize<MwpData>(XmlTools.Serialize(mwp, false));
       InsertCase(false, false);
@@ -340,7 +340,7 @@ namespace Sysatro.Dorvoza.PlugIns {
       pman.SetData("MwPharm", mwp); WriteHistory();
       UpdateCase(ActiveState.caseID, warn);
       ListCases(true);
-      LoadCase(ActiveState.caseID, load: false, clearSCE: false);
+      LoadCase(ActiveState.caseID, false, false);
     }
     #endregion CopyCase
     #region UpdateCase

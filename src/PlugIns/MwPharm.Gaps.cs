@@ -1,0 +1,250 @@
+/*
+ * Members of the MwPharm plug-in that the other partial files call but that are not written yet.
+ * Each method stands as a gap (NotImplementedException "gap") with the signature its callers
+ * need, and moves to its screen's partial file (MwPharm.12.cs, ...) when it is written. The
+ * shared fields and the lookup lists (code -> label, DictionaryEx) have their plain values here.
+ */
+using System;
+using System.Collections.Generic;
+using SpreadsheetGear;
+using SpreadsheetGear.Shapes;
+using Sysatro.Dorvoza.DosLib;
+using Sysatro.Dorvoza.MatLib;
+using Sysatro.Dorvoza.ModLib;
+using Sysatro.Dorvoza.ModObj;
+using Sysatro.Dorvoza.ModWrk;
+using Sysatro.Dorvoza.MwpLib;
+using Sysatro.Dorvoza.PluLib;
+using Sysatro.Dorvoza.PolExp;
+
+using Patient = Sysatro.Dorvoza.PatLib.Patient;
+
+namespace Sysatro.Dorvoza.PlugIns
+{
+    public partial class MwPharm : PlugInGear
+    {
+        #region enums of the lookup lists
+
+        /// <summary>Codes as held in XPatient.Sex and .Race (XPatient.Female, XPatient.Black).</summary>
+        private enum ESex { Male = 0, Female = 1 }
+        private enum ERace { Caucasian = 0, Black = 1, Asian = 2, Other = 3 }
+        private enum HDmodes { None, HD }
+        private enum PDmodes { None, PD, IPD }
+
+        #endregion
+        #region lookup lists (code -> label shown in the list cells)
+
+        private DictionaryEx<ESex, string> Sex = new DictionaryEx<ESex, string> {
+            { ESex.Male, "Male" }, { ESex.Female, "Female" } };
+
+        private DictionaryEx<ERace, string> Race = new DictionaryEx<ERace, string> {
+            { ERace.Caucasian, "Caucasian" }, { ERace.Black, "Black" }, { ERace.Asian, "Asian" }, { ERace.Other, "Other" } };
+
+        private DictionaryEx<Patient.ERFunc, string> RFunc = Names<Patient.ERFunc>();
+        private DictionaryEx<Patient.ERFuncW, string> RFuncW = Names<Patient.ERFuncW>();
+
+        /// <summary>Liver function class by its upper bound in % (LF); -1 is a class without a value.</summary>
+        private DictionaryEx<int, string> LFunc = new DictionaryEx<int, string> {
+            { 100, "Normal" }, { 75, "Mild" }, { 50, "Moderate" }, { 25, "Severe" }, { -1, "Unknown" } };
+
+        /// <summary>Time axis: the keys' names are the time units of the model (Quantity.Units).</summary>
+        private DictionaryEx<EScaleX, string> ScaleX = new DictionaryEx<EScaleX, string> {
+            { EScaleX.min, "minutes" }, { EScaleX.h, "hours" }, { EScaleX.day, "days" }, { EScaleX.week, "weeks" },
+            { EScaleX.month, "months" }, { EScaleX.year, "years" }, { EScaleX.date, "date" } };
+
+        private DictionaryEx<EScaleY, string> ScaleY = new DictionaryEx<EScaleY, string> {
+            { EScaleY.Lin, "linear" }, { EScaleY.Log1, "log 1 decade" }, { EScaleY.Log2, "log 2 decades" },
+            { EScaleY.Log3, "log 3 decades" }, { EScaleY.Log4, "log 4 decades" }, { EScaleY.Log5, "log 5 decades" },
+            { EScaleY.Log6, "log 6 decades" }, { EScaleY.Log7, "log 7 decades" } };
+
+        private DictionaryEx<EPageSize, string> PageSize = new DictionaryEx<EPageSize, string> {
+            { EPageSize.Full, "full" }, { EPageSize.User, "user" },
+            { EPageSize.Week8, "8 weeks" }, { EPageSize.Week7, "7 weeks" }, { EPageSize.Week6, "6 weeks" },
+            { EPageSize.Week5, "5 weeks" }, { EPageSize.Week4, "4 weeks" }, { EPageSize.Week3, "3 weeks" },
+            { EPageSize.Week2, "2 weeks" }, { EPageSize.Week1, "1 week" }, { EPageSize.Day4, "4 days" },
+            { EPageSize.Day2, "2 days" }, { EPageSize.Day1, "1 day" }, { EPageSize.Hour12, "12 hours" },
+            { EPageSize.Hour8, "8 hours" } };
+
+        /// <summary>Print quality; the key is Settings.Quality as PrintPDF reads it.</summary>
+        private DictionaryEx<string, string> Quality = new DictionaryEx<string, string> {
+            { "Draft", "Draft" }, { "Medium", "Medium" }, { "High", "High" }, { "Ultra", "Ultra" } };
+
+        /// <summary>Key is Settings.MedDate.</summary>
+        private DictionaryEx<string, string> MedDate = new DictionaryEx<string, string> {
+            { "Now", "Now" }, { "Case", "Case date" } };
+
+        /// <summary>Error of a dose profile (fraction) for Regimen.ProfErr.</summary>
+        private DictionaryEx<double, string> ProfErr = new DictionaryEx<double, string> {
+            { 0, "none" }, { 0.05, "5 %" }, { 0.1, "10 %" }, { 0.2, "20 %" } };
+
+        /// <summary>Targets of the maintenance dose in the dosing list txtMTargetD.</summary>
+        private DictionaryEx<EMTarget, string> DMTarget = Names<EMTarget>();
+
+        private DictionaryEx<HDmodes, string> HDmode = new DictionaryEx<HDmodes, string> {
+            { HDmodes.None, "None" }, { HDmodes.HD, "On" } };
+
+        private DictionaryEx<PDmodes, string> PDmode = new DictionaryEx<PDmodes, string> {
+            { PDmodes.None, "None" }, { PDmodes.PD, "PD" }, { PDmodes.IPD, "IPD" } };
+
+        /// <summary>Every member of an enum, labelled by its name.</summary>
+        private static DictionaryEx<T, string> Names<T>() where T : struct
+        {
+            var names = new DictionaryEx<T, string>();
+            foreach (T value in Enum.GetValues(typeof(T))) names[value] = value.ToString();
+            return names;
+        }
+
+        #endregion
+        #region shared state
+
+        /// <summary>Practical regimen mode of the reference (robj.Pmode) and its dose unit.</summary>
+        int Pmode;
+        EProfDoseUnit Punit;
+        /// <summary>Output column of each of the 14 user slots of the simulation, -1 if none.</summary>
+        int[] iUser = new int[14];
+        /// <summary>Set when the user regimen is to be recalculated from the theoretical one.</summary>
+        bool resetUserRegimen;
+
+        #endregion
+        #region gaps: screens
+
+        private void LoginInit() => throw new NotImplementedException("gap");
+        private bool LoginUpdate() => throw new NotImplementedException("gap");
+        private void LoginAction(IShape shape) => throw new NotImplementedException("gap");
+        private void LoginChange(IRange range) => throw new NotImplementedException("gap");
+        private void Login() => throw new NotImplementedException("gap");
+
+        private void UsersInit() => throw new NotImplementedException("gap");
+        private bool UsersUpdate() => throw new NotImplementedException("gap");
+        private void UsersAction(IShape shape) => throw new NotImplementedException("gap");
+
+        private void PatientInit() => throw new NotImplementedException("gap");
+        private bool PatientUpdate() => throw new NotImplementedException("gap");
+        private void PatientAction(IShape shape) => throw new NotImplementedException("gap");
+        private void PatientChange(IRange range) => throw new NotImplementedException("gap");
+        private void StandardPatient(bool warn) => throw new NotImplementedException("gap");
+        private void SetDefaultCase(int? caseID) => throw new NotImplementedException("gap");
+
+        private void HistoryInit() => throw new NotImplementedException("gap");
+        private bool HistoryUpdate() => throw new NotImplementedException("gap");
+        private void HistoryAction(IShape shape) => throw new NotImplementedException("gap");
+        private void HistoryChange(IRange range) => throw new NotImplementedException("gap");
+
+        private void FittingInit() => throw new NotImplementedException("gap");
+        private bool FittingUpdate() => throw new NotImplementedException("gap");
+        private void FittingAction(IShape shape) => throw new NotImplementedException("gap");
+        private void FittingChange(IRange range) => throw new NotImplementedException("gap");
+
+        private void DosingInit() => throw new NotImplementedException("gap");
+        private bool DosingUpdate() => throw new NotImplementedException("gap");
+        private void DosingAction(IShape shape) => throw new NotImplementedException("gap");
+        private void DosingChange(IRange range) => throw new NotImplementedException("gap");
+
+        private void SettingsInit() => throw new NotImplementedException("gap");
+        private bool SettingsUpdate() => throw new NotImplementedException("gap");
+        private void SettingsAction(IShape shape) => throw new NotImplementedException("gap");
+        private void SettingsChange(IRange range) => throw new NotImplementedException("gap");
+
+        private void HelpInit() => throw new NotImplementedException("gap");
+        private bool HelpUpdate() => throw new NotImplementedException("gap");
+        private void InfoInit() => throw new NotImplementedException("gap");
+        private bool InfoUpdate() => throw new NotImplementedException("gap");
+        private void ErrorInit() => throw new NotImplementedException("gap");
+        private bool ErrorUpdate() => throw new NotImplementedException("gap");
+        private void WriteAbout() => throw new NotImplementedException("gap");
+
+        #endregion
+        #region gaps: database and case
+
+        private bool DBDeleteMessage(string table, object name, object name2, string tips) => throw new NotImplementedException("gap");
+        private void DBUpdateInsertMessage(string table, object name, object name2) => throw new NotImplementedException("gap");
+        private void DBErrorMessage() => throw new NotImplementedException("gap");
+        private int ImportDrug(TWorkModel model, MwpData data, string file, bool warn) => throw new NotImplementedException("gap");
+        private int ImportModel(TWorkModel model, int drugID, int diagramID, bool warn) => throw new NotImplementedException("gap");
+        private void BulkImportCases(string file) => throw new NotImplementedException("gap");
+        private void ExportCase(bool warn) => throw new NotImplementedException("gap");
+        private void GetC01Notes(TWorkModel model, out string drugDesc, out string drugATC, out string docv, out string pubmed) => throw new NotImplementedException("gap");
+        private MwpData GetMwpData(TWorkModel model, bool create) => throw new NotImplementedException("gap");
+        private void SetMwpData(TWorkModel model, MwpData data, bool store) => throw new NotImplementedException("gap");
+        private bool IsModelCompatible(TWorkModel model) => throw new NotImplementedException("gap");
+        private void ValidateFitModel(TWorkModel model) => throw new NotImplementedException("gap");
+        private void PatchModel() => throw new NotImplementedException("gap");
+        private void BackupModel() => throw new NotImplementedException("gap");
+        private void RestoreModel() => throw new NotImplementedException("gap");
+        private void Mwp2Eds(DateTime hsd = default(DateTime)) => throw new NotImplementedException("gap");
+        private void Eds2Mwp() => throw new NotImplementedException("gap");
+        private void EventVis(TObject obj, double max) => throw new NotImplementedException("gap");
+
+        #endregion
+        #region gaps: status
+
+        private double CalcAge(DateTime dom = default(DateTime)) => throw new NotImplementedException("gap");
+        private Dictionary<Patient.ERFunc, string> RFuncAge() => throw new NotImplementedException("gap");
+        private double ReadFd() => throw new NotImplementedException("gap");
+        private void WriteStatus(XPatient pat) => throw new NotImplementedException("gap");
+        private void XPlotReferences(XPatient pat) => throw new NotImplementedException("gap");
+        private void WritePatientBox() => throw new NotImplementedException("gap");
+        private void UpdateDom() => throw new NotImplementedException("gap");
+        private void UpdatePGxLists(bool? reset = null) => throw new NotImplementedException("gap");
+        private void UpdateRFuncList() => throw new NotImplementedException("gap");
+        private void UpdateRFuncFields() => throw new NotImplementedException("gap");
+        private void PatDefs() => throw new NotImplementedException("gap");
+        private void ResetToPopulation() => throw new NotImplementedException("gap");
+
+        #endregion
+        #region gaps: history
+
+        private void WriteHistory() => throw new NotImplementedException("gap");
+        private void His2Pat() => throw new NotImplementedException("gap");
+        private void SortHistory() => throw new NotImplementedException("gap");
+        private bool RowHasData(int row) => throw new NotImplementedException("gap");
+        private IStyle InExStyle(bool include) => throw new NotImplementedException("gap");
+        private bool CheckRowColor(IRange range, int row, IStyle style) => throw new NotImplementedException("gap");
+        private void SetRowColor(IRange range, int row, IStyle style) => throw new NotImplementedException("gap");
+        private DateTime FindLastDate(IRange cell) => throw new NotImplementedException("gap");
+        private double FindLastTime(IRange cell) => throw new NotImplementedException("gap");
+        private int FindPrevDoseRow(int row) => throw new NotImplementedException("gap");
+        private int FindNextDoseRow(int row) => throw new NotImplementedException("gap");
+        private DateTime GetDateTime(int row) => throw new NotImplementedException("gap");
+        private void InsertRow(int row) => throw new NotImplementedException("gap");
+        private void DeleteRow(int row) => throw new NotImplementedException("gap");
+        private void InsertDose(bool first) => throw new NotImplementedException("gap");
+        private void BoostDose(bool boost) => throw new NotImplementedException("gap");
+        private void InsertStatus() => throw new NotImplementedException("gap");
+        private void F6_KinDataEV() => throw new NotImplementedException("gap");
+        private void F7_PatientData() => throw new NotImplementedException("gap");
+        private void F8_KinData() => throw new NotImplementedException("gap");
+        private void F9_DoseData() => throw new NotImplementedException("gap");
+
+        #endregion
+        #region gaps: simulation, fitting, dosing
+
+        private void Annotate(bool init) => throw new NotImplementedException("gap");
+        private void InsertCursor() => throw new NotImplementedException("gap");
+        private void DeleteInitialCurve() => throw new NotImplementedException("gap");
+        private void ToggleSlotComment(IRange range, string comment) => throw new NotImplementedException("gap");
+        private void ValidateSlot(IRange range) => throw new NotImplementedException("gap");
+        private void Select(IRange range) => throw new NotImplementedException("gap");
+        private void WriteParms(string trigger) => throw new NotImplementedException("gap");
+        private void WriteFitSettings(string trigger) => throw new NotImplementedException("gap");
+        private void WriteDoseSettings(bool reset) => throw new NotImplementedException("gap");
+        private void ReadDoseSettings() => throw new NotImplementedException("gap");
+        private void ReadReg(Regimen regimen, int column) => throw new NotImplementedException("gap");
+        private void ReadReg(bool references) => throw new NotImplementedException("gap");
+        private void DisplayReg() => throw new NotImplementedException("gap");
+        private void DisplayReg(Regimen regimen, int column) => throw new NotImplementedException("gap");
+        private void SimReg() => throw new NotImplementedException("gap");
+        private void RefMode(bool on) => throw new NotImplementedException("gap");
+        private void Tick(bool start) => throw new NotImplementedException("gap");
+        private void FormatRange(IRange range, IStyle style, bool locked) => throw new NotImplementedException("gap");
+        private IRange ShowImageHelp(IRange range) => throw new NotImplementedException("gap");
+
+        #endregion
+        #region gaps: print
+
+        private void PrintScreen(bool whole, bool pdf) => throw new NotImplementedException("gap");
+        private void PrintReport(bool whole = false, bool xls = false) => throw new NotImplementedException("gap");
+
+        #endregion
+    }
+}

@@ -1,0 +1,14 @@
+// Stand-in for the host's file library (Sysatro.Dorvoza.FileLib): FileExt reads a text file whole.
+using System.IO;
+
+namespace Sysatro.Dorvoza.FileLib
+{
+    public static class FileExt
+    {
+        /// <summary>The file's text (encoding from its byte order mark, else UTF-8).</summary>
+        public static string ReadFile(string path)
+        {
+            return File.ReadAllText(path);
+        }
+    }
+}

@@ -1,9 +1,0 @@
-namespace SpreadsheetGear { internal class Placeholder__ {} }
-namespace SpreadsheetGear.Charts { internal class Placeholder__ {} }
-namespace SpreadsheetGear.Shapes { internal class Placeholder__ {} }
-namespace SpreadsheetGear.Windows.Forms { internal class Placeholder__ {} }
-namespace SpreadsheetGear.Drawing { internal class Placeholder__ {} }
-namespace SpreadsheetGear.Drawing.Charts { internal class Placeholder__ {} }
-namespace SpreadsheetGear.Data { internal class Placeholder__ {} }
-namespace SpreadsheetGear.Advanced.Cells { internal class Placeholder__ {} }
-namespace SpreadsheetGear.Geometry { internal class Placeholder__ {} }

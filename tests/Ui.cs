@@ -1,0 +1,76 @@
+// Runs test code on one long-lived UI thread, as the host runs the plug-in on its WinForms thread, and
+// answers modal dialogs: When(...) acts on the next form that opens while the action runs.
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MwPharm.Tests
+{
+    public static class Ui
+    {
+        static readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+
+        static Ui()
+        {
+            var thread = new Thread(() => { foreach (var a in queue.GetConsumingEnumerable()) a(); });
+            thread.IsBackground = true;
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+        }
+
+        /// <summary>Runs the action on the UI thread and rethrows what it threw.</summary>
+        public static void Run(Action action)
+        {
+            Exception error = null;
+            using (var done = new ManualResetEventSlim())
+            {
+                queue.Add(() => { try { action(); } catch (Exception ex) { error = ex; } finally { done.Set(); } });
+                if (!done.Wait(TimeSpan.FromSeconds(60))) throw new TimeoutException("UI action did not end");
+            }
+            if (error != null) throw new Exception("UI action failed: " + error.Message, error);
+        }
+
+        /// <summary>Calls answer with the next form that is shown (a modal dialog), from the UI thread.</summary>
+        public static void When<TForm>(Action<TForm> answer) where TForm : Form
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                var form = Application.OpenForms.OfType<TForm>().FirstOrDefault(f => f.Visible);
+                if (form == null) return;
+                timer.Stop(); timer.Dispose();
+                answer(form);
+            };
+            timer.Start();
+        }
+
+        /// <summary>Reads a private or protected field of an object, as a test reaches a form's controls.</summary>
+        public static T Field<T>(object obj, string name)
+        {
+            for (var t = obj.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                if (f != null) return (T)f.GetValue(obj);
+            }
+            throw new MissingFieldException(obj.GetType().Name, name);
+        }
+
+        /// <summary>Calls a protected or private method, as the framework calls a control's On… methods.</summary>
+        public static object Call(object obj, string name, params object[] args)
+        {
+            for (var t = obj.GetType(); t != null; t = t.BaseType)
+            {
+                var m = t.GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
+                    .FirstOrDefault(x => x.Name == name && x.GetParameters().Length == args.Length);
+                if (m != null) return m.Invoke(obj, args);
+            }
+            throw new MissingMethodException(obj.GetType().Name, name);
+        }
+    }
+}
