@@ -50,6 +50,52 @@ namespace MwPharm.Tests
             timer.Start();
         }
 
+        /// <summary>A left click on the middle of a shape of the view's active sheet, as a user gives it.</summary>
+        public static void Click(SpreadsheetGear.Windows.Forms.WorkbookView view, string shape)
+        {
+            var s = view.ActiveWorksheet.Shapes[shape];
+            double x0, y0, scale = 96.0 / 72.0 * view.ActiveWorksheetWindowInfo.Zoom / 100.0;
+            view.RangeToLocation(0, 0, out x0, out y0);
+            Mouse(view, (int)(x0 + (s.Left + s.Width / 2) * scale), (int)(y0 + (s.Top + s.Height / 2) * scale));
+        }
+
+        /// <summary>A left click on the middle of a cell.</summary>
+        public static void Click(SpreadsheetGear.Windows.Forms.WorkbookView view, SpreadsheetGear.IRange cell)
+        {
+            double x1, y1, x2, y2;
+            view.RangeToLocation(cell.Row, cell.Column, out x1, out y1);
+            view.RangeToLocation(cell.Row + 1, cell.Column + 1, out x2, out y2);
+            Mouse(view, (int)((x1 + x2) / 2), (int)((y1 + y2) / 2));
+        }
+
+        static void Mouse(Control view, int x, int y)
+        {
+            var e = new MouseEventArgs(MouseButtons.Left, 1, x, y, 0);
+            Call(view, "OnMouseDown", e);
+            Call(view, "OnMouseUp", e);
+        }
+
+        /// <summary>Types the text into the view's selected cell, then presses the key (Enter by default).</summary>
+        public static void Type(Control view, string text, Keys key = Keys.Enter)
+        {
+            foreach (char c in text) Call(view, "OnKeyPress", new KeyPressEventArgs(c));
+            Key(view, key);
+        }
+
+        public static void Key(Control view, Keys key)
+        {
+            Call(view, "OnKeyDown", new KeyEventArgs(key));
+            Call(view, "OnKeyUp", new KeyEventArgs(key));
+        }
+
+        /// <summary>A workbook in the spreadsheet stand-in's text format, written to a temporary file and opened.</summary>
+        public static SpreadsheetGear.IWorkbook Workbook(string text)
+        {
+            var file = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(file, text);
+            return SpreadsheetGear.Factory.GetWorkbookSet().Workbooks.Open(file);
+        }
+
         /// <summary>Reads a private or protected field of an object, as a test reaches a form's controls.</summary>
         public static T Field<T>(object obj, string name)
         {
