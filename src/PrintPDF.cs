@@ -288,7 +288,7 @@ namespace Sysatro.Dorvoza {
 					// Numbering follows the newest PNG in ScreensDir; without one named PRINT-,
 					// numbering restarts at 1.
 					if (lastFile == null || !lastFile.Name.Contains("PRINT-")) {
-						pfile = Set.ScreensDir + @"\PRINT-000001.png"; i = 1; 
+						pfile = Path.Combine(Set.ScreensDir, "PRINT-000001.png"); i = 1; 
 					}
 					else {
 						// Reads the six digits after "PRINT-", so PRINT-000041.png becomes
@@ -297,7 +297,7 @@ namespace Sysatro.Dorvoza {
 						try { i = int.Parse(lastFile.Name.Substring(6, 6)); }
 						catch { }
 
-						pfile = string.Format(Set.ScreensDir + @"\PRINT-{0:D6}.png", ++i);
+						pfile = Path.Combine(Set.ScreensDir, string.Format("PRINT-{0:D6}.png", ++i));
 					}
 
 					bmp.Save(pfile, System.Drawing.Imaging.ImageFormat.Png);

@@ -23,6 +23,7 @@ namespace Sysatro.Dorvoza
 
             float ScreenScalingFactor = (float)PhysicalScreenHeight / (float)LogicalScreenHeight;
 
+            g.ReleaseHdc(desktop);
             g.Dispose();
 
             return ScreenScalingFactor; 

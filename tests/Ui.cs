@@ -37,7 +37,7 @@ namespace MwPharm.Tests
         }
 
         /// <summary>Calls answer with the next form that is shown (a modal dialog), from the UI thread.</summary>
-        public static void When<TForm>(Action<TForm> answer) where TForm : Form
+        public static IDisposable When<TForm>(Action<TForm> answer) where TForm : Form
         {
             var timer = new System.Windows.Forms.Timer { Interval = 50 };
             timer.Tick += (s, e) =>
@@ -48,6 +48,7 @@ namespace MwPharm.Tests
                 answer(form);
             };
             timer.Start();
+            return timer;
         }
 
         /// <summary>A left click on the middle of a shape of the view's active sheet, as a user gives it.</summary>
