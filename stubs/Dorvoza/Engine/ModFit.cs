@@ -1,7 +1,4 @@
-// Stand-in for the host engine's fitter (Sysatro.Dorvoza.ModFit): the fit settings kept with a model
-// (Bayes: fit with the population values as prior). Fitting itself comes with the fitting screen.
-using Sysatro.Dorvoza.ModLib;
-
+// Stand-in for the host engine's fitter (Sysatro.Dorvoza.ModFit): the fit settings kept with a model.
 namespace Sysatro.Dorvoza.ModFit
 {
     public class TFitSettings
@@ -11,12 +8,6 @@ namespace Sysatro.Dorvoza.ModFit
 
     public class TFitter
     {
-        public TModel Model { get; }
         public TFitSettings Settings { get; } = new TFitSettings();
-
-        public TFitter(TModel model)
-        {
-            Model = model;
-        }
     }
 }

@@ -1,23 +1,16 @@
 // Stand-in for the host engine's object library (Sysatro.Dorvoza.ModObj): the kinds of model objects
-// the plug-in works with, each creating its standard symbols (values in standard units: h, mg, mg/L,
-// L, L/h, kg, cm, y). Links between objects go by role in TObject.Links ("M" = monitored variable,
-// e.g. "C01.C"). The plain kinetics is one compartment (C01: V, CL); the other objects hold data.
-// Also the plug-in's chart slot record (PlotSlot) and the drug record's target kinds (MwpDrug).
+// the plug-in works with and their symbols; the chart slot record and the drug's target kinds.
 using System;
 using System.Linq;
 using Sysatro.Dorvoza.ModLib;
 
 namespace Sysatro.Dorvoza.ModObj
 {
-    /// <summary>A compartment: volume V, clearance CL, amount A, concentration C and its unbound part Cu.</summary>
+    // A compartment: volume V, clearance CL, amount A, concentration C and its unbound part Cu.
     public class TCompartment : TObject
     {
-        public TParameter V { get; }
-        public TParameter CL { get; }
-        public TParameter PKMode { get; }
-        public TVariable A { get; }
-        public TVariable C { get; }
-        public TVariable Cu { get; }
+        public readonly TParameter V, CL, PKMode;
+        public readonly TVariable Cu;
 
         public TCompartment(string name) : base(name)
         {
@@ -25,13 +18,13 @@ namespace Sysatro.Dorvoza.ModObj
             CL = Add(new TParameter("CL", TQuantity.Clearance));
             Add(new TParameter("fu", TQuantity.Fraction, 1));
             PKMode = Add(new TParameter("PKMode", TQuantity.None));
-            A = Add(new TVariable("A", TQuantity.Amount));
-            C = Add(new TVariable("C", TQuantity.Concentration));
+            Add(new TVariable("A", TQuantity.Amount));
+            Add(new TVariable("C", TQuantity.Concentration));
             Cu = Add(new TVariable("Cu", TQuantity.Concentration));
         }
     }
 
-    /// <summary>Blood: whole-blood (Cwb) and red-cell (Crb) concentrations.</summary>
+    // Blood: whole-blood (Cwb) and red-cell (Crb) concentrations.
     public class TBlood : TObject
     {
         public TBlood(string name) : base(name)
@@ -41,11 +34,10 @@ namespace Sysatro.Dorvoza.ModObj
         }
     }
 
-    /// <summary>The body: amount of drug in it (A) and that amount per kg (Anorm).</summary>
+    // The body: amount of drug in it (A) and that amount per kg (Anorm).
     public class TBody : TObject
     {
-        public TVariable A { get; }
-        public TVariable Anorm { get; }
+        public readonly TVariable A, Anorm;
 
         public TBody(string name) : base(name)
         {
@@ -54,22 +46,14 @@ namespace Sysatro.Dorvoza.ModObj
         }
     }
 
-    /// <summary>
-    /// The patient's covariates (object P). Bw, Ccr and LF follow their observations in time; the body
-    /// size and renal values are derived. Codes (Sex, Race, RFunc, RFuncW) are plain numbers.
-    /// </summary>
+    // The patient's covariates (object P); Bw, Ccr and LF follow their observations in time.
     public class BPatient : TObject
     {
-        public TVariable Age { get; }
-        public TIntVariable Bw { get; }
-        public TVariable Bsa { get; }
-        public TVariable Bmi { get; }
-        public TVariable Lbmc { get; }
-        public TVariable Ffm { get; }
-        public TVariable Ccy { get; }
-        public TIntVariable Ccr { get; }
-        public TVariable CLcr { get; }
-        public TVariable CLcrN { get; }
+        public readonly TVariable Age;
+        public readonly TIntVariable Bw;
+        public readonly TVariable Bsa, Bmi, Lbmc, Ffm, Ccy;
+        public readonly TIntVariable Ccr;
+        public readonly TVariable CLcr, CLcrN;
 
         public BPatient(string name) : base(name)
         {
@@ -96,17 +80,15 @@ namespace Sysatro.Dorvoza.ModObj
         }
     }
 
-    /// <summary>The model's patient object.</summary>
     public class TPatient : BPatient
     {
         public TPatient(string name) : base(name) { }
     }
 
-    /// <summary>A dose input (bolus): each event gives the amount Dose; Tdef is its default duration.</summary>
+    // A dose input (bolus): each event gives Dose; Tdef is its default duration.
     public class TInput : TObject
     {
-        public TParameter Dose { get; }
-        public TParameter Tdef { get; }
+        public readonly TParameter Dose, Tdef;
 
         public TInput(string name) : base(name)
         {
@@ -116,20 +98,16 @@ namespace Sysatro.Dorvoza.ModObj
         }
     }
 
-    /// <summary>An infusion: the dose runs in over the event's Tdur (Tdef by default).</summary>
+    // An infusion over the event's Tdur (Tdef by default).
     public class TInfusion : TInput
     {
-        public TInfusion(string name) : base(name)
-        {
-            Tdef.Value = Tdef.Vini = Tdef.PopValue = 0.5;
-        }
+        public TInfusion(string name) : base(name) { Tdef.Value = Tdef.Vini = Tdef.PopValue = 0.5; }
     }
 
-    /// <summary>An extravascular input: absorption rate constant k and bioavailability F.</summary>
+    // An extravascular input: absorption rate constant k and bioavailability F.
     public class TAbsorption : TInput
     {
-        public TParameter k { get; }
-        public TParameter F { get; }
+        public readonly TParameter k, F;
 
         public TAbsorption(string name) : base(name)
         {
@@ -138,41 +116,21 @@ namespace Sysatro.Dorvoza.ModObj
         }
     }
 
-    /// <summary>
-    /// Reference (target) levels of the monitored variable M: Min, Max, Ave, Tox and Mic, the target
-    /// interval and infusion time, the dosing targets (LTarget, MTarget) and the practical regimens 1-4
-    /// (intermittent: ILoad, IDose, ITint, INdos, ITdur; continuous: CLoad, CDose, CTdur).
-    /// </summary>
+    // Target levels of the monitored variable M, target interval and infusion time, dosing targets
+    // and the practical regimens 1-4 (intermittent: I..., continuous: C...).
     public class TReference : TObject
     {
         public TVariable M { get { return Linked("M"); } }
-        public TVariable Min { get; }
-        public TVariable Max { get; }
-        public TVariable Ave { get; }
-        public TVariable Tox { get; }
-        public TVariable Mic { get; }
-        public TParameter Tint { get; }
-        public TParameter Tdur { get; }
-        public TParameter Pmode { get; }
-        public TParameter Cnorm { get; }
-        public TParameter Inorm { get; }
-        public TParameter LTarget { get; }
-        public TParameter MTarget { get; }
-        public TParameter[] ILoad { get; }
-        public TParameter[] IDose { get; }
-        public TParameter[] ITint { get; }
-        public TParameter[] INdos { get; }
-        public TParameter[] ITdur { get; }
-        public TParameter[] CLoad { get; }
-        public TParameter[] CDose { get; }
-        public TParameter[] CTdur { get; }
+        public readonly TVariable Min, Max, Ave, Mic;
+        public readonly TParameter Tint, Tdur, Pmode, Cnorm, Inorm, LTarget, MTarget;
+        public readonly TParameter[] ILoad, IDose, ITint, INdos, ITdur, CLoad, CDose, CTdur;
 
         public TReference(string name) : base(name)
         {
             Min = Add(new TVariable("Min", TQuantity.Concentration));
             Max = Add(new TVariable("Max", TQuantity.Concentration));
             Ave = Add(new TVariable("Ave", TQuantity.Concentration));
-            Tox = Add(new TVariable("Tox", TQuantity.Concentration));
+            Add(new TVariable("Tox", TQuantity.Concentration));
             Mic = Add(new TVariable("Mic", TQuantity.Concentration));
             Tint = Add(new TParameter("Tint", TQuantity.Time, 24));
             Tdur = Add(new TParameter("Tdur", TQuantity.Time));
@@ -197,15 +155,12 @@ namespace Sysatro.Dorvoza.ModObj
         }
     }
 
-    /// <summary>AUC of the monitored variable M: running (AUC), per 24 h (AUC24), per Tauc (AUCC), averages.</summary>
+    // AUC of the monitored variable M: running, per 24 h, per Tauc (AUCC), averages.
     public class TIntegrator : TObject
     {
         public TVariable M { get { return Linked("M"); } }
-        public TParameter Tauc { get; }
-        public TParameter Mic { get; }
-        public TVariable AUC { get; }
-        public TVariable AUC24 { get; }
-        public TVariable AUCC { get; }
+        public readonly TParameter Tauc, Mic;
+        public readonly TVariable AUC, AUC24;
 
         public TIntegrator(string name) : base(name)
         {
@@ -213,29 +168,26 @@ namespace Sysatro.Dorvoza.ModObj
             Mic = Add(new TParameter("Mic", TQuantity.Concentration));
             AUC = Add(new TVariable("AUC", TQuantity.AUC));
             AUC24 = Add(new TVariable("AUC24", TQuantity.AUC));
-            AUCC = Add(new TVariable("AUCC", TQuantity.AUC));
+            Add(new TVariable("AUCC", TQuantity.AUC));
             Add(new TVariable("AVE", TQuantity.Concentration));
             Add(new TVariable("AVEC", TQuantity.Concentration));
         }
     }
 
-    /// <summary>Sum (SUM) of two linked variables M and M2.</summary>
+    // Sum (SUM) of two linked variables M and M2.
     public class TAddition : TObject
     {
         public TVariable M { get { return Linked("M"); } }
         public TVariable M2 { get { return Linked("M2"); } }
 
-        public TAddition(string name) : base(name)
-        {
-            Add(new TVariable("SUM", TQuantity.Concentration));
-        }
+        public TAddition(string name) : base(name) { Add(new TVariable("SUM", TQuantity.Concentration)); }
     }
 
-    /// <summary>Poly-exponential view of the kinetics (PK): number of compartments and half-lives (h).</summary>
+    // Poly-exponential view of the kinetics (PK): compartments and half-lives (h).
     public class TPolyMon : TObject
     {
-        public TParameter Ncomp { get; }
-        public TVariable[] Thalf { get; }
+        public readonly TParameter Ncomp;
+        public readonly TVariable[] Thalf;
 
         public TPolyMon(string name) : base(name)
         {
@@ -243,7 +195,7 @@ namespace Sysatro.Dorvoza.ModObj
             Thalf = Enumerable.Range(1, 3).Select(i => Add(new TVariable("Thalf" + i, TQuantity.Time))).ToArray();
         }
 
-        /// <summary>The half-life of C01: ln 2 V / CL.</summary>
+        // The half-life of C01: ln 2 V / CL.
         public override void Final()
         {
             TCompartment c01 = Model?.FindObject<TCompartment>("C01");
@@ -251,25 +203,21 @@ namespace Sysatro.Dorvoza.ModObj
         }
     }
 
-    /// <summary>Haemodialysis on the linked compartment: sessions as events, clearance CL.</summary>
+    // Haemodialysis on the linked compartment: sessions as events, clearance CL.
     public class THemoDialysis : TObject
     {
-        public TParameter CL { get; }
-
         public THemoDialysis(string name) : base(name)
         {
-            CL = Add(new TParameter("CL", TQuantity.Clearance));
+            EvtConstants["CL"] = Add(new TParameter("CL", TQuantity.Clearance));
             Add(new TVariable("OnOff", TQuantity.None));
             Add(new TParameter("OnOff2", TQuantity.Concentration));
-            EvtConstants["CL"] = CL;
         }
     }
 
-    /// <summary>Peritoneal dialysis: clearance CL and dialysate Dose.</summary>
+    // Peritoneal dialysis: clearance CL and dialysate Dose.
     public class TPeriDialysis : TObject
     {
-        public TParameter CL { get; }
-        public TParameter Dose { get; }
+        public readonly TParameter CL, Dose;
 
         public TPeriDialysis(string name) : base(name)
         {
@@ -279,11 +227,10 @@ namespace Sysatro.Dorvoza.ModObj
         }
     }
 
-    /// <summary>Intermittent peritoneal dialysis: clearance CL and dwell Volume.</summary>
-    public class TIPeriDialysis : TObject
+    // Intermittent peritoneal dialysis: clearance CL and dwell Volume.
+    public class TIPeriDialysis : TInput
     {
-        public TParameter CL { get; }
-        public TParameter Volume { get; }
+        public readonly TParameter CL, Volume;
 
         public TIPeriDialysis(string name) : base(name)
         {
@@ -293,19 +240,13 @@ namespace Sysatro.Dorvoza.ModObj
         }
     }
 
-    /// <summary>Continuous renal replacement therapy: clearance CL.</summary>
+    // Continuous renal replacement therapy: clearance CL.
     public class TCRRT : TObject
     {
-        public TParameter CL { get; }
-
-        public TCRRT(string name) : base(name)
-        {
-            CL = Add(new TParameter("CL", TQuantity.Clearance));
-            EvtConstants["CL"] = CL;
-        }
+        public TCRRT(string name) : base(name) { EvtConstants["CL"] = Add(new TParameter("CL", TQuantity.Clearance)); }
     }
 
-    /// <summary>One chart slot of the simulation screen: slot name, variable, visible (0/1), colour (ARGB).</summary>
+    // A chart slot of the simulation screen: slot, variable, visible (0/1), colour (ARGB).
     public class PlotSlot
     {
         public string Slot;
@@ -314,7 +255,7 @@ namespace Sysatro.Dorvoza.ModObj
         public int Color;
     }
 
-    /// <summary>MwPharm's drug record in the engine; the plug-in names only its kinds of dosing target.</summary>
+    // MwPharm's drug record; the plug-in names only its kinds of dosing target.
     public class MwpDrug
     {
         public class TargetAUC { }

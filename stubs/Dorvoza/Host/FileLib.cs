@@ -5,10 +5,6 @@ namespace Sysatro.Dorvoza.FileLib
 {
     public static class FileExt
     {
-        /// <summary>The file's text (encoding from its byte order mark, else UTF-8).</summary>
-        public static string ReadFile(string path)
-        {
-            return File.ReadAllText(path);
-        }
+        public static string ReadFile(string path) { return File.ReadAllText(path); }
     }
 }

@@ -1,7 +1,5 @@
-// Stand-in for the host's math library (Sysatro.Dorvoza.MatLib): MathExt converts loose values (cell
-// values, database values) to a type with a default for what does not convert, and swaps; DateExt
-// writes and reads dates as ISO text ("yyyy-MM-dd HH:mm:ss", "yyyy-MM-dd") and names the units of a
-// date difference.
+// Stand-in for the host's math library (Sysatro.Dorvoza.MatLib): MathExt converts loose values with a
+// default; DateExt writes and reads dates as ISO text ("yyyy-MM-dd HH:mm:ss", "yyyy-MM-dd").
 using System;
 using System.Globalization;
 
@@ -9,50 +7,25 @@ namespace Sysatro.Dorvoza.MatLib
 {
     public static class MathExt
     {
-        public static void Swap<T>(ref T a, ref T b)
-        {
-            T c = a; a = b; b = c;
-        }
+        public static void Swap<T>(ref T a, ref T b) { T c = a; a = b; b = c; }
 
-        /// <summary>value as T: null, DBNull, an empty text or one that does not convert gives def. Texts
-        /// are read with provider (null: invariant culture, then the current one).</summary>
+        // value (a number or text) as T (double, int or string); def when it does not convert.
+        // Texts are read with provider (null: invariant culture, then the current one).
         public static T Convert<T>(this object value, IFormatProvider provider = null, T def = default(T))
         {
             if (value == null || value is DBNull) return def;
             if (value is T t) return t;
-            Type type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
             try
             {
                 if (value is string s)
                 {
-                    if (type == typeof(string)) return (T)(object)s;
-                    s = s.Trim();
-                    if (s == "") return def;
-                    if (type == typeof(double) || type == typeof(float) || type == typeof(decimal) || type == typeof(int) || type == typeof(long))
-                    {
-                        double d;
-                        if (!double.TryParse(s, NumberStyles.Float, provider ?? CultureInfo.InvariantCulture, out d)
-                            && (provider != null || !double.TryParse(s, NumberStyles.Float, CultureInfo.CurrentCulture, out d)))
-                            return def;
-                        value = d;
-                    }
-                    else if (type == typeof(bool))
-                    {
-                        if (s == "1" || s.Equals("true", StringComparison.OrdinalIgnoreCase)) return (T)(object)true;
-                        if (s == "0" || s.Equals("false", StringComparison.OrdinalIgnoreCase)) return (T)(object)false;
+                    if (!double.TryParse(s.Trim(), NumberStyles.Float, provider ?? CultureInfo.InvariantCulture, out double d)
+                        && (provider != null || !double.TryParse(s.Trim(), NumberStyles.Float, CultureInfo.CurrentCulture, out d)))
                         return def;
-                    }
-                    else if (type == typeof(DateTime))
-                    {
-                        return (T)(object)DateExt.FromISO(value, true);
-                    }
+                    value = d;
                 }
-                if (type == typeof(int) || type == typeof(long))
-                {
-                    value = Math.Round(System.Convert.ToDouble(value, CultureInfo.InvariantCulture));
-                }
-                if (type.IsEnum) return (T)Enum.ToObject(type, System.Convert.ToInt32(value, CultureInfo.InvariantCulture));
-                return (T)System.Convert.ChangeType(value, type, provider ?? CultureInfo.InvariantCulture);
+                if (typeof(T) == typeof(int)) value = Math.Round(System.Convert.ToDouble(value, CultureInfo.InvariantCulture));
+                return (T)System.Convert.ChangeType(value, typeof(T), provider ?? CultureInfo.InvariantCulture);
             }
             catch (Exception)
             {
@@ -60,49 +33,40 @@ namespace Sysatro.Dorvoza.MatLib
             }
         }
 
-        /// <summary>value as T, def when it does not convert (see the other Convert).</summary>
-        public static T Convert<T>(this object value, T def)
-        {
-            return Convert<T>(value, null, def);
-        }
+        public static T Convert<T>(this object value, T def) { return Convert<T>(value, null, def); }
     }
 
     public static class DateExt
     {
-        /// <summary>Units of a difference of dates.</summary>
-        public enum EDateDiffUnit { Year, Month, Week, Day, Hour, Minute, Second }
+        public enum EDateDiffUnit { Year, Month, Week, Day }
 
         private static readonly string[] Formats = {
             "yyyy-MM-dd HH:mm:ss", "yyyy-MM-ddTHH:mm:ss", "yyyy-MM-dd HH:mm:ss.fff", "yyyy-MM-ddTHH:mm:ss.fff",
             "yyyy-MM-dd HH:mm", "yyyy-MM-ddTHH:mm", "yyyy-MM-dd", "yyyyMMdd"
         };
 
-        /// <summary>"yyyy-MM-dd HH:mm:ss", or "yyyy-MM-dd" without time.</summary>
+        // "yyyy-MM-dd HH:mm:ss", or "yyyy-MM-dd" without time.
         public static string ToISO(this DateTime date, bool time = true)
         {
             return date.ToString(time ? "yyyy-MM-dd HH:mm:ss" : "yyyy-MM-dd", CultureInfo.InvariantCulture);
         }
 
-        /// <summary>A date value (DateTime, OA date number as a cell holds it, or date text) as ISO text;
-        /// null for null or what is no date.</summary>
+        // A date value (DateTime, OA date, date text) as ISO text; null for what is no date.
         public static string ToISO(this object value, bool time = true)
         {
-            if (value == null || value is DBNull) return null;
             DateTime date = FromISO(value, true);
             return date == default(DateTime) ? null : date.ToISO(time);
         }
 
-        /// <summary>The date of ISO text; default(DateTime) for null, empty or other text.</summary>
+        // The date of ISO text; default(DateTime) for null, empty or other text.
         public static DateTime FromISO(this string text)
         {
-            DateTime date;
-            if (string.IsNullOrWhiteSpace(text)) return default(DateTime);
-            return DateTime.TryParseExact(text.Trim(), Formats, CultureInfo.InvariantCulture, DateTimeStyles.None, out date)
+            return DateTime.TryParseExact(text?.Trim(), Formats, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime date)
                 ? date : default(DateTime);
         }
 
-        /// <summary>The date of a value: ISO text, or with convert also a DateTime, an OA date number or
-        /// date text of the current culture; default(DateTime) otherwise.</summary>
+        // The date of ISO text, or with convert also of a DateTime, an OA date or date text of
+        // the current culture; default(DateTime) otherwise.
         public static DateTime FromISO(this object value, bool convert = false)
         {
             if (value is string s)

@@ -1,17 +1,12 @@
 // Stand-in for the host's plug-in library (Sysatro.Dorvoza.PluLib): PlugInGear, the base class of a
-// plug-in whose screens are the sheets of a workbook in the host's WorkbookView; the host gives it
-// view, pman (IPlugManager, the host's plug-in manager), model and form, calls OnInit and OnEnter
-// and routes the view's events and the form's keys to the On... handlers. PlugInGear carries the
-// generic services the plug-ins call: messages by id (from the plug-in workbook's message sheets),
-// folders, window refresh, edit state, clearing fields, list/check-box patching, tooltips, symbol
-// descriptions, themes and languages, and plain copy, paste and clear of cells.
+// plug-in whose screens are the sheets of a workbook in the host's WorkbookView, with the generic
+// services the plug-ins call; the host's plug-in manager (IPlugManager) and keyboard (IKeyboard).
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
-using System.Reflection;
-using System.Text;
+using System.Linq;
 using System.Windows.Forms;
 using SpreadsheetGear;
 using SpreadsheetGear.Shapes;
@@ -21,118 +16,80 @@ using Sysatro.Dorvoza.ModWrk;
 
 namespace Sysatro.Dorvoza.PluLib
 {
-    /// <summary>Shows a message and returns the button the user chose.</summary>
     public delegate DialogResult MsgBoxProc(string text, string caption, MessageBoxButtons buttons);
 
-    /// <summary>What the host hands a plug-in with OnInit, OnKey, ... (OnKey: the Keys value).</summary>
+    // What the host hands OnInit, OnKey (the Keys value), ...
     public class PlugEventArgs : EventArgs
     {
         public object Data { get; set; }
         public PlugEventArgs(object data = null) { Data = data; }
     }
 
-    /// <summary>The host's on-screen keyboard (pman.Keyboard is null when there is none).</summary>
+    // The host's on-screen keyboard; always: show it also when the user closed it.
     public interface IKeyboard
     {
-        /// <summary>Shows the keyboard for the active cell of view (always: also when it was closed by the user).</summary>
         void ShowKeyboard(WorkbookView view, bool always);
         void HideKeyboard();
-        /// <summary>Moves the keyboard next to the active cell of view.</summary>
         void PositionKeyboard(WorkbookView view);
     }
 
-    /// <summary>The host's plug-in manager, implemented by the host program.</summary>
     public interface IPlugManager
     {
-        /// <summary>Shows message (its ToString) on the status line and keeps it as LastStatus; null clears the line.</summary>
+        // Shows message on the status line, kept as LastStatus; null clears it.
         void DoStatus(object message = null);
 
-        /// <summary>Shows percent (0-100) on the progress bar; 0 hides it.</summary>
+        // Shows percent on the progress bar; 0 hides it.
         void DoProgress(int percent);
 
-        /// <summary>The text last given to DoStatus ("" after a clear).</summary>
         string LastStatus { get; }
 
-        /// <summary>A command to the host: "Start,&lt;path&gt;" opens a file (path relative to the host's
-        /// folder when it starts with \) with its program; "Add,&lt;name&gt;,&lt;type&gt;,x,y" adds a model object of
-        /// that type at x,y to the diagram; "Link,&lt;from&gt;,&lt;to&gt;" links two objects; "Del,&lt;name&gt;" deletes
-        /// one. False when the command failed (the reason goes to the status line).</summary>
+        // "Start,<path>" opens a file (\ first: under the host's folder); "Add,<name>,<type>,x,y"
+        // adds a model object to the diagram; "Link,<from>,<to>"; "Del,<name>". False when it failed.
         bool DoComm(string command);
 
-        /// <summary>Builds the model from the host's diagram (after DoComm changes) into model (a new
-        /// TWorkModel when the objects changed); keep: the model's values, events, observations and
-        /// plug-in data are kept. Returns the document "&lt;Dorvoza&gt;&lt;TWorkModel .../&gt;&lt;Diagram .../&gt;&lt;/Dorvoza&gt;".</summary>
+        // Builds model from the diagram (keep: values, events, observations and data kept);
+        // returns "<Dorvoza><TWorkModel/><Diagram/></Dorvoza>".
         string DoBuild(ref TWorkModel model, bool keep = false);
 
-        /// <summary>Loads a document "&lt;Dorvoza&gt;&lt;TWorkModel/&gt;&lt;Diagram/&gt;&lt;/Dorvoza&gt;" into the host (its diagram)
-        /// and model; returns the document as the host holds it.</summary>
+        // Loads such a document into the diagram and model; returns it as the host holds it.
         string DoLoad(string xml, ref TWorkModel model);
 
-        /// <summary>The plug-in's data kept in the model (TWorkModel.Applications[name], XmlSerializer);
-        /// a new T when the model holds none.</summary>
+        // The plug-in's data in TWorkModel.Applications[name] (XmlSerializer); a new T when none.
         T GetData<T>(string name) where T : class, new();
 
-        /// <summary>Keeps the plug-in's data in the model (TWorkModel.Applications[name]).</summary>
         void SetData<T>(string name, T data) where T : class;
 
-        /// <summary>The on-screen keyboard, null when the host has none.</summary>
+        // Null when the host has no on-screen keyboard.
         IKeyboard Keyboard { get; }
     }
 
-    /// <summary>A colour theme of the host's window.</summary>
-    public class Theme
-    {
-        public string Name { get; }
-        public System.Drawing.Color Back { get; }
-        public System.Drawing.Color Fore { get; }
+    // A colour theme of the host's window (the plug-in only names the type; see ApplyTheme).
+    public class Theme { }
 
-        public Theme(string name, System.Drawing.Color back, System.Drawing.Color fore)
-        {
-            Name = name; Back = back; Fore = fore;
-        }
-
-        public static readonly List<Theme> Themes = new List<Theme> {
-            new Theme("Default", SystemColors.Control, SystemColors.ControlText),
-            new Theme("Light", System.Drawing.Color.White, System.Drawing.Color.Black),
-            new Theme("Dark", System.Drawing.Color.FromArgb(45, 45, 48), System.Drawing.Color.WhiteSmoke),
-        };
-
-        /// <summary>The theme of that name (any case), else Default.</summary>
-        public static Theme Find(string name)
-        {
-            return Themes.Find(t => string.Equals(t.Name, name, StringComparison.OrdinalIgnoreCase)) ?? Themes[0];
-        }
-    }
-
-    /// <summary>A check-box shape read and set as a bool (its control value: 1 checked, 0 not).</summary>
+    // A check-box shape as a bool (its control value: 1 checked, 0 not).
     public class ShapeCheckBox
     {
-        public IShape Shape { get; }
+        private readonly IShape shape;
 
-        public ShapeCheckBox(IShape shape) { Shape = shape; }
+        public ShapeCheckBox(IShape shape) { this.shape = shape; }
 
         public bool Checked
         {
-            get { return Shape.ControlFormat.Value == 1; }
-            set { Shape.ControlFormat.Value = value ? 1 : 0; }
+            get { return shape.ControlFormat.Value == 1; }
+            set { shape.ControlFormat.Value = value ? 1 : 0; }
         }
     }
 
     public abstract class PlugInGear
     {
-        /// <summary>The host's view of the plug-in's workbook.</summary>
         public WorkbookView view;
-        /// <summary>The host's plug-in manager.</summary>
         public IPlugManager pman;
-        /// <summary>The model the host works on (a field: DoBuild and DoLoad replace it by ref).</summary>
+        // A field: DoBuild and DoLoad replace it by ref.
         public TWorkModel model;
-        /// <summary>The host's main window.</summary>
         public Form form;
-        /// <summary>Culture of the texts the user types and reads.</summary>
+        // Culture of the texts the user types and reads.
         public CultureInfo cult = CultureInfo.CurrentCulture;
-        /// <summary>The theme applied last.</summary>
-        public Theme CurrentTheme { get; private set; } = Theme.Themes[0];
-        /// <summary>True between BeginEdit and EndEdit (a cell edit of the plug-in is going on).</summary>
+        // True between BeginEdit and EndEdit.
         public bool Editing { get; private set; }
 
         private readonly Dictionary<string, string> messages = new Dictionary<string, string>();
@@ -142,42 +99,29 @@ namespace Sysatro.Dorvoza.PluLib
 
         protected PlugInGear()
         {
-            lock (plugins)
-            {
-                plugins.RemoveAll(w => !w.TryGetTarget(out _));
-                plugins.Add(new WeakReference<PlugInGear>(this));
-            }
+            plugins.RemoveAll(w => !w.TryGetTarget(out _));
+            plugins.Add(new WeakReference<PlugInGear>(this));
         }
 
-        /// <summary>The plug-in shown in view, or (view null) the one showing workbook, or (both null) the
-        /// first one with a view; null when none.</summary>
+        // The plug-in shown in view, else (view null) the one showing workbook (null: any).
         internal static PlugInGear Find(WorkbookView view, IWorkbook workbook = null)
         {
-            lock (plugins)
+            foreach (var w in plugins)
             {
-                foreach (var w in plugins)
-                {
-                    if (!w.TryGetTarget(out PlugInGear p) || p.view == null) continue;
-                    if (view != null ? p.view == view : workbook == null || p.view.ActiveWorkbook == workbook) return p;
-                }
+                if (w.TryGetTarget(out PlugInGear p) && p.view != null
+                    && (view != null ? p.view == view : workbook == null || p.view.ActiveWorkbook == workbook)) return p;
             }
             return null;
         }
 
-        /// <summary>Tells the plug-in that range changed as a user's edit does (its OnRangeChanged).</summary>
-        internal void RangeChanged(IRange range)
-        {
-            OnRangeChanged(view, new RangeChangedEventArgs(range));
-        }
+        // Tells the plug-in of a change as a user's edit does.
+        internal void RangeChanged(IRange range) { OnRangeChanged(view, new RangeChangedEventArgs(range)); }
 
-        #region identity
         public virtual string Name { get { return ""; } }
         public virtual string Version { get { return ""; } }
         public virtual string Author { get { return ""; } }
         public virtual string Date { get { return ""; } }
         public virtual string Copyright { get { return ""; } }
-        #endregion
-        #region handlers the host calls
         public virtual void OnInit(PlugEventArgs e) { }
         public virtual void OnEnter(PlugEventArgs e) { }
         public virtual void OnExit(PlugEventArgs e) { }
@@ -197,29 +141,18 @@ namespace Sysatro.Dorvoza.PluLib
         public virtual void OnCellBeginEdit(object sender, CellBeginEditEventArgs e) { }
         public virtual void OnCellEndEdit(object sender, CellEndEditEventArgs e) { }
 
-        /// <summary>Copies the cells (sender when it is a range, else the view's selection) to the
-        /// clipboard as text: cells by tabs, rows by new lines.</summary>
+        // Copies the cells (sender when a range, else the selection) to the clipboard as text
+        // (cells by tabs, rows by lines).
         public virtual void OnCopy(object sender, EventArgs e)
         {
             IRange range = sender as IRange ?? view?.RangeSelection;
             if (range == null) return;
-            var text = new StringBuilder();
-            for (int r = 0; r < range.RowCount; r++)
-            {
-                for (int c = 0; c < range.ColumnCount; c++)
-                {
-                    if (c > 0) text.Append('\t');
-                    text.Append(range[r, c].Text);
-                }
-                text.Append("\r\n");
-            }
-            Clipboard.SetText(text.ToString());
+            Clipboard.SetText(string.Concat(Enumerable.Range(0, range.RowCount).Select(r =>
+                string.Join("\t", Enumerable.Range(0, range.ColumnCount).Select(c => range[r, c].Text)) + "\r\n")));
         }
 
-        /// <summary>Pastes the clipboard's text (tabs and new lines) from the cell sender (a range) or the
-        /// view's active cell on: numbers (in cult) as numbers, dates into date and time cells as dates,
-        /// the rest as text, an empty item as empty. Locked cells are left as they are. Then the plug-in
-        /// hears of the change (OnRangeChanged).</summary>
+        // Pastes the clipboard's text into the unlocked cells from sender (a range) or the active
+        // cell on: numbers (in cult) as numbers, dates into date/time cells as dates, else text.
         public virtual void OnPaste(object sender, EventArgs e)
         {
             IRange at = (sender as IRange)?[0, 0] ?? view?.ActiveCell;
@@ -242,63 +175,46 @@ namespace Sysatro.Dorvoza.PluLib
         private object CellValue(IRange cell, string text)
         {
             text = text.Trim();
+            NumberFormatType type = cell.NumberFormatType;
             if (text == "") return null;
-            double number;
-            DateTime date;
-            if (double.TryParse(text, NumberStyles.Float, cult, out number)) return number;
-            if ((cell.NumberFormatType == NumberFormatType.Date || cell.NumberFormatType == NumberFormatType.Time
-                 || cell.NumberFormatType == NumberFormatType.DateTime)
-                && DateTime.TryParse(text, cult, DateTimeStyles.None, out date))
+            if (double.TryParse(text, NumberStyles.Float, cult, out double number)) return number;
+            if ((type == NumberFormatType.Date || type == NumberFormatType.Time || type == NumberFormatType.DateTime)
+                && DateTime.TryParse(text, cult, DateTimeStyles.None, out DateTime date))
             {
-                return cell.NumberFormatType == NumberFormatType.Time ? date.TimeOfDay.TotalDays : date.ToOADate();
+                return type == NumberFormatType.Time ? date.TimeOfDay.TotalDays : date.ToOADate();
             }
             return text;
         }
 
-        /// <summary>Empties the unlocked cells of sender (a range) or of the view's selection, then the
-        /// plug-in hears of the change (OnRangeChanged).</summary>
+        // Empties the unlocked cells of sender (a range) or of the selection.
         public virtual void OnClear(object sender, EventArgs e)
         {
             IRange range = sender as IRange ?? view?.RangeSelection;
             if (range == null) return;
-            for (int r = 0; r < range.RowCount; r++)
+            foreach (IRange cell in RangeEx.Each(range))
             {
-                for (int c = 0; c < range.ColumnCount; c++)
-                {
-                    if (!range[r, c].Locked) range[r, c].Value = null;
-                }
+                if (!cell.Locked) cell.Value = null;
             }
             RangeChanged(range);
         }
-        #endregion
-        #region messages and languages
 
-        /// <summary>The text of message id; id itself when there is none.</summary>
-        public string Msg(string id)
-        {
-            string text;
-            return id != null && messages.TryGetValue(id, out text) ? text : id;
-        }
+        // The text of message id; id itself when there is none.
+        public string Msg(string id) { return id != null && messages.TryGetValue(id, out string text) ? text : id; }
 
-        /// <summary>Reads the messages of a message sheet (_EN2, ...): id in column A, text in column B, from
-        /// the first row; rows without id are skipped. The first sheet read is the default language.</summary>
+        // Reads a message sheet (_EN2, ...): id in column A, text in B. The first one read is the default.
         protected void InitMessagesIDs(IWorksheet sheet)
         {
             if (sheet == null) return;
             if (messageSheet == null) messageSheet = sheet;
-            IRange used = sheet.UsedRange;
-            int last = used.Row + used.RowCount;
-            for (int r = 0; r < last; r++)
+            for (int r = 0, last = sheet.UsedRange.Row + sheet.UsedRange.RowCount; r < last; r++)
             {
                 string id = sheet.Cells[r, 0].Text.Trim();
                 if (id != "") messages[id] = sheet.Cells[r, 1].Text;
             }
         }
 
-        /// <summary>Switches to language lang (two letters, as in the sheet names): the messages of sheet
-        /// _&lt;lang&gt;2 over those of the default sheet (a message it lacks stays in the default language),
-        /// and the screen texts of sheet _&lt;lang&gt;1 when the workbook has one: sheet name in column A,
-        /// cell address or range name in column B, text in column C.</summary>
+        // Switches to language lang: the messages of sheet _<lang>2 over the default ones, and the
+        // screen texts of sheet _<lang>1 (sheet in column A, address or name in B, text in C).
         protected void ApplyLanguage(string lang)
         {
             IWorkbook book = messageSheet?.Workbook ?? view?.ActiveWorkbook;
@@ -308,14 +224,12 @@ namespace Sysatro.Dorvoza.PluLib
             if (texts != null) InitMessagesIDs(texts);
             IWorksheet screens = FindSheet(book, "_" + lang + "1");
             if (screens == null) return;
-            IRange used = screens.UsedRange;
-            for (int r = 0; r < used.Row + used.RowCount; r++)
+            for (int r = 0, last = screens.UsedRange.Row + screens.UsedRange.RowCount; r < last; r++)
             {
                 IWorksheet sheet = FindSheet(book, screens.Cells[r, 0].Text);
                 string where = screens.Cells[r, 1].Text.Trim();
                 if (sheet == null || where == "") continue;
-                try { sheet.Range[where].Value = screens.Cells[r, 2].Text; }
-                catch (Exception) { }   // an address or name the sheet does not have
+                try { sheet.Range[where].Value = screens.Cells[r, 2].Text; } catch (Exception) { }   // not on the sheet
             }
         }
 
@@ -328,42 +242,32 @@ namespace Sysatro.Dorvoza.PluLib
             return null;
         }
 
-        /// <summary>Applies the theme of that name (else Default) to the host's window.</summary>
+        // Colours the host's window: theme Light, Dark (any case), else Default.
         protected void ApplyTheme(string name)
         {
-            CurrentTheme = Theme.Find(name);
-            if (form != null)
+            if (form == null) return;
+            switch (name?.ToLowerInvariant())
             {
-                form.BackColor = CurrentTheme.Back;
-                form.ForeColor = CurrentTheme.Fore;
+                case "light": form.BackColor = System.Drawing.Color.White; form.ForeColor = System.Drawing.Color.Black; break;
+                case "dark": form.BackColor = System.Drawing.Color.FromArgb(45, 45, 48); form.ForeColor = System.Drawing.Color.WhiteSmoke; break;
+                default: form.BackColor = SystemColors.Control; form.ForeColor = SystemColors.ControlText; break;
             }
         }
-        #endregion
-        #region folders
 
-        /// <summary>The plug-in's folder (its assembly's; in the host's layout &lt;host&gt;/PlugIns/&lt;Name&gt;).</summary>
-        protected string GetPluginPath()
-        {
-            return Path.GetDirectoryName(GetType().Assembly.Location);
-        }
+        protected string GetPluginPath() { return Path.GetDirectoryName(GetType().Assembly.Location); }
 
-        /// <summary>The user's data folder of the plug-in (application data/Sysatro/Dorvoza/&lt;Name&gt;), made when missing.</summary>
+        // The folders below are made when missing.
         protected string GetUserDataPath()
         {
             return Folder(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Sysatro", "Dorvoza", Name);
         }
 
-        /// <summary>The user's documents folder of the plug-in (documents/Dorvoza/&lt;Name&gt;), made when missing.</summary>
         protected string GetUserDocsPath()
         {
             return Folder(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Dorvoza", Name);
         }
 
-        /// <summary>The data folder of the plug-in shared by all users: &lt;host&gt;/Data/&lt;Name&gt;, made when missing.</summary>
-        protected string GetCommonDataPath()
-        {
-            return Folder(Application.StartupPath, "Data", Name);
-        }
+        protected string GetCommonDataPath() { return Folder(Application.StartupPath, "Data", Name); }
 
         private static string Folder(params string[] parts)
         {
@@ -371,10 +275,8 @@ namespace Sysatro.Dorvoza.PluLib
             try { Directory.CreateDirectory(path); } catch (Exception) { }
             return path;
         }
-        #endregion
-        #region screens
 
-        /// <summary>Shows sheet in the view (when another is shown) and redraws it.</summary>
+        // Shows sheet in the view and redraws it.
         protected void UpdateWindow(IWorksheet sheet)
         {
             if (view == null || sheet == null) return;
@@ -382,23 +284,16 @@ namespace Sysatro.Dorvoza.PluLib
             view.Invalidate();
         }
 
-        /// <summary>Empties every cell of range.</summary>
         protected void ClearRange(IRange range)
         {
             if (range == null) return;
-            for (int r = 0; r < range.RowCount; r++)
-            {
-                for (int c = 0; c < range.ColumnCount; c++) range[r, c].Value = null;
-            }
+            foreach (IRange cell in RangeEx.Each(range)) cell.Value = null;
         }
 
-        /// <summary>Readies a list-box shape for filling by code: no items, nothing selected.</summary>
-        protected void PatchListBox(IShape shape)
-        {
-            shape?.ControlFormat.RemoveAllItems();
-        }
+        // Readies a list-box shape for filling by code.
+        protected void PatchListBox(IShape shape) { shape?.ControlFormat.RemoveAllItems(); }
 
-        /// <summary>Readies the check boxes of sheet for ShapeCheckBox: each one's value is 1 (checked) or 0.</summary>
+        // Readies the check boxes of sheet for ShapeCheckBox: each one's value 1 or 0.
         protected void PatchCheckbox(IWorksheet sheet)
         {
             if (sheet == null) return;
@@ -409,15 +304,14 @@ namespace Sysatro.Dorvoza.PluLib
             }
         }
 
-        /// <summary>Shows symbol's description when the cell is selected (the cell's input message).</summary>
+        // Shows symbol's description as the cell's input message.
         protected void AddTooltip(IRange range, TSymbol symbol)
         {
             if (range == null || symbol == null) return;
             range.Validation.InputMessage = string.IsNullOrEmpty(symbol.Description) ? GetDescription(symbol) : symbol.Description;
         }
 
-        /// <summary>The status-line text of a symbol: "name: description [unit]" (alias as the name when
-        /// it has one, no unit when it has none or "-"); "" for null.</summary>
+        // "alias or name: description [unit]"; "" for null.
         protected string GetDescription(TSymbol symbol)
         {
             if (symbol == null) return "";
@@ -428,11 +322,7 @@ namespace Sysatro.Dorvoza.PluLib
             return text;
         }
 
-        /// <summary>A cell edit of the plug-in begins (Editing).</summary>
         protected void BeginEdit() { Editing = true; }
-
-        /// <summary>The cell edit ends (Editing off).</summary>
         protected void EndEdit() { Editing = false; }
-        #endregion
     }
 }

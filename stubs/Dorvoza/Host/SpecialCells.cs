@@ -1,10 +1,6 @@
-// Stand-in for the host's cell helpers (Sysatro.Dorvoza.PluLib): SpecialCells makes cells act as
-// controls, keeping their state plainly in the cell: a check box is the text "☑" (checked) or "☐",
-// a colour picker is the text "■" in its colour (font colour), a list box is a cell with a list
-// validation (its items). A click toggles a check box or steps a colour picker through a palette, and
-// the plug-in that shows the cell hears of it as of a user's edit (OnRangeChanged). Navigation moves
-// between the visible sheets and keeps the selection off locked cells; SheetEx gives sheets an ID;
-// RangeEx names cells and sets values the way a user's edit does.
+// Stand-in for the host's cell helpers (Sysatro.Dorvoza.PluLib): SpecialCells keeps a control's state in
+// its cell (check box "☑"/"☐", colour picker "■" in its font colour, list box: a list validation);
+// Navigation, SheetEx (sheet IDs), RangeEx (cell names, values set as a user's edit).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,26 +13,17 @@ namespace Sysatro.Dorvoza.PluLib
 {
     public static class SpecialCells
     {
-        public const string Checked = "☑";
-        public const string Unchecked = "☐";
-        public const string Swatch = "■";
+        private const string Checked = "☑", Unchecked = "☐", Swatch = "■";
 
-        /// <summary>Colours a click on a colour picker steps through (ARGB).</summary>
-        public static readonly int[] Palette = {
-            Color.FromArgb(255, 0, 0).ToArgb(), Color.FromArgb(0, 0, 255).ToArgb(), Color.FromArgb(0, 128, 0).ToArgb(),
-            Color.FromArgb(255, 0, 255).ToArgb(), Color.FromArgb(255, 204, 0).ToArgb(), Color.FromArgb(0, 255, 255).ToArgb(),
-            Color.FromArgb(153, 204, 0).ToArgb(), Color.FromArgb(128, 128, 128).ToArgb(), Color.FromArgb(192, 192, 192).ToArgb(),
-            Color.FromArgb(0, 0, 0).ToArgb()
-        };
+        // Colours a click on a colour picker steps through.
+        private static readonly int[] Palette = new[] { 0xFF0000, 0x0000FF, 0x008000, 0xFF00FF, 0xFFCC00, 0x00FFFF, 0x99CC00, 0x808080, 0xC0C0C0, 0 }
+            .Select(rgb => unchecked((int)0xFF000000) | rgb).ToArray();
 
         private static IRange Cell(IRange range) { return range?[0, 0]; }
 
         private static string Text(IRange cell) { return cell?.Value as string; }
 
-        #region check boxes
-
-        /// <summary>Makes the cell a check box in state check; populated false leaves it empty (no box)
-        /// until SetCheckBox.</summary>
+        // Makes the cell a check box in state check; populated false leaves it empty.
         public static void AddCheckBox(IRange range, bool check, bool populated = true)
         {
             IRange cell = Cell(range);
@@ -44,27 +31,17 @@ namespace Sysatro.Dorvoza.PluLib
             cell.Value = populated ? (check ? Checked : Unchecked) : null;
         }
 
-        /// <summary>Makes the cell a check box in state check.</summary>
-        public static void SetCheckBox(bool check, IRange range)
-        {
-            AddCheckBox(range, check, true);
-        }
+        public static void SetCheckBox(bool check, IRange range) { AddCheckBox(range, check, true); }
 
-        /// <summary>True when the cell is a checked check box.</summary>
-        public static bool GetCheckBox(this IRange range)
-        {
-            return Text(Cell(range)) == Checked;
-        }
+        public static bool GetCheckBox(this IRange range) { return Text(Cell(range)) == Checked; }
 
         public static bool IsCheckBox(IRange range)
         {
             string text = Text(Cell(range));
             return text == Checked || text == Unchecked;
         }
-        #endregion
-        #region colour pickers
 
-        /// <summary>Makes the cell a colour picker of colour argb; populated false leaves it empty.</summary>
+        // Makes the cell a colour picker of colour argb; populated false leaves it empty.
         public static void AddColorPicker(IRange range, int argb, bool populated = true)
         {
             IRange cell = Cell(range);
@@ -73,29 +50,19 @@ namespace Sysatro.Dorvoza.PluLib
             cell.Font.Color = Color.FromArgb(argb);
         }
 
-        /// <summary>Makes the cell a colour picker of colour argb.</summary>
-        public static void SetColorPicker(int argb, IRange range)
-        {
-            AddColorPicker(range, argb, true);
-        }
+        public static void SetColorPicker(int argb, IRange range) { AddColorPicker(range, argb, true); }
 
-        /// <summary>The colour (ARGB) of a colour picker; black for another cell.</summary>
+        // The colour (ARGB) of a colour picker; black for another cell.
         public static int GetColorPicker(this IRange range)
         {
             IRange cell = Cell(range);
             return IsColorPicker(cell) ? cell.Font.Color.ToArgb() : Color.FromArgb(0, 0, 0).ToArgb();
         }
 
-        public static bool IsColorPicker(IRange range)
-        {
-            return Text(Cell(range)) == Swatch;
-        }
-        #endregion
-        #region list boxes
+        private static bool IsColorPicker(IRange range) { return Text(Cell(range)) == Swatch; }
 
-        /// <summary>Makes the cell a list box of items (a list validation; empty allowed). With listAddress
-        /// (a cell of the same sheet, e.g. "$F$1") the items are written down from there and the list
-        /// refers to them; without it the list holds them itself.</summary>
+        // Makes the cell a list box of items. With listAddress (a cell of the same sheet) the
+        // items are written down from there and the list refers to them.
         public static void AddListbox(this IRange range, IEnumerable<string> items, string listAddress = null)
         {
             IRange cell = Cell(range);
@@ -124,36 +91,22 @@ namespace Sysatro.Dorvoza.PluLib
             return cell != null && cell.HasValidation && cell.Validation.Type == ValidationType.List;
         }
 
-        /// <summary>The items of a list box.</summary>
-        public static List<string> ListItems(IRange range)
+        // The items of a list box: the list itself, or the texts of the range or name it refers to.
+        private static List<string> ListItems(IRange cell)
         {
-            IRange cell = Cell(range);
             var items = new List<string>();
             if (!IsListBox(cell)) return items;
             string formula = cell.Validation.Formula1.Trim();
             if (!formula.StartsWith("=")) return formula.Split(',').Select(i => i.Trim()).Where(i => i != "").ToList();
             string where = formula.Substring(1).Trim();
             IRange list = null;
-            try { list = cell.Worksheet.Range[where]; }
-            catch (Exception) { }
-            if (list == null)
-            {
-                try { list = cell.Worksheet.Workbook.Names[where]?.RefersToRange; }
-                catch (Exception) { }
-            }
-            if (list == null) return items;
-            for (int r = 0; r < list.RowCount; r++)
-            {
-                for (int c = 0; c < list.ColumnCount; c++)
-                {
-                    string text = list[r, c].Text;
-                    if (text != "") items.Add(text);
-                }
-            }
+            try { list = cell.Worksheet.Range[where]; } catch (Exception) { }
+            try { list = list ?? cell.Worksheet.Workbook.Names[where]?.RefersToRange; } catch (Exception) { }
+            if (list != null) items.AddRange(RangeEx.Each(list).Select(c => c.Text).Where(t => t != ""));
             return items;
         }
 
-        /// <summary>The item after the cell's value in its list (the first after the last or an unknown value); null for an empty list.</summary>
+        // The item after the cell's value in its list (wrapping round); null for an empty list.
         public static object CycleListBox(IRange range)
         {
             IRange cell = Cell(range);
@@ -163,8 +116,8 @@ namespace Sysatro.Dorvoza.PluLib
             return items[(i + 1) % items.Count];
         }
 
-        /// <summary>Sets the list box to the first item starting with entry (any case), as a user's edit
-        /// does; false when none does.</summary>
+        // Sets the list box to the first item starting with entry (any case), as a user's edit
+        // does; false when there is none.
         public static bool AutoListBox(WorkbookView view, IRange range, string entry)
         {
             IRange cell = Cell(range);
@@ -174,17 +127,10 @@ namespace Sysatro.Dorvoza.PluLib
             cell.UndoValue(view, item);
             return true;
         }
-        #endregion
-        #region all kinds
 
-        /// <summary>True when the cell is a check box or a colour picker.</summary>
-        public static bool IsSpecialCell(IRange range)
-        {
-            return IsCheckBox(range) || IsColorPicker(range);
-        }
+        public static bool IsSpecialCell(IRange range) { return IsCheckBox(range) || IsColorPicker(range); }
 
-        /// <summary>A click on the cell: a check box toggles, a colour picker takes the next palette colour,
-        /// a list box the next item; the plug-in showing the cell hears of it (OnRangeChanged).</summary>
+        // A click: a check box toggles, a colour picker takes the next palette colour.
         public static void Click(IRange range)
         {
             IRange cell = Cell(range);
@@ -195,12 +141,11 @@ namespace Sysatro.Dorvoza.PluLib
                 int i = Array.IndexOf(Palette, GetColorPicker(cell));
                 cell.Font.Color = Color.FromArgb(Palette[(i + 1) % Palette.Length]);
             }
-            else if (IsListBox(cell)) cell.Value = CycleListBox(cell);
             else return;
             PlugInGear.Find(null, cell.Worksheet.Workbook)?.RangeChanged(cell);
         }
 
-        /// <summary>Takes the control off cell: its value is emptied and it gets template's font colour.</summary>
+        // Takes the control off cell: emptied, with template's font colour.
         public static void RemoveSpecialCell(IRange template, IRange range)
         {
             IRange cell = Cell(range);
@@ -209,28 +154,21 @@ namespace Sysatro.Dorvoza.PluLib
             if (template != null) cell.Font.Color = Cell(template).Font.Color;
         }
 
-        /// <summary>Empties every check box and colour picker of range; a single cell stands for the area
-        /// from A1 to it.</summary>
+        // Empties every check box and colour picker of range (a single cell: from A1 to it).
         public static void RemoveSpecialCells(IRange range)
         {
             if (range == null) return;
-            IRange area = range.CellCount == 1 ? range.Worksheet.Cells[0, 0, range.Row, range.Column] : range;
-            for (int r = 0; r < area.RowCount; r++)
+            foreach (IRange cell in RangeEx.Each(range.CellCount == 1 ? range.Worksheet.Cells[0, 0, range.Row, range.Column] : range))
             {
-                for (int c = 0; c < area.ColumnCount; c++)
-                {
-                    IRange cell = area[r, c];
-                    if (cell.Value is string && IsSpecialCell(cell)) cell.Value = null;
-                }
+                if (IsSpecialCell(cell)) cell.Value = null;
             }
         }
-        #endregion
     }
 
     public static class Navigation
     {
-        /// <summary>Shows the next (step +1) or previous (-1) visible worksheet of the view (sender, else
-        /// the view of the plug-in), wrapping round; the key counts as handled.</summary>
+        // Shows the next (step +1) or previous (-1) visible sheet of the view (sender, else the
+        // plug-in's), wrapping round; the key counts as handled.
         public static void NavigateSheet(object sender, KeyEventArgs e, int step)
         {
             WorkbookView view = sender as WorkbookView ?? PlugInGear.Find(null)?.view;
@@ -247,21 +185,12 @@ namespace Sysatro.Dorvoza.PluLib
             sheets[next].Select();
         }
 
-        /// <summary>Keeps the selection off locked cells: a new selection of only locked cells is cancelled,
-        /// unless it lies in allowed.</summary>
+        // Cancels a new selection of only locked cells, unless it overlaps allowed.
         public static void ValidateRangeChange(object sender, RangeSelectionChangingEventArgs e, IRange allowed)
         {
             IRange target = e?.RangeSelection;
-            if (target == null) return;
-            if (allowed != null && Overlap(target, allowed)) return;
-            for (int r = 0; r < target.RowCount; r++)
-            {
-                for (int c = 0; c < target.ColumnCount; c++)
-                {
-                    if (!target[r, c].Locked) return;
-                }
-            }
-            e.Cancel = true;
+            if (target == null || allowed != null && Overlap(target, allowed)) return;
+            if (RangeEx.Each(target).All(c => c.Locked)) e.Cancel = true;
         }
 
         private static bool Overlap(IRange a, IRange b)
@@ -272,7 +201,7 @@ namespace Sysatro.Dorvoza.PluLib
         }
     }
 
-    /// <summary>Sheet IDs: a name for code that the user's renaming does not change.</summary>
+    // Sheet IDs: a name for code that the user's renaming does not change.
     public static class SheetEx
     {
         private static readonly ConditionalWeakTable<ISheet, string> ids = new ConditionalWeakTable<ISheet, string>();
@@ -283,18 +212,17 @@ namespace Sysatro.Dorvoza.PluLib
             ids.Add(sheet, id);
         }
 
-        /// <summary>The sheet's ID; its trimmed name when it has none.</summary>
+        // The sheet's ID; its trimmed name when it has none.
         public static string ID(this ISheet sheet)
         {
             if (sheet == null) return null;
-            string id;
-            return ids.TryGetValue(sheet, out id) ? id : sheet.Name.Trim();
+            return ids.TryGetValue(sheet, out string id) ? id : sheet.Name.Trim();
         }
     }
 
     public static class RangeEx
     {
-        /// <summary>The name of the cell without its sheet ("txtDrugName"); "" when it has none.</summary>
+        // The name of the cell without its sheet ("txtDrugName"); "" when it has none.
         public static string LocalName(this IRange range)
         {
             string name = range?.Name?.Name;
@@ -303,12 +231,20 @@ namespace Sysatro.Dorvoza.PluLib
             return bang >= 0 ? name.Substring(bang + 1) : name;
         }
 
-        /// <summary>Sets the cell's value as a user's edit in view does: the plug-in shown in view hears of
-        /// it (OnRangeChanged).</summary>
+        // Sets the cell's value as a user's edit in view does.
         public static void UndoValue(this IRange range, WorkbookView view, object value)
         {
             range.Value = value;
             PlugInGear.Find(view)?.RangeChanged(range);
+        }
+
+        // The cells of range, row by row.
+        internal static IEnumerable<IRange> Each(IRange range)
+        {
+            for (int r = 0; r < range.RowCount; r++)
+            {
+                for (int c = 0; c < range.ColumnCount; c++) yield return range[r, c];
+            }
         }
     }
 }
