@@ -1,6 +1,6 @@
 // Stand-in for SpreadsheetGear.Charts: a chart shape's series (values and x values as arrays or
 // range references, name, markers, line/fill formats, data labels, error bars), its axes (scale
-// min/max/major unit, linear or log, gridlines, tick label format, title), title and plot area.
+// min/max/major unit, linear or log, gridlines, tick label format, title) and plot area.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -9,15 +9,15 @@ using SpreadsheetGear.Shapes;
 
 namespace SpreadsheetGear.Charts
 {
-    public enum AxisType { Category = 1, Value = 2, SeriesAxis = 3 }
+    public enum AxisType { Category = 1, Value = 2 }
     public enum AxisGroup { Primary = 1, Secondary = 2 }
     public enum ScaleType { Linear = -4132, Logarithmic = -4133 }
-    public enum MarkerStyle { Automatic = -4105, None = -4142, Square = 1, Diamond = 2, Triangle = 3, X = -4168, Star = 5, Dot = -4118, Dash = -4115, Circle = 8, Plus = 9 }
-    public enum LineDashStyle { Solid = 1, SquareDot = 2, RoundDot = 3, Dash = 4, DashDot = 5, DashDotDot = 6, LongDash = 7, LongDashDot = 8, SystemDash = 10, SystemDot = 11, SystemDashDot = 12, DotSparse = 13 }
-    public enum DataLabelPosition { Center = -4108, Left = -4131, Right = -4152, Above = 0, Below = 1, InsideEnd = 2, InsideBase = 4, OutsideEnd = 3, BestFit = 5 }
-    public enum ErrorBarDirection { X = -4168, Y = 1 }
-    public enum ErrorBarInclude { Both = 1, Plus = 2, Minus = 3, None = -4142 }
-    public enum ErrorBarType { FixedValue = 1, Percentage = 2, StDev = -4155, StError = 4, Custom = -4114 }
+    public enum MarkerStyle { None = -4142, Diamond = 2, Circle = 8 }
+    public enum LineDashStyle { Solid = 1, SystemDash = 10, SystemDot = 11, DotSparse = 13 }
+    public enum DataLabelPosition { Right = -4152, Below = 1 }
+    public enum ErrorBarDirection { Y = 1 }
+    public enum ErrorBarInclude { Both = 1, Minus = 3 }
+    public enum ErrorBarType { Custom = -4114 }
 
     public interface IChart
     {
@@ -25,29 +25,17 @@ namespace SpreadsheetGear.Charts
         IAxes Axes { get; }
         IHasAxis HasAxis { get; }
         bool HasTitle { get; set; }
-        IChartTitle ChartTitle { get; }
         IPlotArea PlotArea { get; }
         bool PlotVisibleOnly { get; set; }
         ISheet Sheet { get; }
-        IShape Shape { get; }
     }
 
-    public interface IHasAxis
-    {
-        bool this[AxisType axisType] { get; set; }
-        bool this[AxisType axisType, AxisGroup axisGroup] { get; set; }
-    }
+    public interface IHasAxis { bool this[AxisType axisType, AxisGroup axisGroup] { get; set; } }
 
-    public interface IAxes : System.Collections.IEnumerable
-    {
-        IAxis this[AxisType axisType] { get; }
-        IAxis this[AxisType axisType, AxisGroup axisGroup] { get; }
-    }
+    public interface IAxes { IAxis this[AxisType axisType] { get; } IAxis this[AxisType axisType, AxisGroup axisGroup] { get; } }
 
     public interface IAxis
     {
-        AxisType Type { get; }
-        AxisGroup AxisGroup { get; }
         double MinimumScale { get; set; }
         double MaximumScale { get; set; }
         bool MinimumScaleIsAuto { get; set; }
@@ -59,32 +47,15 @@ namespace SpreadsheetGear.Charts
         bool HasMajorGridlines { get; set; }
         IGridlines MajorGridlines { get; }
         ITickLabels TickLabels { get; }
-        bool HasTitle { get; set; }
         IAxisTitle AxisTitle { get; }
     }
 
     public interface IGridlines { IChartFormat Format { get; } }
-    public interface ITickLabels { string NumberFormat { get; set; } IFont Font { get; } }
-    public interface IAxisTitle { string Text { get; set; } IFont Font { get; } }
-    public interface IChartTitle { string Text { get; set; } IFont Font { get; } }
-    public interface IPlotArea
-    {
-        double Left { get; set; }
-        double Top { get; set; }
-        double Width { get; set; }
-        double Height { get; set; }
-        double InsideLeft { get; }
-        double InsideTop { get; }
-        double InsideWidth { get; }
-        double InsideHeight { get; }
-        IChartFormat Format { get; }
-    }
+    public interface ITickLabels { string NumberFormat { get; set; } }
+    public interface IAxisTitle { string Text { get; set; } }
+    public interface IPlotArea { double Top { get; set; } double Height { get; set; } }
 
-    public interface IChartFormat
-    {
-        ILineFormat Line { get; }
-        IFillFormat Fill { get; }
-    }
+    public interface IChartFormat { ILineFormat Line { get; } IFillFormat Fill { get; } }
     public interface IColorFormat { Color RGB { get; set; } }
     public interface ILineFormat
     {
@@ -98,78 +69,44 @@ namespace SpreadsheetGear.Charts
     {
         IColorFormat ForeColor { get; }
         IColorFormat BackColor { get; }
-        bool Visible { get; set; }
         double Transparency { get; set; }
         void Solid();
     }
 
-    public interface ISeriesCollection : System.Collections.IEnumerable
-    {
-        int Count { get; }
-        ISeries this[int index] { get; }
-        ISeries Add();
-    }
+    public interface ISeriesCollection { int Count { get; } ISeries this[int index] { get; } ISeries Add(); }
 
     public interface ISeries
     {
         string Name { get; set; }
         object Values { get; set; }
         object XValues { get; set; }
-        int Index { get; }
         AxisGroup AxisGroup { get; set; }
         IChartFormat Format { get; }
         MarkerStyle MarkerStyle { get; set; }
         int MarkerSize { get; set; }
         Color MarkerForegroundColor { get; set; }
         Color MarkerBackgroundColor { get; set; }
-        int Explosion { get; set; }
-        bool Smooth { get; set; }
+        int Explosion { get; }
         IPoints Points { get; }
         bool HasDataLabels { get; set; }
         IDataLabels DataLabels { get; }
-        bool HasErrorBars { get; set; }
         IErrorBars ErrorBars { get; }
         IErrorBars ErrorBar(ErrorBarDirection direction, ErrorBarInclude include, ErrorBarType type, object amount, object minusValues);
         void Delete();
     }
 
-    public interface IPoints
-    {
-        int Count { get; }
-        IPoint this[int index] { get; }
-    }
-    public interface IPoint
-    {
-        IChartFormat Format { get; }
-        MarkerStyle MarkerStyle { get; set; }
-        bool HasDataLabel { get; set; }
-        IDataLabel DataLabel { get; }
-    }
+    public interface IPoints { int Count { get; } IPoint this[int index] { get; } }
+    public interface IPoint { IChartFormat Format { get; } }
 
-    public interface IDataLabels
-    {
-        DataLabelPosition Position { get; set; }
-        IChartFormat Format { get; }
-        IDataLabel this[int index] { get; }
-        bool ShowValue { get; set; }
-    }
-    public interface IDataLabel
-    {
-        string Text { get; set; }
-        bool ShowValue { get; set; }
-        DataLabelPosition Position { get; set; }
-    }
-    public interface IErrorBars
-    {
-        IChartFormat Format { get; }
-        void Delete();
-    }
+    public interface IDataLabels { DataLabelPosition Position { get; set; } IChartFormat Format { get; } IDataLabel this[int index] { get; } }
+    public interface IDataLabel { string Text { get; set; } bool ShowValue { get; set; } }
+    public interface IErrorBars { IChartFormat Format { get; } }
 
     internal class ColorFormat : IColorFormat { public Color RGB { get; set; } }
     internal class LineFormat : ILineFormat
     {
         internal readonly ColorFormat fore = new ColorFormat();
-        public IColorFormat ForeColor { get { return fore; } }
+        public IColorFormat ForeColor => fore;
         public double Weight { get; set; } = 1.5;
         public LineDashStyle DashStyle { get; set; } = LineDashStyle.Solid;
         public bool Visible { get; set; } = true;
@@ -177,37 +114,30 @@ namespace SpreadsheetGear.Charts
     }
     internal class FillFormat : IFillFormat
     {
-        internal readonly ColorFormat fore = new ColorFormat { RGB = Colors.White }, back = new ColorFormat { RGB = Colors.White };
-        public IColorFormat ForeColor { get { return fore; } }
-        public IColorFormat BackColor { get { return back; } }
-        public bool Visible { get; set; }
+        public IColorFormat ForeColor { get; } = new ColorFormat { RGB = Colors.White };
+        public IColorFormat BackColor { get; } = new ColorFormat { RGB = Colors.White };
         public double Transparency { get; set; }
-        public void Solid() { Visible = true; }
+        public void Solid() { }
     }
-    internal class ChartFormat : IChartFormat
+    /// <summary>Line and fill of a series, point, label, gridline or error bars.</summary>
+    internal class ChartFormat : IChartFormat, IGridlines, IErrorBars
     {
         internal readonly LineFormat line = new LineFormat();
-        internal readonly FillFormat fill = new FillFormat();
-        public ILineFormat Line { get { return line; } }
-        public IFillFormat Fill { get { return fill; } }
-    }
-    internal class TextPart : ITickLabels, IAxisTitle, IChartTitle, IGridlines
-    {
-        internal readonly Format font = new Format();
-        internal readonly ChartFormat format = new ChartFormat();
-        public string NumberFormat { get; set; } = "General";
-        public string Text { get; set; } = "";
-        public IFont Font { get { return new FontAccess(f => f(font), font); } }
-        public IChartFormat Format { get { return format; } }
+        public ILineFormat Line => line;
+        public IFillFormat Fill { get; } = new FillFormat();
+        public IChartFormat Format => this;
+        internal ChartFormat(Color color, double weight = 1.5) { line.fore.RGB = color; line.Weight = weight; }
+        internal ChartFormat() { }
     }
 
-    internal class Axis : IAxis
+    internal class Axis : IAxis, ITickLabels, IAxisTitle
     {
-        internal readonly TextPart labels = new TextPart(), title = new TextPart(), grid = new TextPart();
+        internal readonly AxisType type;
+        internal readonly AxisGroup group;
+        internal readonly ChartFormat grid = new ChartFormat(Colors.Silver, 0.75);
         internal double min, max = 1, unit = 0.2;
-        public Axis(AxisType type, AxisGroup group) { Type = type; AxisGroup = group; grid.format.line.fore.RGB = Colors.Silver; grid.format.line.Weight = 0.75; }
-        public AxisType Type { get; }
-        public AxisGroup AxisGroup { get; }
+        internal bool hasTitle;
+        public Axis(AxisType type, AxisGroup group) { this.type = type; this.group = group; }
         public double MinimumScale { get { return min; } set { min = value; MinimumScaleIsAuto = false; } }
         public double MaximumScale { get { return max; } set { max = value; MaximumScaleIsAuto = false; } }
         public bool MinimumScaleIsAuto { get; set; } = true;
@@ -217,10 +147,11 @@ namespace SpreadsheetGear.Charts
         public ScaleType ScaleType { get; set; } = ScaleType.Linear;
         public double CrossesAt { get; set; }
         public bool HasMajorGridlines { get; set; }
-        public IGridlines MajorGridlines { get { return grid; } }
-        public ITickLabels TickLabels { get { return labels; } }
-        public bool HasTitle { get; set; }
-        public IAxisTitle AxisTitle { get { HasTitle = true; return title; } }
+        public IGridlines MajorGridlines => grid;
+        public ITickLabels TickLabels => this;
+        public IAxisTitle AxisTitle { get { hasTitle = true; return this; } }
+        public string NumberFormat { get; set; } = "General";
+        public string Text { get; set; } = "";
     }
 
     internal class Chart : IChart, IHasAxis, IAxes, ISeriesCollection, IPlotArea
@@ -229,78 +160,61 @@ namespace SpreadsheetGear.Charts
         internal readonly List<Series> series = new List<Series>();
         internal readonly Dictionary<(AxisType, AxisGroup), Axis> axes = new Dictionary<(AxisType, AxisGroup), Axis>();
         internal readonly HashSet<(AxisType, AxisGroup)> shown = new HashSet<(AxisType, AxisGroup)> { (AxisType.Category, AxisGroup.Primary), (AxisType.Value, AxisGroup.Primary) };
-        internal readonly TextPart title = new TextPart();
-        internal readonly ChartFormat plotFormat = new ChartFormat();
-        internal double? plotLeft, plotTop, plotWidth, plotHeight;
+        internal double? plotTop, plotHeight;
 
         public Chart(Shape shape) { this.shape = shape; }
 
-        internal Axis GetAxis(AxisType t, AxisGroup g)
+        internal Axis GetAxis(AxisType t, AxisGroup g = AxisGroup.Primary)
         {
             if (!axes.TryGetValue((t, g), out Axis a)) axes[(t, g)] = a = new Axis(t, g);
             return a;
         }
 
-        public ISeriesCollection SeriesCollection { get { return this; } }
-        public IAxes Axes { get { return this; } }
-        public IHasAxis HasAxis { get { return this; } }
+        public ISeriesCollection SeriesCollection => this;
+        public IAxes Axes => this;
+        public IHasAxis HasAxis => this;
         public bool HasTitle { get; set; }
-        public IChartTitle ChartTitle { get { return title; } }
-        public IPlotArea PlotArea { get { return this; } }
+        public IPlotArea PlotArea => this;
         public bool PlotVisibleOnly { get; set; } = true;
-        public ISheet Sheet { get { return shape.owner.sheet; } }
-        public IShape Shape { get { return shape; } }
+        public ISheet Sheet => shape.sheet;
 
-        bool IHasAxis.this[AxisType t] { get { return shown.Contains((t, AxisGroup.Primary)); } set { ((IHasAxis)this)[t, AxisGroup.Primary] = value; } }
-        bool IHasAxis.this[AxisType t, AxisGroup g] { get { return shown.Contains((t, g)); } set { if (value) shown.Add((t, g)); else shown.Remove((t, g)); } }
-        IAxis IAxes.this[AxisType t] { get { return GetAxis(t, AxisGroup.Primary); } }
-        IAxis IAxes.this[AxisType t, AxisGroup g] { get { return GetAxis(t, g); } }
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return series.ToList().GetEnumerator(); }
+        public bool this[AxisType t, AxisGroup g] { get { return shown.Contains((t, g)); } set { if (value) shown.Add((t, g)); else shown.Remove((t, g)); } }
+        IAxis IAxes.this[AxisType t] => GetAxis(t);
+        IAxis IAxes.this[AxisType t, AxisGroup g] => GetAxis(t, g);
 
-        public int Count { get { return series.Count; } }
-        public ISeries this[int index] { get { return series[index]; } }
+        public int Count => series.Count;
+        public ISeries this[int index] => series[index];
         public ISeries Add()
         {
-            var s = new Series(this) { name = "Series" + (series.Count + 1) };
-            s.format.line.fore.RGB = Palette(series.Count);
-            s.markerFore = s.markerBack = Palette(series.Count);
+            int[] p = { 0x4472C4, 0xED7D31, 0xA5A5A5, 0xFFC000, 0x5B9BD5, 0x70AD47, 0x264478, 0x9E480E, 0x636363, 0x997300 };
+            var c = Color.FromArgb(unchecked((int)0xFF000000) | p[series.Count % p.Length]);
+            var s = new Series(this, c) { name = "Series" + (series.Count + 1) };
             series.Add(s);
             return s;
         }
-        internal static Color Palette(int i)
-        {
-            int[] p = { 0x4472C4, 0xED7D31, 0xA5A5A5, 0xFFC000, 0x5B9BD5, 0x70AD47, 0x264478, 0x9E480E, 0x636363, 0x997300 };
-            return Color.FromArgb(unchecked((int)0xFF000000) | p[i % p.Length]);
-        }
 
         // plot area in points, relative to the chart
-        public double Left { get { return plotLeft ?? 30; } set { plotLeft = value; } }
-        public double Top { get { return plotTop ?? (HasTitle ? 30 : 10); } set { plotTop = value; } }
-        public double Width { get { return plotWidth ?? Math.Max(10, shape.Width - Left - 10); } set { plotWidth = value; } }
-        public double Height { get { return plotHeight ?? Math.Max(10, shape.Height - Top - 25); } set { plotHeight = value; } }
-        public double InsideLeft { get { return Left; } }
-        public double InsideTop { get { return Top; } }
-        public double InsideWidth { get { return Width; } }
-        public double InsideHeight { get { return Height; } }
-        public IChartFormat Format { get { return plotFormat; } }
+        internal double Left => 30;
+        public double Top { get => plotTop ?? (HasTitle ? 30 : 10); set => plotTop = value; }
+        internal double Width => Math.Max(10, shape.Width - Left - 10);
+        public double Height { get => plotHeight ?? Math.Max(10, shape.Height - Top - 25); set => plotHeight = value; }
     }
 
     internal class Series : ISeries, IPoints, IDataLabels
     {
         internal readonly Chart chart;
         internal string name;
-        internal object values, xvalues; // Range, double[] or null
-        internal readonly ChartFormat format = new ChartFormat();
+        internal object values, xvalues; // CellRange, double[] or null
+        internal readonly ChartFormat format, labelFormat = new ChartFormat();
         internal Color markerFore, markerBack;
-        internal readonly ChartFormat labelFormat = new ChartFormat();
         internal readonly Dictionary<int, Point> points = new Dictionary<int, Point>();
-        internal ErrorBars errorBars;
+        internal ChartFormat errorBars;
 
-        public Series(Chart chart) { this.chart = chart; }
+        public Series(Chart chart, Color color) { this.chart = chart; format = new ChartFormat(color); markerFore = markerBack = color; }
 
-        public string Name { get { return name; } set { name = value; } }
-        public object Values { get { return Formula(values); } set { values = Source(value); } }
-        public object XValues { get { return Formula(xvalues); } set { xvalues = Source(value); } }
+        public string Name { get => name; set => name = value; }
+        public object Values { get => Formula(values); set => values = Source(value); }
+        public object XValues { get => Formula(xvalues); set => xvalues = Source(value); }
 
         private object Source(object v)
         {
@@ -311,7 +225,7 @@ namespace SpreadsheetGear.Charts
                 case string s:
                     s = s.Trim().TrimStart('=');
                     if (s.StartsWith("{")) { s = s.Trim('{', '}').Trim(); return s.Length == 0 ? new double[0] : Numbers(s.Split(',').Select(x => x.Trim())); }
-                    return chart.shape.owner.sheet.book.Resolve(s, chart.shape.owner.sheet);
+                    return chart.shape.sheet.book.Resolve(s, chart.shape.sheet);
                 case System.Collections.IEnumerable e: return Numbers(e.Cast<object>());
                 default: return new[] { Convert.ToDouble(v, CultureInfo.InvariantCulture) };
             }
@@ -327,83 +241,50 @@ namespace SpreadsheetGear.Charts
             return "";
         }
         /// <summary>The numbers of a source (empty or text cells are NaN).</summary>
-        internal static double[] Data(object src)
+        private static double[] Data(object src)
         {
-            if (src is double[] d) return d;
             if (src is CellRange r) {
                 var l = new List<double>();
-                for (int i = r.r1; i <= r.r2; i++) for (int j = r.c1; j <= r.c2; j++) {
-                    var v = r.sheet.GetCell(i, j, false)?.Value;
-                    l.Add(v is double x ? x : double.NaN);
-                }
+                for (int i = r.r1; i <= r.r2; i++) for (int j = r.c1; j <= r.c2; j++) l.Add(r.sheet.GetCell(i, j, false)?.Value is double x ? x : double.NaN);
                 return l.ToArray();
             }
-            return new double[0];
+            return src as double[] ?? new double[0];
         }
-        internal double[] Y { get { return Data(values); } }
+        internal double[] Y => Data(values);
         internal double[] X { get { var x = Data(xvalues); return x.Length > 0 ? x : Enumerable.Range(1, Y.Length).Select(i => (double)i).ToArray(); } }
 
-        public int Index { get { return chart.series.IndexOf(this); } }
         public AxisGroup AxisGroup { get; set; } = AxisGroup.Primary;
-        public IChartFormat Format { get { return format; } }
+        public IChartFormat Format => format;
         public MarkerStyle MarkerStyle { get; set; } = MarkerStyle.None;
         public int MarkerSize { get; set; } = 5;
-        public Color MarkerForegroundColor { get { return markerFore; } set { markerFore = value; } }
-        public Color MarkerBackgroundColor { get { return markerBack; } set { markerBack = value; } }
-        public int Explosion { get; set; }
-        public bool Smooth { get; set; }
-        public IPoints Points { get { return this; } }
+        public Color MarkerForegroundColor { get => markerFore; set => markerFore = value; }
+        public Color MarkerBackgroundColor { get => markerBack; set => markerBack = value; }
+        public int Explosion => 0;
+        public IPoints Points => this;
         public bool HasDataLabels { get; set; }
-        public IDataLabels DataLabels { get { return this; } }
-        public bool HasErrorBars { get { return errorBars != null; } set { if (!value) errorBars = null; else if (errorBars == null) errorBars = new ErrorBars(this); } }
-        public IErrorBars ErrorBars { get { return errorBars; } }
+        public IDataLabels DataLabels => this;
+        public IErrorBars ErrorBars => errorBars;
+        /// <summary>Error bars in the series' colour (this stand-in does not draw them).</summary>
         public IErrorBars ErrorBar(ErrorBarDirection direction, ErrorBarInclude include, ErrorBarType type, object amount, object minusValues)
         {
-            errorBars = new ErrorBars(this) { include = include, plus = Source(amount), minus = Source(minusValues) };
-            return errorBars;
+            return errorBars = new ChartFormat(format.line.fore.RGB, 0.75);
         }
-        public void Delete() { chart.series.Remove(this); }
+        public void Delete() => chart.series.Remove(this);
 
-        // points
-        int IPoints.Count { get { return Y.Length; } }
-        IPoint IPoints.this[int index]
-        {
-            get { if (!points.TryGetValue(index, out Point p)) points[index] = p = new Point(this); return p; }
-        }
+        int IPoints.Count => Y.Length;
+        private Point At(int i) { if (!points.TryGetValue(i, out Point p)) points[i] = p = new Point(); return p; }
+        IPoint IPoints.this[int index] => At(index);
 
-        // data labels
         public DataLabelPosition Position { get; set; } = DataLabelPosition.Right;
-        IChartFormat IDataLabels.Format { get { return labelFormat; } }
-        IDataLabel IDataLabels.this[int index] { get { return ((IPoints)this)[index].DataLabel; } }
-        public bool ShowValue { get; set; } = true;
+        IChartFormat IDataLabels.Format => labelFormat;
+        IDataLabel IDataLabels.this[int index] => At(index);
     }
 
     internal class Point : IPoint, IDataLabel
     {
-        private readonly Series series;
         internal ChartFormat format;
-        internal MarkerStyle? marker;
-        internal string text;
-        internal bool? showValue, hasLabel;
-        internal DataLabelPosition? position;
-        public Point(Series series) { this.series = series; }
-        public IChartFormat Format { get { return format ?? (format = new ChartFormat()); } }
-        public MarkerStyle MarkerStyle { get { return marker ?? series.MarkerStyle; } set { marker = value; } }
-        public bool HasDataLabel { get { return hasLabel ?? series.HasDataLabels; } set { hasLabel = value; } }
-        public IDataLabel DataLabel { get { return this; } }
-        public string Text { get { return text; } set { text = value; } }
-        public bool ShowValue { get { return showValue ?? series.ShowValue; } set { showValue = value; } }
-        public DataLabelPosition Position { get { return position ?? series.Position; } set { position = value; } }
-    }
-
-    internal class ErrorBars : IErrorBars
-    {
-        private readonly Series series;
-        internal readonly ChartFormat format = new ChartFormat();
-        internal ErrorBarInclude include;
-        internal object plus, minus;
-        public ErrorBars(Series series) { this.series = series; format.line.fore.RGB = series.format.line.fore.RGB; format.line.Weight = 0.75; }
-        public IChartFormat Format { get { return format; } }
-        public void Delete() { series.errorBars = null; }
+        public IChartFormat Format => format ?? (format = new ChartFormat());
+        public string Text { get; set; }
+        public bool ShowValue { get; set; } = true;
     }
 }

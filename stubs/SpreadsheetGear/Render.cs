@@ -14,7 +14,7 @@ namespace SpreadsheetGear
     internal static class Render
     {
         /// <summary>Pixels per point at a zoom in percent (96 dpi).</summary>
-        internal static float Scale(int zoom) { return zoom / 100f * 96f / 72f; }
+        internal static float Scale(int zoom) => zoom / 100f * 96f / 72f;
 
         private static readonly SD.Color GridColor = SD.Color.FromArgb(218, 220, 221);
 
@@ -22,8 +22,6 @@ namespace SpreadsheetGear
         {
             var style = SD.FontStyle.Regular;
             if (f.Bold == true) style |= SD.FontStyle.Bold;
-            if (f.Italic == true) style |= SD.FontStyle.Italic;
-            if (f.Underline != null && f.Underline != UnderlineStyle.None) style |= SD.FontStyle.Underline;
             float size = (float)(f.FontSize ?? 10) * scale;
             try { return new SD.Font(f.FontName ?? "Arial", Math.Max(1f, size), style, SD.GraphicsUnit.Pixel); }
             catch (ArgumentException) { return new SD.Font(SD.FontFamily.GenericSansSerif, Math.Max(1f, size), style, SD.GraphicsUnit.Pixel); }
@@ -48,11 +46,10 @@ namespace SpreadsheetGear
             Func<int, float> Y = r => r < r1 ? oy - (float)(ws.RowTop(r1) - ws.RowTop(r)) * scale : r > r2 + 1 ? ys[ys.Length - 1] + (float)(ws.RowTop(r) - ws.RowTop(r2 + 1)) * scale : ys[r - r1];
 
             // fills
-            var nf = new CellRange(ws, 0, 0, 0, 0);
             for (int r = r1; r <= r2; r++) for (int c = c1; c <= c2; c++) {
                 var cell = ws.GetCell(r, c, false);
                 if (cell == null) continue;
-                var f = new CellRange(ws, r, c, r, c).Effective(r, c);
+                var f = new CellRange(ws, r, c, r, c).Effective;
                 if (f.Fill == null) continue;
                 using (var b = new SD.SolidBrush(f.Fill.Value.ToDrawing())) g.FillRectangle(b, xs[c - c1], ys[r - r1], xs[c - c1 + 1] - xs[c - c1], ys[r - r1 + 1] - ys[r - r1]);
             }
@@ -67,7 +64,7 @@ namespace SpreadsheetGear
             var done = new HashSet<long>();
             foreach (var m in ws.merges) {
                 if (m[0] > r2 || m[2] < r1 || m[1] > c2 || m[3] < c1) continue;
-                var f = new CellRange(ws, m[0], m[1], m[0], m[1]).Effective(m[0], m[1]);
+                var f = new CellRange(ws, m[0], m[1], m[0], m[1]).Effective;
                 var rect = new SD.RectangleF(X(m[1]), Y(m[0]), X(m[3] + 1) - X(m[1]), Y(m[2] + 1) - Y(m[0]));
                 using (var b = new SD.SolidBrush(f.Fill?.ToDrawing() ?? SD.Color.White)) g.FillRectangle(b, rect.X + 1, rect.Y + 1, rect.Width - 1, rect.Height - 1);
                 Text(g, ws, m[0], m[1], rect, rect, scale);
@@ -97,7 +94,7 @@ namespace SpreadsheetGear
             var rg = new CellRange(ws, r, c, r, c);
             string text = rg.Text;
             if (text.Length == 0) return;
-            var f = rg.Effective(r, c);
+            var f = rg.Effective;
             var value = ws.GetCell(r, c, false)?.Value;
             var sf = new SD.StringFormat();
             var h = f.HAlign ?? HAlign.General;
@@ -118,7 +115,7 @@ namespace SpreadsheetGear
         /// <summary>Paints the visible shapes; toPixel maps sheet points to pixels.</summary>
         internal static void Shapes(SD.Graphics g, Worksheet ws, float scale, Func<double, double, SD.PointF> toPixel)
         {
-            foreach (var s in ws.shapes.items) {
+            foreach (var s in ws.shapes) {
                 if (!s.Visible) continue;
                 var p = toPixel(s.Left, s.Top);
                 var rect = new SD.RectangleF(p.X, p.Y, (float)s.Width * scale, (float)s.Height * scale);
@@ -126,36 +123,34 @@ namespace SpreadsheetGear
             }
         }
 
-        internal static void Shape(SD.Graphics g, Shape s, SD.RectangleF rect, float scale)
+        private static void Shape(SD.Graphics g, Shape s, SD.RectangleF rect, float scale)
         {
-            var f = s.font.Over(new Format { FontSize = 10 });
-            using (var font = MakeFont(f, scale))
-            using (var fore = new SD.SolidBrush((f.FontColor ?? Colors.Black).ToDrawing())) {
-                var center = new SD.StringFormat { Alignment = SD.StringAlignment.Center, LineAlignment = SD.StringAlignment.Center };
-                var left = new SD.StringFormat { Alignment = SD.StringAlignment.Near, LineAlignment = SD.StringAlignment.Center, FormatFlags = SD.StringFormatFlags.NoWrap };
-                if (s.chart != null) { Chart(g, s.chart, rect, scale); return; }
-                if (s.type == ShapeType.Picture) {
-                    SD.Image img = null;
-                    try { if (!string.IsNullOrEmpty(s.picture) && System.IO.File.Exists(s.picture)) img = SD.Image.FromFile(s.picture); } catch (Exception) { }
-                    if (img != null) using (img) g.DrawImage(img, rect);
-                    else { g.DrawRectangle(SD.Pens.Gray, rect.X, rect.Y, rect.Width, rect.Height); }
-                    return;
-                }
-                if (s.type != ShapeType.FormControl) {
+            if (s.chart != null) { Chart(g, s.chart, rect, scale); return; }
+            if (s.picture != null) {
+                SD.Image img = null;
+                try { if (System.IO.File.Exists(s.picture)) img = SD.Image.FromFile(s.picture); } catch (Exception) { }
+                if (img != null) using (img) g.DrawImage(img, rect);
+                else g.DrawRectangle(SD.Pens.Gray, rect.X, rect.Y, rect.Width, rect.Height);
+                return;
+            }
+            var fore = SD.Brushes.Black;
+            var left = new SD.StringFormat { Alignment = SD.StringAlignment.Near, LineAlignment = SD.StringAlignment.Center, FormatFlags = SD.StringFormatFlags.NoWrap };
+            using (var font = MakeFont(new Format(), scale)) {
+                if (s.fct == null || s.fct == FormControlType.ListBox || s.fct == FormControlType.DropDown) {
                     g.FillRectangle(SD.Brushes.White, rect);
-                    g.DrawRectangle(SD.Pens.DimGray, rect.X, rect.Y, rect.Width, rect.Height);
-                    g.DrawString(s.text, font, fore, rect, new SD.StringFormat { LineAlignment = SD.StringAlignment.Center });
-                    return;
+                    g.DrawRectangle(SD.Pens.DimGray, rect.X, rect.Y, rect.Width - 1, rect.Height - 1);
                 }
                 switch (s.fct) {
+                    case null: // text box
+                        g.DrawString(s.text, font, fore, rect, new SD.StringFormat { LineAlignment = SD.StringAlignment.Center });
+                        break;
                     case FormControlType.Button:
                         g.FillRectangle(SD.SystemBrushes.Control, rect);
                         g.DrawRectangle(SD.Pens.DimGray, rect.X, rect.Y, rect.Width - 1, rect.Height - 1);
                         g.DrawLine(SD.Pens.White, rect.X + 1, rect.Y + 1, rect.Right - 2, rect.Y + 1);
-                        g.DrawString(s.text, font, fore, rect, center);
+                        g.DrawString(s.text, font, fore, rect, new SD.StringFormat { Alignment = SD.StringAlignment.Center, LineAlignment = SD.StringAlignment.Center });
                         break;
-                    case FormControlType.CheckBox:
-                    case FormControlType.OptionButton: {
+                    case FormControlType.CheckBox: {
                             float b = Math.Min(rect.Height - 2, 13 * scale);
                             var box = new SD.RectangleF(rect.X + 2, rect.Y + (rect.Height - b) / 2, b, b);
                             g.FillRectangle(SD.Brushes.White, box);
@@ -166,34 +161,27 @@ namespace SpreadsheetGear
                             break;
                         }
                     case FormControlType.ListBox: {
-                            g.FillRectangle(SD.Brushes.White, rect);
-                            g.DrawRectangle(SD.Pens.DimGray, rect.X, rect.Y, rect.Width - 1, rect.Height - 1);
                             float lh = ListLine(scale);
-                            var items = s.ItemList;
                             var state = g.Save();
                             g.SetClip(rect, SD.Drawing2D.CombineMode.Intersect);
-                            for (int i = 0; i < items.Count && i * lh < rect.Height; i++) {
+                            for (int i = 0; i < s.listItems.Count && i * lh < rect.Height; i++) {
                                 var line = new SD.RectangleF(rect.X + 1, rect.Y + 1 + i * lh, rect.Width - 2, lh);
-                                if (i == s.listIndex) { g.FillRectangle(SD.SystemBrushes.Highlight, line); g.DrawString(items[i], font, SD.SystemBrushes.HighlightText, line, left); }
-                                else g.DrawString(items[i], font, fore, line, left);
+                                bool on = i == s.listIndex;
+                                if (on) g.FillRectangle(SD.SystemBrushes.Highlight, line);
+                                g.DrawString(s.listItems[i], font, on ? SD.SystemBrushes.HighlightText : fore, line, left);
                             }
                             g.Restore(state);
                             break;
                         }
                     case FormControlType.DropDown: {
-                            g.FillRectangle(SD.Brushes.White, rect);
-                            g.DrawRectangle(SD.Pens.DimGray, rect.X, rect.Y, rect.Width - 1, rect.Height - 1);
                             float a = rect.Height;
                             g.FillRectangle(SD.SystemBrushes.Control, rect.Right - a, rect.Y + 1, a - 1, a - 2);
-                            g.FillPolygon(SD.Brushes.Black, new[] { new SD.PointF(rect.Right - a * .7f, rect.Y + a * .4f), new SD.PointF(rect.Right - a * .3f, rect.Y + a * .4f), new SD.PointF(rect.Right - a * .5f, rect.Y + a * .65f) });
-                            g.DrawString(s.DisplayText, font, fore, new SD.RectangleF(rect.X + 2, rect.Y, rect.Width - a - 2, rect.Height), left);
+                            g.FillPolygon(fore, new[] { new SD.PointF(rect.Right - a * .7f, rect.Y + a * .4f), new SD.PointF(rect.Right - a * .3f, rect.Y + a * .4f), new SD.PointF(rect.Right - a * .5f, rect.Y + a * .65f) });
+                            string shown = s.listIndex >= 0 && s.listIndex < s.listItems.Count ? s.listItems[s.listIndex] : "";
+                            g.DrawString(shown, font, fore, new SD.RectangleF(rect.X + 2, rect.Y, rect.Width - a - 2, rect.Height), left);
                             break;
                         }
-                    case FormControlType.GroupBox:
-                        g.DrawRectangle(SD.Pens.Gray, rect.X, rect.Y + 6 * scale, rect.Width - 1, rect.Height - 6 * scale - 1);
-                        g.DrawString(s.text, font, fore, rect.X + 6 * scale, rect.Y);
-                        break;
-                    default:
+                    default: // label
                         g.DrawString(s.text, font, fore, rect, left);
                         break;
                 }
@@ -201,9 +189,9 @@ namespace SpreadsheetGear
         }
 
         /// <summary>Height of one list box line in pixels.</summary>
-        internal static float ListLine(float scale) { return 13f * scale; }
+        internal static float ListLine(float scale) => 13f * scale;
 
-        private static void Bounds(Chart ch, Axis ax, IEnumerable<double> data, out double min, out double max)
+        private static void Bounds(Axis ax, IEnumerable<double> data, out double min, out double max)
         {
             var d = data.Where(v => !double.IsNaN(v) && !double.IsInfinity(v) && (ax.ScaleType != ScaleType.Logarithmic || v > 0)).ToList();
             double dmin = d.Count > 0 ? d.Min() : 0, dmax = d.Count > 0 ? d.Max() : 1;
@@ -225,26 +213,24 @@ namespace SpreadsheetGear
             g.DrawRectangle(SD.Pens.Gray, rect.X, rect.Y, rect.Width - 1, rect.Height - 1);
             var state = g.Save();
             g.SetClip(rect, SD.Drawing2D.CombineMode.Intersect);
-            using (var font = new SD.Font(SD.FontFamily.GenericSansSerif, Math.Max(1f, 9 * scale), SD.GraphicsUnit.Pixel))
-            using (var tfont = new SD.Font(SD.FontFamily.GenericSansSerif, Math.Max(1f, 12 * scale), SD.FontStyle.Bold, SD.GraphicsUnit.Pixel)) {
+            using (var font = new SD.Font(SD.FontFamily.GenericSansSerif, Math.Max(1f, 9 * scale), SD.GraphicsUnit.Pixel)) {
                 var plot = new SD.RectangleF(rect.X + (float)ch.Left * scale, rect.Y + (float)ch.Top * scale, (float)ch.Width * scale, (float)ch.Height * scale);
-                if (ch.HasTitle) g.DrawString(ch.title.Text, tfont, SD.Brushes.Black, new SD.RectangleF(rect.X, rect.Y + 2, rect.Width, plot.Y - rect.Y), new SD.StringFormat { Alignment = SD.StringAlignment.Center });
                 g.DrawRectangle(SD.Pens.DarkGray, plot.X, plot.Y, plot.Width, plot.Height);
 
                 var visible = ch.series.Where(s => s.Y.Length > 0).ToList();
-                var xa = ch.GetAxis(AxisType.Category, AxisGroup.Primary);
-                Bounds(ch, xa, visible.SelectMany(s => s.X), out double xmin, out double xmax);
+                var xa = ch.GetAxis(AxisType.Category);
+                Bounds(xa, visible.SelectMany(s => s.X), out double xmin, out double xmax);
                 var ranges = new Dictionary<AxisGroup, (double, double)>();
                 foreach (var grp in new[] { AxisGroup.Primary, AxisGroup.Secondary }) {
                     var ya = ch.GetAxis(AxisType.Value, grp);
-                    Bounds(ch, ya, visible.Where(s => s.AxisGroup == grp).SelectMany(s => s.Y), out double ymin, out double ymax);
+                    Bounds(ya, visible.Where(s => s.AxisGroup == grp).SelectMany(s => s.Y), out double ymin, out double ymax);
                     ranges[grp] = (ymin, ymax);
                 }
                 Func<Axis, double, double, double, double> T = (ax, v, lo, hi) =>
                     ax.ScaleType == ScaleType.Logarithmic ? (Math.Log10(v) - Math.Log10(lo)) / (Math.Log10(hi) - Math.Log10(lo)) : (v - lo) / (hi - lo);
 
                 // gridlines and tick labels (value axis: primary on the left)
-                var yPrim = ch.GetAxis(AxisType.Value, AxisGroup.Primary);
+                var yPrim = ch.GetAxis(AxisType.Value);
                 var (pmin, pmax) = ranges[AxisGroup.Primary];
                 foreach (var (ax, lo, hi, vertical) in new[] { (yPrim, pmin, pmax, false), (xa, xmin, xmax, true) }) {
                     var ticks = new List<double>();
@@ -253,10 +239,10 @@ namespace SpreadsheetGear
                         double unit = ax.MajorUnitIsAuto ? Nice((hi - lo) / 5) : ax.MajorUnit;
                         if (unit > 0) for (double t = Math.Ceiling(lo / unit - 1e-9) * unit; t <= hi + unit * 1e-9 && ticks.Count < 200; t += unit) ticks.Add(t);
                     }
-                    using (var gp = new SD.Pen(ax.grid.format.line.fore.RGB.ToDrawing(), 1) { DashStyle = Dash(ax.grid.format.line.DashStyle) }) {
+                    using (var gp = new SD.Pen(ax.grid.line.fore.RGB.ToDrawing(), 1) { DashStyle = Dash(ax.grid.line.DashStyle) }) {
                         foreach (double t in ticks) {
                             float k = (float)T(ax, t, lo, hi);
-                            string label = NumberFormats.Text(t, ax.labels.NumberFormat, System.Globalization.CultureInfo.CurrentCulture);
+                            string label = NumberFormats.Text(t, ax.NumberFormat, System.Globalization.CultureInfo.CurrentCulture);
                             if (vertical) {
                                 float x = plot.X + k * plot.Width;
                                 if (ax.HasMajorGridlines) g.DrawLine(gp, x, plot.Y, x, plot.Bottom);
@@ -270,8 +256,8 @@ namespace SpreadsheetGear
                         }
                     }
                 }
-                if (xa.HasTitle) g.DrawString(xa.title.Text, font, SD.Brushes.Black, new SD.RectangleF(plot.X, plot.Bottom + 14 * scale, plot.Width, rect.Bottom - plot.Bottom), new SD.StringFormat { Alignment = SD.StringAlignment.Center });
-                if (yPrim.HasTitle) g.DrawString(yPrim.title.Text.Trim(), font, SD.Brushes.Black, rect.X + 2, rect.Y + 2);
+                if (xa.hasTitle) g.DrawString(xa.Text, font, SD.Brushes.Black, new SD.RectangleF(plot.X, plot.Bottom + 14 * scale, plot.Width, rect.Bottom - plot.Bottom), new SD.StringFormat { Alignment = SD.StringAlignment.Center });
+                if (yPrim.hasTitle) g.DrawString(yPrim.Text.Trim(), font, SD.Brushes.Black, rect.X + 2, rect.Y + 2);
 
                 // series
                 var pstate = g.Save();
@@ -305,18 +291,17 @@ namespace SpreadsheetGear
                             foreach (var p in pts.Where(q => q.HasValue).Select(q => q.Value)) {
                                 if (Math.Abs(p.X) > 1e6 || Math.Abs(p.Y) > 1e6) continue;
                                 var r = new SD.RectangleF(p.X - m / 2, p.Y - m / 2, m, m);
-                                if (s.MarkerStyle == MarkerStyle.Circle || s.MarkerStyle == MarkerStyle.Automatic) { g.FillEllipse(mb, r); g.DrawEllipse(mp, r); }
-                                else if (s.MarkerStyle == MarkerStyle.Diamond) { var d = new[] { new SD.PointF(p.X, r.Y), new SD.PointF(r.Right, p.Y), new SD.PointF(p.X, r.Bottom), new SD.PointF(r.X, p.Y) }; g.FillPolygon(mb, d); g.DrawPolygon(mp, d); }
-                                else { g.FillRectangle(mb, r); g.DrawRectangle(mp, r.X, r.Y, r.Width, r.Height); }
+                                if (s.MarkerStyle == MarkerStyle.Circle) { g.FillEllipse(mb, r); g.DrawEllipse(mp, r); continue; }
+                                var d = new[] { new SD.PointF(p.X, r.Y), new SD.PointF(r.Right, p.Y), new SD.PointF(p.X, r.Bottom), new SD.PointF(r.X, p.Y) };
+                                g.FillPolygon(mb, d); g.DrawPolygon(mp, d);
                             }
                         }
                     }
-                    if (s.HasDataLabels || s.points.Values.Any(pt => pt.hasLabel == true)) {
+                    if (s.HasDataLabels) {
                         for (int i = 0; i < pts.Count; i++) {
                             if (!pts[i].HasValue) continue;
                             var pt = s.points.TryGetValue(i, out Point q) ? q : null;
-                            if (!(pt?.hasLabel ?? s.HasDataLabels)) continue;
-                            string label = pt?.text ?? ((pt?.showValue ?? s.ShowValue) ? ys[i].ToString("G4") : null);
+                            string label = pt?.Text ?? (pt == null || pt.ShowValue ? ys[i].ToString("G4") : null);
                             if (!string.IsNullOrEmpty(label)) g.DrawString(label, font, SD.Brushes.Black, pts[i].Value.X + 4, pts[i].Value.Y);
                         }
                     }
@@ -340,13 +325,7 @@ namespace SpreadsheetGear
 
         private static SD.Drawing2D.DashStyle Dash(LineDashStyle d)
         {
-            switch (d) {
-                case LineDashStyle.Solid: return SD.Drawing2D.DashStyle.Solid;
-                case LineDashStyle.Dash: case LineDashStyle.LongDash: case LineDashStyle.SystemDash: return SD.Drawing2D.DashStyle.Dash;
-                case LineDashStyle.DashDot: case LineDashStyle.LongDashDot: case LineDashStyle.SystemDashDot: return SD.Drawing2D.DashStyle.DashDot;
-                case LineDashStyle.DashDotDot: return SD.Drawing2D.DashStyle.DashDotDot;
-                default: return SD.Drawing2D.DashStyle.Dot;
-            }
+            return d == LineDashStyle.Solid ? SD.Drawing2D.DashStyle.Solid : d == LineDashStyle.SystemDash ? SD.Drawing2D.DashStyle.Dash : SD.Drawing2D.DashStyle.Dot;
         }
     }
 }

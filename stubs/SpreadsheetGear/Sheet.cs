@@ -1,6 +1,6 @@
 // Stand-in for SpreadsheetGear's ISheet/IWorksheet: an in-memory worksheet holding cells, their
-// formats, row heights and column widths, hidden rows and columns, merged areas, sheet-scoped names,
-// shapes, hyperlinks, protection, the window info (zoom, gridlines, frozen panes) and page setup.
+// formats, row heights and column widths, hidden rows and columns, merged areas, shapes (IShapes),
+// hyperlinks, protection, the window info (zoom, gridlines, frozen panes) and page setup.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,8 +14,6 @@ namespace SpreadsheetGear
         SheetVisibility Visible { get; set; }
         IWorkbook Workbook { get; }
         IWorkbookSet WorkbookSet { get; }
-        int Index { get; }
-        bool ProtectContents { get; }
         void Select();
         void Protect(string password = null);
         void Unprotect(string password = null);
@@ -32,9 +30,6 @@ namespace SpreadsheetGear
         IWorksheetWindowInfo WindowInfo { get; }
         IPageSetup PageSetup { get; }
         IHyperlinks Hyperlinks { get; }
-        INames Names { get; }
-        double StandardHeight { get; }
-        double StandardWidth { get; set; }
     }
 
     public interface IWorksheetWindowInfo
@@ -42,47 +37,23 @@ namespace SpreadsheetGear
         int Zoom { get; set; }
         bool DisplayGridlines { get; set; }
         bool DisplayHeadings { get; set; }
-        bool DisplayHorizontalScrollBar { get; set; }
-        bool DisplayVerticalScrollBar { get; set; }
         bool FreezePanes { get; set; }
         int SplitRows { get; set; }
-        int SplitColumns { get; set; }
-        int ScrollRow { get; set; }
-        int ScrollColumn { get; set; }
         IPanes Panes { get; }
-        IShapeRange ShapeSelection { get; set; }
+        IShapeRange ShapeSelection { get; }
     }
 
-    public interface IPanes
-    {
-        int Count { get; }
-        IPane this[int index] { get; }
-    }
+    public interface IPanes { int Count { get; } IPane this[int index] { get; } }
 
-    public interface IPane
-    {
-        int ScrollRow { get; set; }
-        int ScrollColumn { get; set; }
-    }
-
-    internal class Pane : IPane
-    {
-        // panes share the sheet's scroll position: frozen parts do not scroll
-        private readonly Worksheet ws;
-        public Pane(Worksheet ws) { this.ws = ws; }
-        public int ScrollRow { get { return ws.ScrollRow; } set { ws.ScrollRow = value; } }
-        public int ScrollColumn { get { return ws.ScrollColumn; } set { ws.ScrollColumn = value; } }
-    }
+    /// <summary>A pane; panes share the sheet's scroll position (frozen parts do not scroll).</summary>
+    public interface IPane { int ScrollColumn { get; set; } }
 
     public interface IPageSetup
     {
-        PageOrientation Orientation { get; set; }
-        double TopMargin { get; set; }
-        double BottomMargin { get; set; }
-        double LeftMargin { get; set; }
-        double RightMargin { get; set; }
-        double HeaderMargin { get; set; }
-        double FooterMargin { get; set; }
+        PageOrientation Orientation { get; }
+        double TopMargin { get; }
+        double BottomMargin { get; }
+        double FooterMargin { get; }
     }
 
     public interface IHyperlinks
@@ -92,15 +63,7 @@ namespace SpreadsheetGear
         IHyperlink Add(IRange anchor, string address, string subAddress, string screenTip, string textToDisplay);
     }
 
-    public interface IHyperlink
-    {
-        string Address { get; set; }
-        string SubAddress { get; set; }
-        string ScreenTip { get; set; }
-        string TextToDisplay { get; set; }
-        IRange Range { get; }
-        void Delete();
-    }
+    public interface IHyperlink { string SubAddress { get; } void Delete(); }
 
     internal class Cell
     {
@@ -111,9 +74,11 @@ namespace SpreadsheetGear
         internal Validation Validation;
     }
 
-    internal class Worksheet : IWorksheet, IWorksheetWindowInfo, IPanes, IPageSetup, INames
+    internal class Worksheet : IWorksheet, IWorksheetWindowInfo, IPanes, IPane, IPageSetup, IShapes
     {
         internal const int MaxRows = 1048576, MaxCols = 16384;
+        /// <summary>Default row height in points and column width in characters.</summary>
+        internal const double StdHeight = 15, StdWidth = 8.43;
         internal readonly Workbook book;
         internal string name;
         internal SheetVisibility visible = SheetVisibility.Visible;
@@ -124,30 +89,26 @@ namespace SpreadsheetGear
         internal readonly Dictionary<int, double> colWidths = new Dictionary<int, double>();
         internal readonly HashSet<int> hiddenRows = new HashSet<int>(), hiddenCols = new HashSet<int>();
         internal readonly List<int[]> merges = new List<int[]>();
-        internal readonly List<DefinedName> names = new List<DefinedName>();
         internal readonly List<Hyperlink> links = new List<Hyperlink>();
-        internal readonly ShapeList shapes;
-        internal double standardHeight = 15, standardWidth = 8.43;
+        internal readonly List<Shape> shapes = new List<Shape>();
         internal CellRange selection, activeCell;
+        internal Shape selectedShape;
 
-        public Worksheet(Workbook book, string name) { this.book = book; this.name = name; shapes = new ShapeList(this); }
+        public Worksheet(Workbook book, string name) { this.book = book; this.name = name; }
 
-        internal static long Key(int r, int c) { return (long)r * MaxCols + c; }
+        internal static long Key(int r, int c) => (long)r * MaxCols + c;
         internal Cell GetCell(int r, int c, bool create)
         {
             long k = Key(r, c);
             if (cells.TryGetValue(k, out Cell cell) || !create) return cell;
-            cell = new Cell();
-            cells[k] = cell;
-            return cell;
+            return cells[k] = new Cell();
         }
-        internal Style CellStyle(Cell cell) { return cell?.Style ?? book.NormalStyle; }
+        internal Style CellStyle(Cell cell) => cell?.Style ?? book.NormalStyle;
 
         /// <summary>Row height in points.</summary>
-        internal double RowHeight(int r) { return hiddenRows.Contains(r) ? 0 : rowHeights.TryGetValue(r, out double h) ? h : standardHeight; }
+        internal double RowHeight(int r) => hiddenRows.Contains(r) ? 0 : rowHeights.TryGetValue(r, out double h) ? h : StdHeight;
         /// <summary>Column width in points (characters * 7 px * 0.75 + padding).</summary>
-        internal double ColWidth(int c) { return hiddenCols.Contains(c) ? 0 : CharsToPoints(colWidths.TryGetValue(c, out double w) ? w : standardWidth); }
-        internal static double CharsToPoints(double chars) { return Math.Round(chars * 7 + 5) * 0.75; }
+        internal double ColWidth(int c) => hiddenCols.Contains(c) ? 0 : Math.Round((colWidths.TryGetValue(c, out double w) ? w : StdWidth) * 7 + 5) * 0.75;
         internal double RowTop(int r) { double y = 0; for (int i = 0; i < r; i++) y += RowHeight(i); return y; }
         internal double ColLeft(int c) { double x = 0; for (int i = 0; i < c; i++) x += ColWidth(i); return x; }
         internal int RowAt(double y) { int r = 0; double t = 0; while (r < MaxRows - 1) { t += RowHeight(r); if (t > y) break; r++; } return r; }
@@ -158,21 +119,19 @@ namespace SpreadsheetGear
         internal int[] Used()
         {
             int r1 = int.MaxValue, c1 = int.MaxValue, r2 = -1, c2 = -1;
-            foreach (var kv in cells) {
-                int r = (int)(kv.Key / MaxCols), c = (int)(kv.Key % MaxCols);
+            foreach (var k in cells.Keys) {
+                int r = (int)(k / MaxCols), c = (int)(k % MaxCols);
                 r1 = Math.Min(r1, r); c1 = Math.Min(c1, c); r2 = Math.Max(r2, r); c2 = Math.Max(c2, c);
             }
             return r2 < 0 ? new[] { 0, 0, 0, 0 } : new[] { r1, c1, r2, c2 };
         }
 
         // ISheet
-        public string Name { get { return name; } set { name = value; } }
-        public SheetVisibility Visible { get { return visible; } set { visible = value; } }
-        public IWorkbook Workbook { get { return book; } }
-        public IWorkbookSet WorkbookSet { get { return book.set; } }
-        public int Index { get { return book.sheets.IndexOf(this); } }
-        public bool ProtectContents { get { return isProtected; } }
-        public void Select() { book.active = this; }
+        public string Name { get => name; set => name = value; }
+        public SheetVisibility Visible { get => visible; set => visible = value; }
+        public IWorkbook Workbook => book;
+        public IWorkbookSet WorkbookSet => book.set;
+        public void Select() => book.active = this;
         public void Protect(string pw = null) { isProtected = true; password = pw ?? ""; }
         public void Unprotect(string pw = null)
         {
@@ -186,62 +145,46 @@ namespace SpreadsheetGear
         }
 
         // IWorksheet
-        public IRange Cells { get { return new CellRange(this, 0, 0, MaxRows - 1, MaxCols - 1); } }
-        public IRange Range { get { return Cells; } }
+        public IRange Cells => new CellRange(this, 0, 0, MaxRows - 1, MaxCols - 1);
+        public IRange Range => Cells;
         public bool DisplayAutomaticPageBreaks { get; set; }
         public IRange UsedRange { get { var u = Used(); return new CellRange(this, u[0], u[1], u[2], u[3]); } }
-        public IShapes Shapes { get { return shapes; } }
-        public IWorksheetWindowInfo WindowInfo { get { return this; } }
-        public IPageSetup PageSetup { get { return this; } }
-        public IHyperlinks Hyperlinks { get { return new HyperlinkList(this, null); } }
-        public INames Names { get { return this; } }
-        public double StandardHeight { get { return standardHeight; } }
-        public double StandardWidth { get { return standardWidth; } set { standardWidth = value; } }
+        public IShapes Shapes => this;
+        internal Shape FindShape(string n) { return shapes.FirstOrDefault(s => string.Equals(s.name, n, StringComparison.OrdinalIgnoreCase)); }
+        public IShape this[string n] => FindShape(n) ?? throw new ArgumentException("No shape '" + n + "' on sheet '" + name + "'");
+        public System.Collections.IEnumerator GetEnumerator() => shapes.ToList().GetEnumerator();
+        public IWorksheetWindowInfo WindowInfo => this;
+        public IPageSetup PageSetup => this;
+        public IHyperlinks Hyperlinks => new HyperlinkList(this, null);
 
-        // IWorksheetWindowInfo
+        // IWorksheetWindowInfo, IPanes, IPane
         public int Zoom { get; set; } = 100;
         public bool DisplayGridlines { get; set; } = true;
         public bool DisplayHeadings { get; set; } = true;
-        public bool DisplayHorizontalScrollBar { get; set; } = true;
-        public bool DisplayVerticalScrollBar { get; set; } = true;
         public bool FreezePanes { get; set; }
         public int SplitRows { get; set; }
         public int SplitColumns { get; set; }
         public int ScrollRow { get; set; }
         public int ScrollColumn { get; set; }
-        public IPanes Panes { get { return this; } }
-        int IPanes.Count { get { return FreezePanes && (SplitRows > 0 || SplitColumns > 0) ? (SplitRows > 0 && SplitColumns > 0 ? 4 : 2) : 1; } }
-        IPane IPanes.this[int index] { get { if (index < 0 || index >= ((IPanes)this).Count) throw new ArgumentOutOfRangeException("index"); return new Pane(this); } }
-        public IShapeRange ShapeSelection { get; set; }
+        public IPanes Panes => this;
+        public int Count => FreezePanes && (SplitRows > 0 || SplitColumns > 0) ? (SplitRows > 0 && SplitColumns > 0 ? 4 : 2) : 1;
+        public IPane this[int index] { get { if (index < 0 || index >= Count) throw new ArgumentOutOfRangeException("index"); return this; } }
+        public IShapeRange ShapeSelection => selectedShape;
 
         // IPageSetup
-        public PageOrientation Orientation { get; set; } = PageOrientation.Portrait;
-        public double TopMargin { get; set; } = 54;
-        public double BottomMargin { get; set; } = 54;
-        public double LeftMargin { get; set; } = 50.4;
-        public double RightMargin { get; set; } = 50.4;
-        public double HeaderMargin { get; set; } = 21.6;
-        public double FooterMargin { get; set; } = 21.6;
-
-        // INames (sheet scope)
-        int INames.Count { get { return names.Count; } }
-        IName INames.this[int index] { get { return names[index]; } }
-        IName INames.this[string n] { get { return names.FirstOrDefault(x => string.Equals(x.name, n, StringComparison.OrdinalIgnoreCase)); } }
-        IName INames.Add(string n, string refersTo) { return DefinedName.Add(names, book, this, n, refersTo); }
-        IEnumerator<IName> IEnumerable<IName>.GetEnumerator() { return names.Cast<IName>().GetEnumerator(); }
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return names.GetEnumerator(); }
+        public PageOrientation Orientation => PageOrientation.Portrait;
+        public double TopMargin => 54;
+        public double BottomMargin => 54;
+        public double FooterMargin => 21.6;
     }
 
     internal class Hyperlink : IHyperlink
     {
         internal Worksheet sheet;
         internal int row, col;
-        public string Address { get; set; }
+        internal string address, text;
         public string SubAddress { get; set; }
-        public string ScreenTip { get; set; }
-        public string TextToDisplay { get; set; }
-        public IRange Range { get { return new CellRange(sheet, row, col, row, col); } }
-        public void Delete() { sheet.links.Remove(this); }
+        public void Delete() => sheet.links.Remove(this);
     }
 
     internal class HyperlinkList : IHyperlinks
@@ -250,13 +193,13 @@ namespace SpreadsheetGear
         private readonly CellRange within;
         public HyperlinkList(Worksheet sheet, CellRange within) { this.sheet = sheet; this.within = within; }
         private List<Hyperlink> Items { get { return sheet.links.Where(h => within == null || within.Contains(h.row, h.col)).ToList(); } }
-        public int Count { get { return Items.Count; } }
-        public IHyperlink this[int index] { get { return Items[index]; } }
+        public int Count => Items.Count;
+        public IHyperlink this[int index] => Items[index];
         public IHyperlink Add(IRange anchor, string address, string subAddress, string screenTip, string textToDisplay)
         {
             var a = (CellRange)anchor;
             sheet.links.RemoveAll(h => h.row == a.r1 && h.col == a.c1);
-            var h = new Hyperlink { sheet = sheet, row = a.r1, col = a.c1, Address = address, SubAddress = subAddress, ScreenTip = screenTip, TextToDisplay = textToDisplay };
+            var h = new Hyperlink { sheet = sheet, row = a.r1, col = a.c1, address = address, SubAddress = subAddress, text = textToDisplay };
             sheet.links.Add(h);
             if (!string.IsNullOrEmpty(textToDisplay)) sheet.GetCell(a.r1, a.c1, true).Value = textToDisplay;
             return h;

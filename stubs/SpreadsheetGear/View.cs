@@ -1,9 +1,6 @@
-// Stand-in for SpreadsheetGear.Windows.Forms: WorkbookView, a UserControl that shows the active
-// worksheet of its workbook set plainly and turns clicks, typing and keys into the control's events
-// (ShapeAction, RangeSelectionChanging/Changed, CellBeginEdit/CellEndEdit, RangeChanged, ShowError),
-// its event arguments and delegates, and plain ChartExplorer/ShapeExplorer dialogs.
-// Tests may drive it through the protected OnMouseDown/OnMouseUp/OnMouseDoubleClick/OnKeyDown/
-// OnKeyPress overrides; each calls the base first so the Control events fire.
+// Stand-in for SpreadsheetGear.Windows.Forms: WorkbookView, a UserControl that paints the active
+// worksheet plainly and turns clicks, typing and keys (its protected On... overrides, which call the
+// base first) into the control's events; the events' arguments; plain Chart/ShapeExplorer dialogs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,13 +10,13 @@ using SD = System.Drawing;
 
 namespace SpreadsheetGear.Windows.Forms
 {
-    public enum CellBeginEditReason { Typing = 0, F2 = 1, DoubleClick = 2, Other = 3 }
+    public enum CellBeginEditReason { Typing = 0, F2 = 1, DoubleClick = 2 }
 
     [Flags]
-    public enum ChartExplorerCategoryFlags { None = 0, Chart = 1, Series = 2, Axes = 4, Format = 8, All = 15 }
+    public enum ChartExplorerCategoryFlags { All = 15 }
 
     [Flags]
-    public enum ShapeExplorerCategoryFlags { None = 0, Fill = 1, Line = 2, Position = 4, Width = 8, Height = 16, Shadow = 32, ThreeD = 64, Text = 128, All = 255 }
+    public enum ShapeExplorerCategoryFlags { Fill = 1, Line = 2, Position = 4, Width = 8, Height = 16, Shadow = 32, ThreeD = 64 }
 
     public class ShapeActionEventArgs : EventArgs
     {
@@ -38,7 +35,6 @@ namespace SpreadsheetGear.Windows.Forms
     public class CellEndEditEventArgs : EventArgs
     {
         public CellEndEditEventArgs(string entry) { Entry = entry; }
-        public bool Cancel { get; set; }
         public string Entry { get; set; }
     }
 
@@ -50,34 +46,17 @@ namespace SpreadsheetGear.Windows.Forms
 
     public class RangeSelectionChangingEventArgs : EventArgs
     {
-        public RangeSelectionChangingEventArgs(IRange rangeSelection, IRange activeCell) { RangeSelection = rangeSelection; ActiveCell = activeCell; }
+        public RangeSelectionChangingEventArgs(IRange rangeSelection) { RangeSelection = rangeSelection; }
         public bool Cancel { get; set; }
         public IRange RangeSelection { get; }
-        public IRange ActiveCell { get; }
     }
 
-    public class RangeSelectionChangedEventArgs : EventArgs
-    {
-        public RangeSelectionChangedEventArgs(IRange rangeSelection) { RangeSelection = rangeSelection; }
-        public IRange RangeSelection { get; }
-    }
-
+    public class RangeSelectionChangedEventArgs : EventArgs { }
     public class ScrollPositionChangedEventArgs : EventArgs { }
-
-    public class ShowErrorEventArgs : EventArgs
-    {
-        public ShowErrorEventArgs(string message) { Message = message; }
-        public string Message { get; }
-        public bool Handled { get; set; }
-    }
+    public class ShowErrorEventArgs : EventArgs { public bool Handled { get; set; } }
 
     public delegate void ShapeActionEventHandler(object sender, ShapeActionEventArgs e);
-    public delegate void CellBeginEditEventHandler(object sender, CellBeginEditEventArgs e);
-    public delegate void CellEndEditEventHandler(object sender, CellEndEditEventArgs e);
-    public delegate void RangeChangedEventHandler(object sender, RangeChangedEventArgs e);
     public delegate void RangeSelectionChangingEventHandler(object sender, RangeSelectionChangingEventArgs e);
-    public delegate void RangeSelectionChangedEventHandler(object sender, RangeSelectionChangedEventArgs e);
-    public delegate void ScrollPositionChangedEventHandler(object sender, ScrollPositionChangedEventArgs e);
     public delegate void ShowErrorEventHandler(object sender, ShowErrorEventArgs e);
 
     /// <summary>The formula bar a view may be tied to (not shown by this stand-in).</summary>
@@ -94,52 +73,47 @@ namespace SpreadsheetGear.Windows.Forms
         private readonly Timer refresh = new Timer { Interval = 250 };
 
         public event ShapeActionEventHandler ShapeAction;
-        public event CellBeginEditEventHandler CellBeginEdit;
-        public event CellEndEditEventHandler CellEndEdit;
-        public event RangeChangedEventHandler RangeChanged;
         public event RangeSelectionChangingEventHandler RangeSelectionChanging;
-        public event RangeSelectionChangedEventHandler RangeSelectionChanged;
-        public event ScrollPositionChangedEventHandler ScrollPositionChanged;
         public event ShowErrorEventHandler ShowError;
+        // events no caller subscribes to yet (the host routes them to the plug-in)
+        public event EventHandler<CellBeginEditEventArgs> CellBeginEdit;
+        public event EventHandler<CellEndEditEventArgs> CellEndEdit;
+        public event EventHandler<RangeChangedEventArgs> RangeChanged;
+        public event EventHandler<RangeSelectionChangedEventArgs> RangeSelectionChanged;
+        public event EventHandler<ScrollPositionChangedEventArgs> ScrollPositionChanged;
 
         public WorkbookView()
         {
-            set = new WorkbookSet(System.Globalization.CultureInfo.CurrentCulture);
-            book = (Workbook)set.Workbooks.Add();
+            set = new WorkbookSet();
+            book = set.Add();
             SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.UserPaint | ControlStyles.Selectable, true);
             BackColor = SD.Color.White;
             // the model changes through the API without telling the view: repaint a few times a second
             refresh.Tick += (s, e) => { if (Visible && updates == 0) Invalidate(); };
         }
 
-        public WorkbookView(IWorkbookSet workbookSet) : this() { Attach((Workbook)workbookSet.ActiveWorkbook ?? (Workbook)workbookSet.Workbooks.Add()); }
-        public WorkbookView(IWorkbook workbook) : this() { Attach((Workbook)workbook); }
-
-        private void Attach(Workbook wb) { book = wb; set = wb.set; Invalidate(); }
-
         protected override void OnHandleCreated(EventArgs e) { base.OnHandleCreated(e); refresh.Start(); }
         protected override void Dispose(bool disposing) { if (disposing) refresh.Dispose(); base.Dispose(disposing); }
 
-        // the workbook shown
+        /// <summary>The workbook shown, in the text format of TextFormat.cs (a new workbook set).</summary>
         public string WorkbookSetState
         {
             get { return TextFormat.Write(book); }
             set {
-                var ns = new WorkbookSet(System.Globalization.CultureInfo.CurrentCulture);
-                var wb = new Workbook(ns, "Book1");
-                if (!string.IsNullOrEmpty(value)) TextFormat.Read(wb, value); else wb.AddSheet("Sheet1");
-                ns.books.Add(wb); ns.active = wb;
-                Attach(wb);
+                set = new WorkbookSet();
+                if (string.IsNullOrEmpty(value)) book = set.Add();
+                else { book = set.Add(new Workbook(set, "Book1")); TextFormat.Read(book, value); }
+                Invalidate();
             }
         }
-        public IWorkbookSet ActiveWorkbookSet { get { return set; } }
-        public IWorkbook ActiveWorkbook { get { return book; } set { Attach((Workbook)value); } }
-        public IWorksheet ActiveWorksheet { get { return book.active; } }
-        public ISheet ActiveSheet { get { return book.active; } }
-        public IWorksheetWindowInfo ActiveWorksheetWindowInfo { get { return book.active.WindowInfo; } }
+        public IWorkbookSet ActiveWorkbookSet => set;
+        public IWorkbook ActiveWorkbook => book;
+        public IWorksheet ActiveWorksheet => book.active;
+        public ISheet ActiveSheet => book.active;
+        public IWorksheetWindowInfo ActiveWorksheetWindowInfo => book.active.WindowInfo;
         public IRange ActiveCell { get { var ws = book.active; return ws.activeCell ?? new CellRange(ws, 0, 0, 0, 0); } }
         public IRange RangeSelection { get { var ws = book.active; return ws.selection ?? ActiveCell; } }
-        public bool IsEditing { get { return editCell != null; } }
+        public bool IsEditing => editCell != null;
 
         public FormulaBar FormulaBar { get; set; }
         public bool BackgroundCalculation { get; set; }
@@ -149,20 +123,18 @@ namespace SpreadsheetGear.Windows.Forms
         public bool AllowChartExplorer { get; set; }
         public bool AllowShapeExplorer { get; set; }
 
-        public void GetLock() { }
-        public void ReleaseLock() { }
-        public void BeginUpdate() { updates++; }
+        public void BeginUpdate() => updates++;
         public void EndUpdate() { if (updates > 0) updates--; if (updates == 0) Invalidate(); }
 
         // geometry: sheet points <-> control pixels
-        private Worksheet Ws { get { return book.active; } }
-        private float ScaleNow { get { return Render.Scale(Ws.Zoom); } }
-        private float HeadW { get { return Ws.DisplayHeadings ? 40 : 0; } }
-        private float HeadH { get { return Ws.DisplayHeadings ? 20 : 0; } }
-        private int FrozenRows { get { return Ws.FreezePanes ? Ws.SplitRows : 0; } }
-        private int FrozenCols { get { return Ws.FreezePanes ? Ws.SplitColumns : 0; } }
-        private int TopRow { get { return Math.Max(Ws.ScrollRow, FrozenRows); } }
-        private int LeftCol { get { return Math.Max(Ws.ScrollColumn, FrozenCols); } }
+        private Worksheet Ws => book.active;
+        private float ScaleNow => Render.Scale(Ws.Zoom);
+        private float HeadW => Ws.DisplayHeadings ? 40 : 0;
+        private float HeadH => Ws.DisplayHeadings ? 20 : 0;
+        private int FrozenRows => Ws.FreezePanes ? Ws.SplitRows : 0;
+        private int FrozenCols => Ws.FreezePanes ? Ws.SplitColumns : 0;
+        private int TopRow => Math.Max(Ws.ScrollRow, FrozenRows);
+        private int LeftCol => Math.Max(Ws.ScrollColumn, FrozenCols);
 
         /// <summary>Pixel x of a sheet x in points (scrolled part after the frozen columns).</summary>
         private float PixelX(double pt, bool frozen)
@@ -186,11 +158,10 @@ namespace SpreadsheetGear.Windows.Forms
         }
 
         /// <summary>The cell under a control pixel location, or null outside the cells.</summary>
-        public IRange LocationToRange(SD.Point location) { return LocationToRange(location.X, location.Y); }
-        public IRange LocationToRange(float x, float y)
+        public IRange LocationToRange(SD.Point location)
         {
-            if (x < HeadW || y < HeadH) return null;
-            double px = (x - HeadW) / ScaleNow, py = (y - HeadH) / ScaleNow;
+            if (location.X < HeadW || location.Y < HeadH) return null;
+            double px = (location.X - HeadW) / ScaleNow, py = (location.Y - HeadH) / ScaleNow;
             double fw = Ws.ColLeft(FrozenCols), fh = Ws.RowTop(FrozenRows);
             if (px >= fw) px += Ws.ColLeft(LeftCol) - fw;
             if (py >= fh) py += Ws.RowTop(TopRow) - fh;
@@ -198,13 +169,13 @@ namespace SpreadsheetGear.Windows.Forms
             return new CellRange(Ws, r, c, r, c);
         }
 
-        private SD.PointF ShapePixel(double left, double top) { return new SD.PointF(PixelX(left, false), PixelY(top, false)); }
+        private SD.PointF ShapePixel(double left, double top) => new SD.PointF(PixelX(left, false), PixelY(top, false));
 
         private Shape ShapeAt(SD.Point p)
         {
             float sc = ScaleNow;
-            for (int i = Ws.shapes.items.Count - 1; i >= 0; i--) {
-                var s = Ws.shapes.items[i];
+            for (int i = Ws.shapes.Count - 1; i >= 0; i--) {
+                var s = Ws.shapes[i];
                 if (!s.Visible) continue;
                 var o = ShapePixel(s.Left, s.Top);
                 if (new SD.RectangleF(o.X, o.Y, (float)s.Width * sc, (float)s.Height * sc).Contains(p)) return s;
@@ -230,7 +201,7 @@ namespace SpreadsheetGear.Windows.Forms
             Render.Cells(g, ws, sc, PixelX(ws.ColLeft(LeftCol), false), HeadH, 0, LeftCol, fr - 1, lastCol, grid);
             Render.Cells(g, ws, sc, HeadW, PixelY(ws.RowTop(TopRow), false), TopRow, 0, lastRow, fc - 1, grid);
             Render.Cells(g, ws, sc, PixelX(ws.ColLeft(LeftCol), false), PixelY(ws.RowTop(TopRow), false), TopRow, LeftCol, lastRow, lastCol, grid);
-            if (ws.DisplayHeadings) Headings(g, ws, sc, lastRow, lastCol);
+            if (ws.DisplayHeadings) Headings(g, lastRow, lastCol);
             // selection and edit box
             var sel = (CellRange)RangeSelection;
             RangeToLocation(sel.r1, sel.c1, out double x1, out double y1);
@@ -242,7 +213,7 @@ namespace SpreadsheetGear.Windows.Forms
                 var rect = new SD.RectangleF((float)x1, (float)y1, Math.Max((float)(x2 - x1), 80), (float)(y2 - y1));
                 g.FillRectangle(SD.Brushes.White, rect);
                 g.DrawRectangle(SD.Pens.Black, rect.X, rect.Y, rect.Width, rect.Height);
-                using (var font = Render.MakeFont(editCell.Effective(editCell.r1, editCell.c1), sc))
+                using (var font = Render.MakeFont(editCell.Effective, sc))
                     g.DrawString(editText + "|", font, SD.Brushes.Black, rect, new SD.StringFormat { LineAlignment = SD.StringAlignment.Center, FormatFlags = SD.StringFormatFlags.NoWrap });
             }
             var state = g.Save();
@@ -251,77 +222,75 @@ namespace SpreadsheetGear.Windows.Forms
             g.Restore(state);
         }
 
-        private void Headings(SD.Graphics g, Worksheet ws, float sc, int lastRow, int lastCol)
+        private void Headings(SD.Graphics g, int lastRow, int lastCol)
         {
             g.FillRectangle(SD.SystemBrushes.Control, 0, 0, Width, HeadH);
             g.FillRectangle(SD.SystemBrushes.Control, 0, 0, HeadW, Height);
             var center = new SD.StringFormat { Alignment = SD.StringAlignment.Center, LineAlignment = SD.StringAlignment.Center };
             using (var font = new SD.Font(SD.FontFamily.GenericSansSerif, 8f)) {
+                Action<string, double, double, double, double> head = (text, x1, y1, x2, y2) => {
+                    var r = new SD.RectangleF((float)x1, (float)y1, (float)(x2 - x1), (float)(y2 - y1));
+                    if (r.Width <= 0 || r.Height <= 0) return;
+                    g.DrawRectangle(SD.Pens.Gray, r.X, r.Y, r.Width, r.Height);
+                    g.DrawString(text, font, SD.Brushes.Black, r, center);
+                };
                 foreach (int c in Enumerable.Range(0, FrozenCols).Concat(Enumerable.Range(LeftCol, lastCol - LeftCol + 1))) {
                     RangeToLocation(0, c, out double x1, out _); RangeToLocation(0, c + 1, out double x2, out _);
-                    if (x2 <= x1) continue;
-                    g.DrawRectangle(SD.Pens.Gray, (float)x1, 0, (float)(x2 - x1), HeadH);
-                    g.DrawString(Address.Column(c), font, SD.Brushes.Black, new SD.RectangleF((float)x1, 0, (float)(x2 - x1), HeadH), center);
+                    head(Address.Column(c), x1, 0, x2, HeadH);
                 }
                 foreach (int r in Enumerable.Range(0, FrozenRows).Concat(Enumerable.Range(TopRow, lastRow - TopRow + 1))) {
                     RangeToLocation(r, 0, out _, out double y1); RangeToLocation(r + 1, 0, out _, out double y2);
-                    if (y2 <= y1) continue;
-                    g.DrawRectangle(SD.Pens.Gray, 0, (float)y1, HeadW, (float)(y2 - y1));
-                    g.DrawString((r + 1).ToString(), font, SD.Brushes.Black, new SD.RectangleF(0, (float)y1, HeadW, (float)(y2 - y1)), center);
+                    head((r + 1).ToString(), 0, y1, HeadW, y2);
                 }
             }
         }
 
         // user actions
-        private bool Protected(CellRange cell) { return cell.sheet.isProtected && cell.Locked; }
+        private const string ReadOnly = "The cell or chart that you are trying to change is protected and therefore read-only.";
+        private bool Protected(CellRange cell) => cell.sheet.isProtected && cell.Locked;
 
         private void Error(string message)
         {
-            var e = new ShowErrorEventArgs(message);
+            var e = new ShowErrorEventArgs();
             ShowError?.Invoke(this, e);
             if (!e.Handled) MessageBox.Show(this, message, "SpreadsheetGear");
         }
 
         /// <summary>Moves the selection (Changing may cancel it, then Changed).</summary>
-        private bool Select(CellRange target)
+        private void Select(CellRange target)
         {
             var m = target.sheet.MergeAt(target.r1, target.c1);
             if (m != null && target.r1 == target.r2 && target.c1 == target.c2) target = new CellRange(target.sheet, m[0], m[1], m[2], m[3]);
             var active = new CellRange(target.sheet, target.r1, target.c1, target.r1, target.c1);
-            var e = new RangeSelectionChangingEventArgs(target, active);
+            var e = new RangeSelectionChangingEventArgs(target);
             RangeSelectionChanging?.Invoke(this, e);
-            if (e.Cancel) return false;
+            if (e.Cancel) return;
             target.sheet.selection = target; target.sheet.activeCell = active;
-            RangeSelectionChanged?.Invoke(this, new RangeSelectionChangedEventArgs(target));
+            RangeSelectionChanged?.Invoke(this, new RangeSelectionChangedEventArgs());
             Invalidate();
-            return true;
         }
 
-        private bool BeginEdit(CellBeginEditReason reason, string entry)
+        private void BeginEdit(CellBeginEditReason reason, string entry)
         {
             var cell = (CellRange)ActiveCell;
-            if (Protected(cell)) { Error("The cell or chart that you are trying to change is protected and therefore read-only."); return false; }
+            if (Protected(cell)) { Error(ReadOnly); return; }
             var e = new CellBeginEditEventArgs(reason, entry);
             CellBeginEdit?.Invoke(this, e);
-            if (e.Cancel) { Invalidate(); return false; }
-            editCell = cell;
-            editText = e.Entry ?? (reason == CellBeginEditReason.Typing ? "" : cell.Formula);
+            if (!e.Cancel) { editCell = cell; editText = e.Entry ?? (reason == CellBeginEditReason.Typing ? "" : cell.Formula); }
             Invalidate();
-            return true;
         }
 
         private void EndEdit(bool commit)
         {
             var cell = editCell;
             if (cell == null) return;
-            string text = editText;
+            var e = new CellEndEditEventArgs(editText);
             editCell = null; editText = null;
-            if (!commit) { Invalidate(); return; }
-            var e = new CellEndEditEventArgs(text);
-            CellEndEdit?.Invoke(this, e);
-            if (e.Cancel) { Invalidate(); return; }
-            cell.Formula = e.Entry;
-            RangeChanged?.Invoke(this, new RangeChangedEventArgs(cell));
+            if (commit) {
+                CellEndEdit?.Invoke(this, e);
+                cell.Formula = e.Entry;
+                RangeChanged?.Invoke(this, new RangeChangedEventArgs(cell));
+            }
             Invalidate();
         }
 
@@ -363,13 +332,10 @@ namespace SpreadsheetGear.Windows.Forms
             var s = pressed;
             pressed = null;
             if (s == null || ShapeAt(e.Location) != s) return;
-            if (s.type == ShapeType.FormControl) {
-                if (s.fct == FormControlType.CheckBox) s.Value = s.value == 1 ? 0 : 1;
-                if (s.fct == FormControlType.ListBox) {
-                    var o = ShapePixel(s.Left, s.Top);
-                    int i = (int)((e.Y - o.Y - 1) / Render.ListLine(ScaleNow));
-                    if (i >= 0 && i < s.ListCount) s.ListIndex = i;
-                }
+            if (s.fct == FormControlType.CheckBox) s.Value = s.value == 1 ? 0 : 1;
+            if (s.fct == FormControlType.ListBox) {
+                int i = (int)((e.Y - ShapePixel(s.Left, s.Top).Y - 1) / Render.ListLine(ScaleNow));
+                if (i >= 0 && i < s.ListCount) s.ListIndex = i;
             }
             Invalidate();
             ShapeAction?.Invoke(this, new ShapeActionEventArgs(s));
@@ -391,52 +357,38 @@ namespace SpreadsheetGear.Windows.Forms
         }
 
         /// <summary>
-        /// While a cell is edited the editor owns the keys: Enter/Tab commit the entry first (CellEndEdit,
-        /// the value, RangeChanged) and then raise KeyDown, so handlers see the new value; Escape cancels,
-        /// Backspace edits, arrows commit and move. Otherwise KeyDown is raised first and, when not
-        /// handled, arrows/Enter/Tab move, F2 edits and Delete clears the selection.
+        /// While a cell is edited the editor owns the keys: Enter/Tab commit the entry (CellEndEdit, the value,
+        /// RangeChanged), then raise KeyDown; Escape cancels, Backspace edits, arrows commit and move. Otherwise
+        /// KeyDown is raised first and, when not handled, arrows/Enter/Tab move, F2 edits, Delete clears.
         /// </summary>
         protected override void OnKeyDown(KeyEventArgs e)
         {
+            var k = e.KeyCode;
+            int dr = k == Keys.Up ? -1 : k == Keys.Down || k == Keys.Enter ? 1 : 0, dc = k == Keys.Left ? -1 : k == Keys.Right || k == Keys.Tab ? 1 : 0;
             if (editCell != null) {
-                switch (e.KeyCode) {
-                    case Keys.Enter:
-                    case Keys.Tab:
-                        EndEdit(true);
-                        base.OnKeyDown(e);
-                        if (!e.Handled) { if (e.KeyCode == Keys.Tab) Move(0, 1); else Move(1, 0); }
-                        break;
-                    case Keys.Escape: EndEdit(false); break;
-                    case Keys.Back: if (editText.Length > 0) editText = editText.Substring(0, editText.Length - 1); Invalidate(); break;
-                    case Keys.Up: EndEdit(true); Move(-1, 0); break;
-                    case Keys.Down: EndEdit(true); Move(1, 0); break;
-                    case Keys.Left: EndEdit(true); Move(0, -1); break;
-                    case Keys.Right: EndEdit(true); Move(0, 1); break;
-                    default: base.OnKeyDown(e); return;
+                if (k == Keys.Escape) EndEdit(false);
+                else if (k == Keys.Back) { if (editText.Length > 0) editText = editText.Substring(0, editText.Length - 1); Invalidate(); }
+                else if (dr == 0 && dc == 0) { base.OnKeyDown(e); return; }
+                else {
+                    EndEdit(true);
+                    if (k == Keys.Enter || k == Keys.Tab) base.OnKeyDown(e);
+                    if (!e.Handled) Move(dr, dc);
                 }
                 e.Handled = true;
                 return;
             }
             base.OnKeyDown(e);
             if (e.Handled) return;
-            switch (e.KeyCode) {
-                case Keys.Up: Move(-1, 0); break;
-                case Keys.Down: case Keys.Enter: Move(1, 0); break;
-                case Keys.Left: Move(0, -1); break;
-                case Keys.Right: case Keys.Tab: Move(0, 1); break;
-                case Keys.F2: BeginEdit(CellBeginEditReason.F2, null); break;
-                case Keys.Delete: {
-                        var sel = (CellRange)RangeSelection;
-                        bool locked = false;
-                        sel.ForEach((r, c) => locked |= Protected(new CellRange(sel.sheet, r, c, r, c)));
-                        if (locked) { Error("The cell or chart that you are trying to change is protected and therefore read-only."); break; }
-                        sel.ClearContents();
-                        RangeChanged?.Invoke(this, new RangeChangedEventArgs(sel));
-                        Invalidate();
-                        break;
-                    }
-                default: return;
+            if (dr != 0 || dc != 0) Move(dr, dc);
+            else if (k == Keys.F2) BeginEdit(CellBeginEditReason.F2, null);
+            else if (k == Keys.Delete) {
+                var sel = (CellRange)RangeSelection;
+                bool locked = false;
+                sel.ForEach((r, c) => locked |= Protected(new CellRange(sel.sheet, r, c, r, c)));
+                if (locked) Error(ReadOnly);
+                else { sel.ClearContents(); RangeChanged?.Invoke(this, new RangeChangedEventArgs(sel)); Invalidate(); }
             }
+            else return;
             e.Handled = true;
         }
 
@@ -456,16 +408,23 @@ namespace SpreadsheetGear.Windows.Forms
     {
         public ChartExplorer(IWorkbookSet workbookSet, ChartExplorerCategoryFlags flags)
         {
-            Text = "Chart Explorer";
+            Explorer(this, "Chart Explorer", workbookSet, ws => {
+                var chart = (ws.selectedShape ?? ws.shapes.FirstOrDefault(s => s.chart != null))?.chart;
+                return chart == null ? new string[0] : chart.series.Select(s => s.name + "  " + s.Values + "  " + s.XValues);
+            });
+        }
+
+        /// <summary>Fills a plain dialog with the lines listed for the active sheet and an OK button.</summary>
+        internal static void Explorer(Form form, string title, IWorkbookSet workbookSet, Func<Worksheet, IEnumerable<string>> lines)
+        {
+            form.Text = title;
             var list = new ListBox { Dock = DockStyle.Fill };
-            var ws = (Worksheet)workbookSet.ActiveWorkbook?.ActiveWorksheet;
-            var shape = ws?.ShapeSelection?[0] as Shape ?? ws?.shapes.items.FirstOrDefault(s => s.chart != null);
-            if (shape?.chart != null)
-                foreach (var s in shape.chart.series) list.Items.Add(s.name + "  " + s.Values + "  " + s.XValues);
-            Controls.Add(list);
+            var ws = ((WorkbookSet)workbookSet).active?.active;
+            if (ws != null) list.Items.AddRange(lines(ws).ToArray<object>());
             var ok = new Button { Text = "OK", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
-            Controls.Add(ok);
-            AcceptButton = ok;
+            form.Controls.Add(list);
+            form.Controls.Add(ok);
+            form.AcceptButton = ok;
         }
     }
 
@@ -474,26 +433,18 @@ namespace SpreadsheetGear.Windows.Forms
     {
         public ShapeExplorer(IWorkbookSet workbookSet, ShapeExplorerCategoryFlags flags)
         {
-            Text = "Shape Explorer";
-            var list = new ListBox { Dock = DockStyle.Fill };
-            var ws = (Worksheet)workbookSet.ActiveWorkbook?.ActiveWorksheet;
-            if (ws != null)
-                foreach (var s in ws.shapes.items) list.Items.Add(s.name + "  (" + s.Left + ", " + s.Top + ", " + s.Width + " x " + s.Height + ")" + (s.Visible ? "" : " hidden"));
-            Controls.Add(list);
-            var ok = new Button { Text = "OK", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
-            Controls.Add(ok);
-            AcceptButton = ok;
+            ChartExplorer.Explorer(this, "Shape Explorer", workbookSet, ws => ws.shapes.Select(s =>
+                s.name + "  (" + s.Left + ", " + s.Top + ", " + s.Width + " x " + s.Height + ")" + (s.Visible ? "" : " hidden")));
         }
     }
 }
 
 namespace SpreadsheetGear.Drawing
 {
-    /// <summary>Stand-in for SpreadsheetGear.Drawing.Color: conversions to and from System.Drawing.</summary>
+    /// <summary>Stand-in for SpreadsheetGear.Drawing.Color: the conversion from System.Drawing.</summary>
     public static class Color
     {
-        public static SpreadsheetGear.Color GetSpreadsheetGearColor(SD.Color color) { return SpreadsheetGear.Color.FromArgb(color.ToArgb()); }
-        public static SD.Color GetDrawingColor(SpreadsheetGear.Color color) { return SD.Color.FromArgb(color.ToArgb()); }
+        public static SpreadsheetGear.Color GetSpreadsheetGearColor(SD.Color color) => SpreadsheetGear.Color.FromArgb(color.ToArgb());
     }
 
     /// <summary>Stand-in for SpreadsheetGear.Drawing.Image: draws a range (cells and shapes over it) at the sheet's zoom.</summary>
@@ -502,7 +453,7 @@ namespace SpreadsheetGear.Drawing
         private readonly CellRange range;
         public Image(IRange range) { this.range = (CellRange)range; }
 
-        private float Scale { get { return Render.Scale(range.sheet.Zoom); } }
+        private float Scale => Render.Scale(range.sheet.Zoom);
 
         public SD.Size GetSize()
         {
