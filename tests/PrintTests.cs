@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
 using Sysatro.Dorvoza;
@@ -45,7 +46,9 @@ namespace MwPharm.Tests
                 using (Ui.When<Form>(f => { box = f.Text; f.Close(); })) print.ReportPDF(file);
             });
             Assert.Equal("Report Error", box);
-            Assert.Contains("Pages:           2", Tool("pdfinfo", file));
+            var info = Tool("pdfinfo", file);
+            Assert.Contains("Pages:           2", info);
+            Assert.Contains("595 x 842", info);
             var text = Tool("pdftotext", "-layout " + file + " -");
             Assert.Contains("Page 1 of 2", text);
             Assert.Contains("Page 2 of 2", text);
@@ -111,13 +114,28 @@ namespace MwPharm.Tests
             var bytes = File.ReadAllBytes(emf);
             Assert.Equal(" EMF", Encoding.ASCII.GetString(bytes, 40, 4));
 
+            // The helper opens, empties, sets and closes the clipboard: it fails while the clipboard is
+            // held open elsewhere and succeeds again (twice) once that is closed.
+            Assert.True(OpenClipboard(IntPtr.Zero));
+            Assert.False(PutMetafile());
+            Assert.True(CloseClipboard());
+            Assert.True(PutMetafile());
+            Assert.True(PutMetafile());
+            Assert.False(CloseClipboard());
+        }
+
+        [DllImport("libmwnative.so")] static extern bool OpenClipboard(IntPtr owner);
+        [DllImport("libmwnative.so")] static extern bool CloseClipboard();
+
+        static bool PutMetafile()
+        {
             using (var g = Graphics.FromHwnd(IntPtr.Zero))
             using (var ms = new MemoryStream())
             {
                 var hdc = g.GetHdc();
                 var mf = new System.Drawing.Imaging.Metafile(ms, hdc);
                 g.ReleaseHdc(hdc);
-                Assert.True(ClipboardMetafileHelper.PutEnhMetafileOnClipboard(IntPtr.Zero, mf));
+                return ClipboardMetafileHelper.PutEnhMetafileOnClipboard(IntPtr.Zero, mf);
             }
         }
     }

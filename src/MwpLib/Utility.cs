@@ -27,26 +27,14 @@ namespace Sysatro.Dorvoza.MwpLib
             }
             else
             {
-                var required = new[] {
-                    new[] { "P",   "patient object", "BPatient"    },
-                    new[] { "C01", "compartment",    "TCompartment" },
-                    new[] { "PK",  "kinetics",       "TPolyMon"     },
-                };
-                foreach (string[] req in required)
+                if (!(Find(model, "P") is BPatient)) errors.Add("ERROR : patient object P missing (BPatient)");
+                if ((all || errors.Count == 0) && !(Find(model, "C01") is TCompartment))
                 {
-                    bool found = model.Objects.ContainsKey(req[0]);
-                    if (found)
-                    {
-                        TObject obj = model.Objects[req[0]];
-                        found = req[0] == "P" ? obj is BPatient
-                              : req[0] == "C01" ? obj is TCompartment
-                              : obj is TPolyMon;
-                    }
-                    if (!found)
-                    {
-                        errors.Add("ERROR : " + req[1] + " " + req[0] + " missing (" + req[2] + ")");
-                        if (!all) break;
-                    }
+                    errors.Add("ERROR : compartment C01 missing (TCompartment)");
+                }
+                if ((all || errors.Count == 0) && !(Find(model, "PK") is TPolyMon))
+                {
+                    errors.Add("ERROR : kinetics PK missing (TPolyMon)");
                 }
                 if ((all || errors.Count == 0) && !model.Variables.ContainsKey("C01.C"))
                 {
@@ -56,6 +44,12 @@ namespace Sysatro.Dorvoza.MwpLib
             msg = string.Join("\n", errors);
             error = errors.Count > 0 ? errors[0] : null;
             return errors.Count == 0;
+        }
+
+        // The model's object of that name, null when it has none.
+        private static TObject Find(TWorkModel model, string name)
+        {
+            return model.Objects.ContainsKey(name) ? model.Objects[name] : null;
         }
     }
 }

@@ -166,7 +166,8 @@ namespace Sysatro.Dorvoza.PlugIns
         private void GetC01Notes(TWorkModel model, out string drugDesc, out string drugATC, out string docv, out string pubmed) => throw new NotImplementedException("gap");
         private MwpData GetMwpData(TWorkModel model, bool create) => throw new NotImplementedException("gap");
         private void SetMwpData(TWorkModel model, MwpData data, bool store) => throw new NotImplementedException("gap");
-        private bool IsModelCompatible(TWorkModel model) => throw new NotImplementedException("gap");
+        /// <summary>True when the model holds what the screens work on (the check stops at the first missing part).</summary>
+        private bool IsModelCompatible(TWorkModel model) => Utility.IsModelCompatible(model, out _, out _, false);
         private void ValidateFitModel(TWorkModel model) => throw new NotImplementedException("gap");
         private void PatchModel() => throw new NotImplementedException("gap");
         private void BackupModel() => throw new NotImplementedException("gap");

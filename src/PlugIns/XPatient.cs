@@ -15,7 +15,6 @@ namespace Sysatro.Dorvoza.PlugIns
     {
         public class Symbol
         {
-            public string Name;
             /// <summary>User unit and the factor that turns a value in it into standard units.</summary>
             public string Unit;
             public double Factor = 1;
@@ -24,9 +23,9 @@ namespace Sysatro.Dorvoza.PlugIns
             public double Vini;
             public double PopValue;
 
-            public Symbol(string name, string unit, double popValue)
+            public Symbol(string unit, double popValue, double factor = 1)
             {
-                Name = name; Unit = unit; PopValue = Value = Vini = popValue;
+                Unit = unit; Factor = factor; PopValue = Value = Vini = popValue;
             }
 
             public double UnitValue { get { return Value / Factor; } set { Value = value * Factor; } }
@@ -40,40 +39,34 @@ namespace Sysatro.Dorvoza.PlugIns
         public const int Black = 1;
 
         // covariates (standard units: years, kg, cm, weeks, umol/L, mg/L, %, h)
-        public Symbol Age    = new Symbol("Age", "y", 40);
-        public Symbol Sex    = new Symbol("Sex", "", 0);
-        public Symbol Race   = new Symbol("Race", "", 0);
-        public Symbol RFunc  = new Symbol("RFunc", "", 0);
-        public Symbol RFuncW = new Symbol("RFuncW", "", 0);
-        public Symbol Fd     = new Symbol("Fd", "", 1);
-        public Symbol Bw     = new Symbol("Bw", "kg", 70);
-        public Symbol Bh     = new Symbol("Bh", "cm", 175);
-        public Symbol Term   = new Symbol("Term", "wk", 40);
-        public Symbol KChild = new Symbol("KChild", "", 0.55);
-        public Symbol dt     = new Symbol("dt", "h", 24);
-        public Symbol Ccy    = new Symbol("Ccy", "mg/L", 0.8);
-        public Symbol Ccr    = new Symbol("Ccr", "umol/L", 80);
-        public Symbol Ccr0   = new Symbol("Ccr0", "umol/L", 80);
-        public Symbol LF     = new Symbol("LF", "%", 100);
+        public Symbol Age    = new Symbol("y", 40);
+        public Symbol Sex    = new Symbol("", 0);
+        public Symbol Race   = new Symbol("", 0);
+        public Symbol RFunc  = new Symbol("", 0);
+        public Symbol RFuncW = new Symbol("", 0);
+        public Symbol Fd     = new Symbol("", 1);
+        public Symbol Bw     = new Symbol("kg", 70);
+        public Symbol Bh     = new Symbol("cm", 175);
+        public Symbol Term   = new Symbol("wk", 40);
+        public Symbol KChild = new Symbol("", 0.55);
+        public Symbol dt     = new Symbol("h", 24);
+        public Symbol Ccy    = new Symbol("mg/L", 0.8);
+        public Symbol Ccr    = new Symbol("umol/L", 80);
+        public Symbol Ccr0   = new Symbol("umol/L", 80);
+        public Symbol LF     = new Symbol("%", 100);
 
         // derived (standard units: m2, kg/m2, kg, weeks, L/h, L/h per m2)
-        public Symbol Bsa    = new Symbol("Bsa", "m2", 1.85);
-        public Symbol Bmi    = new Symbol("Bmi", "kg/m2", 22.9);
-        public Symbol Lbm    = new Symbol("Lbm", "kg", 56);
-        public Symbol Lbmc   = new Symbol("Lbmc", "kg", 56);
-        public Symbol Ffm    = new Symbol("Ffm", "kg", 56);
-        public Symbol Pma    = new Symbol("Pma", "wk", 40 + 40 * WeeksPerYear);
-        public Symbol CLcr   = new Symbol("CLcr", "mL/min", 100 * 0.06);
-        public Symbol CLcrN  = new Symbol("CLcrN", "mL/min/1.73m2", 100 * 0.06 / 1.73);
+        public Symbol Bsa    = new Symbol("m2", 1.85);
+        public Symbol Bmi    = new Symbol("kg/m2", 22.9);
+        public Symbol Lbm    = new Symbol("kg", 56);
+        public Symbol Lbmc   = new Symbol("kg", 56);
+        public Symbol Ffm    = new Symbol("kg", 56);
+        public Symbol Pma    = new Symbol("wk", 40 + 40 * WeeksPerYear);
+        public Symbol CLcr   = new Symbol("mL/min", 100 * 0.06, 0.06);   // 1 mL/min = 0.06 L/h
+        public Symbol CLcrN  = new Symbol("mL/min/1.73m2", 100 * 0.06 / 1.73, 0.06 / 1.73);
 
         const double WeeksPerYear = 365.25 / 7;
         const double CrMgdl = 88.42;   // umol/L per mg/dL creatinine
-
-        public XPatient()
-        {
-            CLcr.SetUnit("mL/min", 0.06);            // 1 mL/min = 0.06 L/h
-            CLcrN.SetUnit("mL/min/1.73m2", 0.06 / 1.73);
-        }
 
         /// <summary>Takes the user's units of height, weight, creatinine and liver function.</summary>
         public void SetUnits(Settings set)

@@ -52,25 +52,13 @@ namespace PdfSharp.Pdf {
 
         internal PdfPage(Core.Pdf.PdfPage core) { this.core = core; }
 
-        private PageSize size = PageSize.A4;
-        private PageOrientation orientation = PageOrientation.Portrait;
-
-        // The enums carry PDFsharp's member names, so values cross by name; PDFsharp 6 does not
-        // read a page's size back, so the last value set is kept here.
+        // The enums carry PDFsharp's member names, so values cross by name; src only sets them.
         public PageSize Size {
-            get => size;
-            set {
-                core.Size = (Core.PageSize)Enum.Parse(typeof(Core.PageSize), value.ToString());
-                size = value;
-            }
+            set => core.Size = (Core.PageSize)Enum.Parse(typeof(Core.PageSize), value.ToString());
         }
 
         public PageOrientation Orientation {
-            get => orientation;
-            set {
-                core.Orientation = (Core.PageOrientation)Enum.Parse(typeof(Core.PageOrientation), value.ToString());
-                orientation = value;
-            }
+            set => core.Orientation = (Core.PageOrientation)Enum.Parse(typeof(Core.PageOrientation), value.ToString());
         }
     }
 }

@@ -132,14 +132,16 @@ namespace SpreadsheetGear.Charts
 
     internal class Axis : IAxis, ITickLabels, IAxisTitle
     {
+        internal readonly Chart chart;
         internal readonly AxisType type;
         internal readonly AxisGroup group;
         internal readonly ChartFormat grid = new ChartFormat(Colors.Silver, 0.75);
         internal double min, max = 1, unit = 0.2;
         internal bool hasTitle;
-        public Axis(AxisType type, AxisGroup group) { this.type = type; this.group = group; }
-        public double MinimumScale { get { return min; } set { min = value; MinimumScaleIsAuto = false; } }
-        public double MaximumScale { get { return max; } set { max = value; MaximumScaleIsAuto = false; } }
+        public Axis(Chart chart, AxisType type, AxisGroup group) { this.chart = chart; this.type = type; this.group = group; }
+        /// <summary>While automatic, the scale computed from the chart's series (see Bounds).</summary>
+        public double MinimumScale { get { if (!MinimumScaleIsAuto) return min; Bounds(out double lo, out _); return lo; } set { min = value; MinimumScaleIsAuto = false; } }
+        public double MaximumScale { get { if (!MaximumScaleIsAuto) return max; Bounds(out _, out double hi); return hi; } set { max = value; MaximumScaleIsAuto = false; } }
         public bool MinimumScaleIsAuto { get; set; } = true;
         public bool MaximumScaleIsAuto { get; set; } = true;
         public double MajorUnit { get { return unit; } set { unit = value; MajorUnitIsAuto = false; } }
@@ -152,6 +154,29 @@ namespace SpreadsheetGear.Charts
         public IAxisTitle AxisTitle { get { hasTitle = true; return this; } }
         public string NumberFormat { get; set; } = "General";
         public string Text { get; set; } = "";
+
+        /// <summary>
+        /// The scale drawn: the bounds set, or while automatic those of the data on this axis (x values of
+        /// the series with values, or the values of the series of this group): from 0 (linear) or the power
+        /// of ten below (log) to the largest value (linear) or the power of ten above (log).
+        /// </summary>
+        internal void Bounds(out double lo, out double hi)
+        {
+            var visible = chart.series.Where(s => s.Y.Length > 0);
+            var data = type == AxisType.Category ? visible.SelectMany(s => s.X) : visible.Where(s => s.AxisGroup == group).SelectMany(s => s.Y);
+            var d = data.Where(v => !double.IsNaN(v) && !double.IsInfinity(v) && (ScaleType != ScaleType.Logarithmic || v > 0)).ToList();
+            double dmin = d.Count > 0 ? d.Min() : 0, dmax = d.Count > 0 ? d.Max() : 1;
+            if (ScaleType == ScaleType.Logarithmic) {
+                lo = MinimumScaleIsAuto ? Math.Pow(10, Math.Floor(Math.Log10(dmin))) : min;
+                hi = MaximumScaleIsAuto ? Math.Pow(10, Math.Ceiling(Math.Log10(dmax))) : max;
+                if (lo <= 0) lo = 1e-3;
+                if (hi <= lo) hi = lo * 10;
+                return;
+            }
+            lo = MinimumScaleIsAuto ? Math.Min(0, dmin) : min;
+            hi = MaximumScaleIsAuto ? (dmax == lo ? lo + 1 : dmax) : max;
+            if (hi <= lo) hi = lo + 1;
+        }
     }
 
     internal class Chart : IChart, IHasAxis, IAxes, ISeriesCollection, IPlotArea
@@ -166,7 +191,7 @@ namespace SpreadsheetGear.Charts
 
         internal Axis GetAxis(AxisType t, AxisGroup g = AxisGroup.Primary)
         {
-            if (!axes.TryGetValue((t, g), out Axis a)) axes[(t, g)] = a = new Axis(t, g);
+            if (!axes.TryGetValue((t, g), out Axis a)) axes[(t, g)] = a = new Axis(this, t, g);
             return a;
         }
 

@@ -78,6 +78,7 @@ namespace SpreadsheetGear
             Set(v => { v.type = type; v.formula1 = formula1 ?? ""; });
         }
         public void Delete() => range.Existing(c => c.Validation = null);
+        internal Validation Copy(CellRange cell) => new Validation(cell) { type = type, formula1 = formula1, inputMessage = inputMessage, ignoreBlank = ignoreBlank };
     }
 
     internal class Comment : IComment { internal string text; }
@@ -101,6 +102,7 @@ namespace SpreadsheetGear
             if (parts.Length > 2 || !Part(parts[0], out int ra, out int ca)) return false;
             int rb = ra, cb = ca;
             if (parts.Length == 2 && !Part(parts[1], out rb, out cb)) return false;
+            if (parts.Length == 1 && (ra < 0 || ca < 0)) return false; // "A" or "1" alone is a name; whole columns/rows are "A:A", "1:1"
             if ((ra < 0) != (rb < 0) || (ca < 0) != (cb < 0)) return false;
             if (ra < 0) { ra = 0; rb = Worksheet.MaxRows - 1; }
             if (ca < 0) { ca = 0; cb = Worksheet.MaxCols - 1; }
@@ -126,18 +128,12 @@ namespace SpreadsheetGear
     /// <summary>The plain number-format subset used for IRange.Text.</summary>
     internal static class NumberFormats
     {
-        private static bool IsDate(string fmt)
-        {
-            string f = StripLiterals(fmt).ToLowerInvariant();
-            return f.IndexOfAny(new[] { 'd', 'y', 'h', 's' }) >= 0 || (f.Contains("m") && !f.Contains("0") && !f.Contains("#"));
-        }
-
         internal static NumberFormatType Type(string fmt)
         {
             if (string.IsNullOrEmpty(fmt) || fmt == "General" || fmt == "@") return NumberFormatType.General;
             string f = StripLiterals(fmt).ToLowerInvariant();
-            bool date = f.IndexOfAny(new[] { 'd', 'y' }) >= 0 || (f.Contains("m") && !f.Contains("h") && !f.Contains("s") && !f.Contains("0"));
             bool time = f.IndexOfAny(new[] { 'h', 's' }) >= 0;
+            bool date = f.IndexOfAny(new[] { 'd', 'y' }) >= 0 || (f.Contains("m") && !time && !f.Contains("0") && !f.Contains("#"));
             return date && time ? NumberFormatType.DateTime : date ? NumberFormatType.Date : time ? NumberFormatType.Time : NumberFormatType.Number;
         }
 
@@ -165,7 +161,7 @@ namespace SpreadsheetGear
             string sec = sections[0];
             if (d < 0 && sections.Length > 1) { sec = sections[1]; d = -d; }
             else if (d == 0 && sections.Length > 2) sec = sections[2];
-            return IsDate(sec) ? Date(d, sec, culture) : Number(d, sec, culture);
+            return Type(sec) > NumberFormatType.Number ? Date(d, sec, culture) : Number(d, sec, culture);
         }
 
         private static string General(double d, CultureInfo culture)

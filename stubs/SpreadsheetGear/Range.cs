@@ -210,7 +210,7 @@ namespace SpreadsheetGear
             get {
                 int r = r1, last = MaxRows - 1;
                 if (Filled(r, c1) && Filled(r + 1, c1)) while (r < last && Filled(r + 1, c1)) r++;
-                else while (r < last && !Filled(++r, c1)) if (r > sheet.Used()[2]) r = last;
+                else { int used = sheet.Used()[2]; while (r < last && !Filled(++r, c1)) if (r > used) r = last; }
                 return At(r, c1);
             }
         }
@@ -287,7 +287,7 @@ namespace SpreadsheetGear
             var copies = new List<(int, int, Cell)>();
             ForEach((r, c) => {
                 var cell = sheet.GetCell(r, c, false);
-                copies.Add((r - r1, c - c1, cell == null ? null : new Cell { Value = cell.Value, Style = cell.Style, Fmt = cell.Fmt?.Copy(), Validation = cell.Validation }));
+                copies.Add((r - r1, c - c1, cell == null ? null : new Cell { Value = cell.Value, Style = cell.Style, Fmt = cell.Fmt?.Copy(), Validation = cell.Validation?.Copy(d.At(d.r1 + r - r1, d.c1 + c - c1)) }));
             });
             foreach (var (dr, dc, cell) in copies) {
                 long k = SpreadsheetGear.Worksheet.Key(d.r1 + dr, d.c1 + dc);

@@ -17,6 +17,12 @@ namespace SpreadsheetGear
         internal static float Scale(int zoom) => zoom / 100f * 96f / 72f;
 
         private static readonly SD.Color GridColor = SD.Color.FromArgb(218, 220, 221);
+        // text layouts shared by all paints
+        internal static readonly SD.StringFormat LeftLine = new SD.StringFormat { Alignment = SD.StringAlignment.Near, LineAlignment = SD.StringAlignment.Center, FormatFlags = SD.StringFormatFlags.NoWrap };
+        internal static readonly SD.StringFormat Centered = new SD.StringFormat { Alignment = SD.StringAlignment.Center, LineAlignment = SD.StringAlignment.Center };
+        private static readonly SD.StringFormat Middle = new SD.StringFormat { LineAlignment = SD.StringAlignment.Center };
+        private static readonly SD.StringFormat Below = new SD.StringFormat { Alignment = SD.StringAlignment.Center };
+        private static readonly SD.StringFormat RightMiddle = new SD.StringFormat { Alignment = SD.StringAlignment.Far, LineAlignment = SD.StringAlignment.Center };
 
         internal static SD.Font MakeFont(Format f, float scale)
         {
@@ -96,19 +102,20 @@ namespace SpreadsheetGear
             if (text.Length == 0) return;
             var f = rg.Effective;
             var value = ws.GetCell(r, c, false)?.Value;
-            var sf = new SD.StringFormat();
-            var h = f.HAlign ?? HAlign.General;
-            sf.Alignment = h == HAlign.Center ? SD.StringAlignment.Center : h == HAlign.Right || (h == HAlign.General && !(value is string)) ? SD.StringAlignment.Far : SD.StringAlignment.Near;
-            var v = f.VAlign ?? VAlign.Bottom;
-            sf.LineAlignment = v == VAlign.Top ? SD.StringAlignment.Near : v == VAlign.Center ? SD.StringAlignment.Center : SD.StringAlignment.Far;
-            if (f.Wrap != true) sf.FormatFlags |= SD.StringFormatFlags.NoWrap;
-            var box = sf.Alignment == SD.StringAlignment.Near ? new SD.RectangleF(rect.X + 2, rect.Y, Math.Max(clip.Width, rect.Width) - 3, rect.Height) : new SD.RectangleF(rect.X + 1, rect.Y, rect.Width - 3, rect.Height);
-            using (var font = MakeFont(f, scale))
-            using (var b = new SD.SolidBrush((f.FontColor ?? Colors.Black).ToDrawing())) {
-                var state = g.Save();
-                g.SetClip(clip, SD.Drawing2D.CombineMode.Intersect);
-                g.DrawString(text, font, b, box, sf);
-                g.Restore(state);
+            using (var sf = new SD.StringFormat()) {
+                var h = f.HAlign ?? HAlign.General;
+                sf.Alignment = h == HAlign.Center ? SD.StringAlignment.Center : h == HAlign.Right || (h == HAlign.General && !(value is string)) ? SD.StringAlignment.Far : SD.StringAlignment.Near;
+                var v = f.VAlign ?? VAlign.Bottom;
+                sf.LineAlignment = v == VAlign.Top ? SD.StringAlignment.Near : v == VAlign.Center ? SD.StringAlignment.Center : SD.StringAlignment.Far;
+                if (f.Wrap != true) sf.FormatFlags |= SD.StringFormatFlags.NoWrap;
+                var box = sf.Alignment == SD.StringAlignment.Near ? new SD.RectangleF(rect.X + 2, rect.Y, Math.Max(clip.Width, rect.Width) - 3, rect.Height) : new SD.RectangleF(rect.X + 1, rect.Y, rect.Width - 3, rect.Height);
+                using (var font = MakeFont(f, scale))
+                using (var b = new SD.SolidBrush((f.FontColor ?? Colors.Black).ToDrawing())) {
+                    var state = g.Save();
+                    g.SetClip(clip, SD.Drawing2D.CombineMode.Intersect);
+                    g.DrawString(text, font, b, box, sf);
+                    g.Restore(state);
+                }
             }
         }
 
@@ -127,14 +134,18 @@ namespace SpreadsheetGear
         {
             if (s.chart != null) { Chart(g, s.chart, rect, scale); return; }
             if (s.picture != null) {
-                SD.Image img = null;
-                try { if (System.IO.File.Exists(s.picture)) img = SD.Image.FromFile(s.picture); } catch (Exception) { }
-                if (img != null) using (img) g.DrawImage(img, rect);
+                if (s.imageFile != s.picture) {
+                    // loaded once per file name, copied so that the file stays free
+                    s.image?.Dispose();
+                    s.image = null;
+                    s.imageFile = s.picture;
+                    try { if (System.IO.File.Exists(s.picture)) using (var img = SD.Image.FromFile(s.picture)) s.image = new SD.Bitmap(img); } catch (Exception) { }
+                }
+                if (s.image != null) g.DrawImage(s.image, rect);
                 else g.DrawRectangle(SD.Pens.Gray, rect.X, rect.Y, rect.Width, rect.Height);
                 return;
             }
             var fore = SD.Brushes.Black;
-            var left = new SD.StringFormat { Alignment = SD.StringAlignment.Near, LineAlignment = SD.StringAlignment.Center, FormatFlags = SD.StringFormatFlags.NoWrap };
             using (var font = MakeFont(new Format(), scale)) {
                 if (s.fct == null || s.fct == FormControlType.ListBox || s.fct == FormControlType.DropDown) {
                     g.FillRectangle(SD.Brushes.White, rect);
@@ -142,13 +153,13 @@ namespace SpreadsheetGear
                 }
                 switch (s.fct) {
                     case null: // text box
-                        g.DrawString(s.text, font, fore, rect, new SD.StringFormat { LineAlignment = SD.StringAlignment.Center });
+                        g.DrawString(s.text, font, fore, rect, Middle);
                         break;
                     case FormControlType.Button:
                         g.FillRectangle(SD.SystemBrushes.Control, rect);
                         g.DrawRectangle(SD.Pens.DimGray, rect.X, rect.Y, rect.Width - 1, rect.Height - 1);
                         g.DrawLine(SD.Pens.White, rect.X + 1, rect.Y + 1, rect.Right - 2, rect.Y + 1);
-                        g.DrawString(s.text, font, fore, rect, new SD.StringFormat { Alignment = SD.StringAlignment.Center, LineAlignment = SD.StringAlignment.Center });
+                        g.DrawString(s.text, font, fore, rect, Centered);
                         break;
                     case FormControlType.CheckBox: {
                             float b = Math.Min(rect.Height - 2, 13 * scale);
@@ -157,7 +168,7 @@ namespace SpreadsheetGear
                             g.DrawRectangle(SD.Pens.Black, box.X, box.Y, box.Width, box.Height);
                             if (s.value == 1) using (var pen = new SD.Pen(SD.Color.Black, Math.Max(1.5f, b / 7)))
                                 g.DrawLines(pen, new[] { new SD.PointF(box.X + b * .2f, box.Y + b * .5f), new SD.PointF(box.X + b * .42f, box.Y + b * .75f), new SD.PointF(box.X + b * .8f, box.Y + b * .25f) });
-                            g.DrawString(s.text, font, fore, new SD.RectangleF(box.Right + 3, rect.Y, rect.Right - box.Right - 3, rect.Height), left);
+                            g.DrawString(s.text, font, fore, new SD.RectangleF(box.Right + 3, rect.Y, rect.Right - box.Right - 3, rect.Height), LeftLine);
                             break;
                         }
                     case FormControlType.ListBox: {
@@ -168,7 +179,7 @@ namespace SpreadsheetGear
                                 var line = new SD.RectangleF(rect.X + 1, rect.Y + 1 + i * lh, rect.Width - 2, lh);
                                 bool on = i == s.listIndex;
                                 if (on) g.FillRectangle(SD.SystemBrushes.Highlight, line);
-                                g.DrawString(s.listItems[i], font, on ? SD.SystemBrushes.HighlightText : fore, line, left);
+                                g.DrawString(s.listItems[i], font, on ? SD.SystemBrushes.HighlightText : fore, line, LeftLine);
                             }
                             g.Restore(state);
                             break;
@@ -178,11 +189,11 @@ namespace SpreadsheetGear
                             g.FillRectangle(SD.SystemBrushes.Control, rect.Right - a, rect.Y + 1, a - 1, a - 2);
                             g.FillPolygon(fore, new[] { new SD.PointF(rect.Right - a * .7f, rect.Y + a * .4f), new SD.PointF(rect.Right - a * .3f, rect.Y + a * .4f), new SD.PointF(rect.Right - a * .5f, rect.Y + a * .65f) });
                             string shown = s.listIndex >= 0 && s.listIndex < s.listItems.Count ? s.listItems[s.listIndex] : "";
-                            g.DrawString(shown, font, fore, new SD.RectangleF(rect.X + 2, rect.Y, rect.Width - a - 2, rect.Height), left);
+                            g.DrawString(shown, font, fore, new SD.RectangleF(rect.X + 2, rect.Y, rect.Width - a - 2, rect.Height), LeftLine);
                             break;
                         }
                     default: // label
-                        g.DrawString(s.text, font, fore, rect, left);
+                        g.DrawString(s.text, font, fore, rect, LeftLine);
                         break;
                 }
             }
@@ -190,22 +201,6 @@ namespace SpreadsheetGear
 
         /// <summary>Height of one list box line in pixels.</summary>
         internal static float ListLine(float scale) => 13f * scale;
-
-        private static void Bounds(Axis ax, IEnumerable<double> data, out double min, out double max)
-        {
-            var d = data.Where(v => !double.IsNaN(v) && !double.IsInfinity(v) && (ax.ScaleType != ScaleType.Logarithmic || v > 0)).ToList();
-            double dmin = d.Count > 0 ? d.Min() : 0, dmax = d.Count > 0 ? d.Max() : 1;
-            if (ax.ScaleType == ScaleType.Logarithmic) {
-                min = ax.MinimumScaleIsAuto ? Math.Pow(10, Math.Floor(Math.Log10(dmin))) : ax.MinimumScale;
-                max = ax.MaximumScaleIsAuto ? Math.Pow(10, Math.Ceiling(Math.Log10(dmax))) : ax.MaximumScale;
-                if (min <= 0) min = 1e-3;
-                if (max <= min) max = min * 10;
-                return;
-            }
-            min = ax.MinimumScaleIsAuto ? Math.Min(0, dmin) : ax.MinimumScale;
-            max = ax.MaximumScaleIsAuto ? (dmax == min ? min + 1 : dmax) : ax.MaximumScale;
-            if (max <= min) max = min + 1;
-        }
 
         internal static void Chart(SD.Graphics g, Chart ch, SD.RectangleF rect, float scale)
         {
@@ -219,11 +214,11 @@ namespace SpreadsheetGear
 
                 var visible = ch.series.Where(s => s.Y.Length > 0).ToList();
                 var xa = ch.GetAxis(AxisType.Category);
-                Bounds(xa, visible.SelectMany(s => s.X), out double xmin, out double xmax);
+                xa.Bounds(out double xmin, out double xmax);
                 var ranges = new Dictionary<AxisGroup, (double, double)>();
                 foreach (var grp in new[] { AxisGroup.Primary, AxisGroup.Secondary }) {
                     var ya = ch.GetAxis(AxisType.Value, grp);
-                    Bounds(ya, visible.Where(s => s.AxisGroup == grp).SelectMany(s => s.Y), out double ymin, out double ymax);
+                    ya.Bounds(out double ymin, out double ymax);
                     ranges[grp] = (ymin, ymax);
                 }
                 Func<Axis, double, double, double, double> T = (ax, v, lo, hi) =>
@@ -246,17 +241,17 @@ namespace SpreadsheetGear
                             if (vertical) {
                                 float x = plot.X + k * plot.Width;
                                 if (ax.HasMajorGridlines) g.DrawLine(gp, x, plot.Y, x, plot.Bottom);
-                                g.DrawString(label, font, SD.Brushes.Black, x, plot.Bottom + 2, new SD.StringFormat { Alignment = SD.StringAlignment.Center });
+                                g.DrawString(label, font, SD.Brushes.Black, x, plot.Bottom + 2, Below);
                             }
                             else {
                                 float y = plot.Bottom - k * plot.Height;
                                 if (ax.HasMajorGridlines) g.DrawLine(gp, plot.X, y, plot.Right, y);
-                                g.DrawString(label, font, SD.Brushes.Black, plot.X - 2, y, new SD.StringFormat { Alignment = SD.StringAlignment.Far, LineAlignment = SD.StringAlignment.Center });
+                                g.DrawString(label, font, SD.Brushes.Black, plot.X - 2, y, RightMiddle);
                             }
                         }
                     }
                 }
-                if (xa.hasTitle) g.DrawString(xa.Text, font, SD.Brushes.Black, new SD.RectangleF(plot.X, plot.Bottom + 14 * scale, plot.Width, rect.Bottom - plot.Bottom), new SD.StringFormat { Alignment = SD.StringAlignment.Center });
+                if (xa.hasTitle) g.DrawString(xa.Text, font, SD.Brushes.Black, new SD.RectangleF(plot.X, plot.Bottom + 14 * scale, plot.Width, rect.Bottom - plot.Bottom), Below);
                 if (yPrim.hasTitle) g.DrawString(yPrim.Text.Trim(), font, SD.Brushes.Black, rect.X + 2, rect.Y + 2);
 
                 // series

@@ -1,5 +1,5 @@
 // Stand-in for SpreadsheetGear's workbook files: a plain text workbook format of this stand-in's own,
-// read by Workbooks.Open and WorkbookView.WorkbookSetState (set) and written by WorkbookSetState (get).
+// read by Workbooks.Open and WorkbookView.WorkbookSetState.
 //
 // One item a line; a line starting with '#' is a comment. Tokens are split on blanks; "double quotes"
 // group a token ("" is a quote); 'single quotes' (sheet names in references) stay in the token. In free
@@ -111,7 +111,7 @@ namespace SpreadsheetGear
                         case "col":
                         case "row": {
                                 bool col = kw == "col";
-                                if (!col && !t[1].Contains(":")) t[1] += ":" + t[1];
+                                if (!t[1].Contains(":")) t[1] += ":" + t[1];
                                 var a = rg();
                                 var sizes = col ? a.sheet.colWidths : a.sheet.rowHeights;
                                 foreach (string o in t.Skip(2)) {
@@ -266,88 +266,5 @@ namespace SpreadsheetGear
         }
 
         private static string Unescape(string s) => s.Replace("\\\\", "\u0001").Replace("\\n", "\n").Replace("\u0001", "\\");
-        private static string Escape(string s) => s.Replace("\\", "\\\\").Replace("\r\n", "\\n").Replace("\n", "\\n");
-        private static string Q(string s)
-        {
-            if (s.Length > 0 && !s.Any(ch => char.IsWhiteSpace(ch) || ch == '"') && !s.StartsWith("'")) return s;
-            return "\"" + s.Replace("\"", "\"\"") + "\"";
-        }
-        private static string N(double d) => d.ToString("R", Inv);
-        private static string C(Color c) => "#" + (c.ToArgb() & 0xFFFFFF).ToString("X6");
-        private static string Low(object o) => o.ToString().ToLowerInvariant();
-
-        private static string OptText(Format f)
-        {
-            var o = new List<string>();
-            Action<bool, string> add = (has, s) => { if (has) o.Add(s); };
-            add(f.FontName != null, "font=" + Q(f.FontName ?? ""));
-            add(f.FontSize != null, "size=" + N(f.FontSize ?? 0));
-            add(f.Bold != null, f.Bold == true ? "bold" : "bold=0");
-            add(f.FontColor != null, "color=" + C(f.FontColor ?? default(Color)));
-            add(f.Fill != null, "fill=" + C(f.Fill ?? default(Color)));
-            add(f.NumberFormat != null, Q("numfmt=" + f.NumberFormat));
-            add(f.Locked != null, f.Locked == true ? "locked" : "unlocked");
-            add(f.Wrap != null, f.Wrap == true ? "wrap" : "wrap=0");
-            add(f.HAlign != null, "align=" + Low(f.HAlign));
-            add(f.VAlign != null, "valign=" + Low(f.VAlign));
-            return string.Join(" ", o);
-        }
-
-        internal static string Write(Workbook wb)
-        {
-            var sb = new StringBuilder();
-            Action<IEnumerable<string>> L = s => sb.Append(string.Join(" ", s.Where(x => x != null)).TrimEnd()).Append('\n');
-            Func<bool, string, string> opt = (has, s) => has ? s : null;
-            L(new[] { "workbook", Q(wb.name) });
-            foreach (var st in wb.styles) L(new[] { "style", Q(st.name), OptText(st.fmt) });
-            foreach (var ws in wb.sheets) {
-                L(new[] { "sheet", Q(ws.name), opt(ws.visible != SheetVisibility.Visible, Low(ws.visible)),
-                    opt(ws.isProtected, ws.password.Length == 0 ? "protected" : Q("protected=" + ws.password)), opt(wb.active == ws, "active"),
-                    opt(ws.Zoom != 100, "zoom=" + ws.Zoom), opt(!ws.DisplayGridlines, "nogrid"), opt(!ws.DisplayHeadings, "noheadings"),
-                    opt(ws.FreezePanes, "freeze=" + ws.SplitRows + "," + ws.SplitColumns) });
-                foreach (var kv in ws.colWidths.OrderBy(k => k.Key)) L(new[] { "col", Address.Column(kv.Key), "width=" + N(kv.Value) });
-                foreach (int c in ws.hiddenCols.OrderBy(k => k)) L(new[] { "col", Address.Column(c), "hidden" });
-                foreach (var kv in ws.rowHeights.OrderBy(k => k.Key)) L(new[] { "row", (kv.Key + 1).ToString(), "height=" + N(kv.Value) });
-                foreach (int r in ws.hiddenRows.OrderBy(k => k)) L(new[] { "row", (r + 1).ToString(), "hidden" });
-                foreach (var m in ws.merges) L(new[] { "merge", new CellRange(ws, m[0], m[1], m[2], m[3]).GetAddress(false, false, ReferenceStyle.A1, false, null) });
-                foreach (var kv in ws.cells.OrderBy(k => k.Key)) {
-                    string a = Address.Cell((int)(kv.Key / Worksheet.MaxCols), (int)(kv.Key % Worksheet.MaxCols));
-                    var cell = kv.Value;
-                    var v = cell.Value;
-                    if (v != null) L(new[] { a, v is string ? "=" : v is double ? "#" : "?", v is string s ? Escape(s) : v is double d ? N(d) : Low(v) });
-                    if (cell.Style != null && cell.Style != wb.NormalStyle || cell.Fmt != null)
-                        L(new[] { "format", a, opt(cell.Style != null, "style=" + Q(cell.Style?.name ?? "")), opt(cell.Fmt != null, cell.Fmt == null ? "" : OptText(cell.Fmt)) });
-                    var val = cell.Validation;
-                    if (val?.type == ValidationType.List) L(new[] { "list", a, val.formula1 });
-                    if (val?.inputMessage.Length > 0) L(new[] { "input", a, Escape(val.inputMessage) });
-                    if (cell.Comment != null) L(new[] { "comment", a, Escape(cell.Comment.text) });
-                }
-                foreach (var h in ws.links) L(new[] { "link", Address.Cell(h.row, h.col), Q(h.address ?? ""), Q(h.SubAddress ?? ""), Q(h.text ?? "") });
-                foreach (var s in ws.shapes) {
-                    string kind = s.chart != null ? "chart" : s.picture != null ? "picture" : s.fct == null ? "textbox" : Low(s.fct);
-                    L(new[] { "shape", kind, Q(s.name), N(s.Left) + "," + N(s.Top), N(s.Width), N(s.Height), Escape(s.picture ?? s.text) });
-                    if (s.listItems.Count > 0) L(new[] { "items", Q(s.name), Escape(string.Join("|", s.listItems)) });
-                    if (s.fct != null && s.Value != (s.fct == FormControlType.CheckBox ? 0 : -1)) L(new[] { "value", Q(s.name), s.Value.ToString() });
-                    if (!s.Visible) L(new[] { "hide", Q(s.name) });
-                    if (s.chart == null) continue;
-                    foreach (var ax in s.chart.axes.Values) {
-                        L(new[] { "axis", Q(s.name), ax.type == AxisType.Category ? "category" : "value", opt(ax.group == AxisGroup.Secondary, "secondary"),
-                            opt(!ax.MinimumScaleIsAuto, "min=" + N(ax.min)), opt(!ax.MaximumScaleIsAuto, "max=" + N(ax.max)), opt(!ax.MajorUnitIsAuto, "unit=" + N(ax.unit)),
-                            opt(ax.ScaleType == ScaleType.Logarithmic, "log"), opt(ax.HasMajorGridlines, "grid"), opt(ax.NumberFormat != "General", Q("numfmt=" + ax.NumberFormat)),
-                            opt(ax.hasTitle, Q("title=" + Escape(ax.Text))), opt(!s.chart.shown.Contains((ax.type, ax.group)), "hidden") });
-                    }
-                    foreach (var se in s.chart.series) {
-                        string v = ((string)se.Values).TrimStart('='), x = ((string)se.XValues).TrimStart('=');
-                        var ln = se.format.line;
-                        L(new[] { "series", Q(s.name), Q(se.name), v.Length > 0 ? Q(v) : "{}", opt(x.Length > 0, Q(x)), "color=" + C(ln.fore.RGB),
-                            opt(se.MarkerStyle != MarkerStyle.None, "marker=" + se.MarkerStyle), opt(se.MarkerSize != 5, "size=" + se.MarkerSize),
-                            opt(ln.Weight != 1.5, "weight=" + N(ln.Weight)), opt(ln.DashStyle != LineDashStyle.Solid, "dash=" + ln.DashStyle),
-                            opt(!ln.Visible, "noline"), opt(se.AxisGroup == AxisGroup.Secondary, "secondary") });
-                    }
-                }
-            }
-            foreach (var nm in wb.names) L(new[] { "name", Q(nm.name), Q(nm.refersTo) });
-            return sb.ToString();
-        }
     }
 }

@@ -65,7 +65,7 @@ namespace SpreadsheetGear.Windows.Forms
     public class WorkbookView : UserControl
     {
         private WorkbookSet set;
-        private Workbook book;
+        private Workbook book => set.active; // the set's active workbook, none after it is closed
         private int updates;
         private Shape pressed;
         private string editText;
@@ -85,7 +85,7 @@ namespace SpreadsheetGear.Windows.Forms
         public WorkbookView()
         {
             set = new WorkbookSet();
-            book = set.Add();
+            set.Add();
             SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.UserPaint | ControlStyles.Selectable, true);
             BackColor = SD.Color.White;
             // the model changes through the API without telling the view: repaint a few times a second
@@ -95,21 +95,20 @@ namespace SpreadsheetGear.Windows.Forms
         protected override void OnHandleCreated(EventArgs e) { base.OnHandleCreated(e); refresh.Start(); }
         protected override void Dispose(bool disposing) { if (disposing) refresh.Dispose(); base.Dispose(disposing); }
 
-        /// <summary>The workbook shown, in the text format of TextFormat.cs (a new workbook set).</summary>
+        /// <summary>Shows a workbook given in the text format of TextFormat.cs (a new workbook set).</summary>
         public string WorkbookSetState
         {
-            get { return TextFormat.Write(book); }
             set {
                 set = new WorkbookSet();
-                if (string.IsNullOrEmpty(value)) book = set.Add();
-                else { book = set.Add(new Workbook(set, "Book1")); TextFormat.Read(book, value); }
+                if (string.IsNullOrEmpty(value)) set.Add();
+                else TextFormat.Read(set.Add(new Workbook(set, "Book1")), value);
                 Invalidate();
             }
         }
         public IWorkbookSet ActiveWorkbookSet => set;
         public IWorkbook ActiveWorkbook => book;
-        public IWorksheet ActiveWorksheet => book.active;
-        public ISheet ActiveSheet => book.active;
+        public IWorksheet ActiveWorksheet => book?.active;
+        public ISheet ActiveSheet => book?.active;
         public IWorksheetWindowInfo ActiveWorksheetWindowInfo => book.active.WindowInfo;
         public IRange ActiveCell { get { var ws = book.active; return ws.activeCell ?? new CellRange(ws, 0, 0, 0, 0); } }
         public IRange RangeSelection { get { var ws = book.active; return ws.selection ?? ActiveCell; } }
@@ -127,7 +126,7 @@ namespace SpreadsheetGear.Windows.Forms
         public void EndUpdate() { if (updates > 0) updates--; if (updates == 0) Invalidate(); }
 
         // geometry: sheet points <-> control pixels
-        private Worksheet Ws => book.active;
+        private Worksheet Ws => book?.active;
         private float ScaleNow => Render.Scale(Ws.Zoom);
         private float HeadW => Ws.DisplayHeadings ? 40 : 0;
         private float HeadH => Ws.DisplayHeadings ? 20 : 0;
@@ -190,8 +189,9 @@ namespace SpreadsheetGear.Windows.Forms
             if (updates > 0) return;
             var g = e.Graphics;
             var ws = Ws;
-            float sc = ScaleNow;
             g.Clear(SD.Color.White);
+            if (ws == null) return; // no workbook open
+            float sc = ScaleNow;
             int lastRow = Math.Max(TopRow, ws.RowAt((Height - HeadH) / sc + ws.RowTop(TopRow)) + 1);
             int lastCol = Math.Max(LeftCol, ws.ColAt((Width - HeadW) / sc + ws.ColLeft(LeftCol)) + 1);
             lastRow = Math.Min(lastRow, Worksheet.MaxRows - 1); lastCol = Math.Min(lastCol, Worksheet.MaxCols - 1);
@@ -214,7 +214,7 @@ namespace SpreadsheetGear.Windows.Forms
                 g.FillRectangle(SD.Brushes.White, rect);
                 g.DrawRectangle(SD.Pens.Black, rect.X, rect.Y, rect.Width, rect.Height);
                 using (var font = Render.MakeFont(editCell.Effective, sc))
-                    g.DrawString(editText + "|", font, SD.Brushes.Black, rect, new SD.StringFormat { LineAlignment = SD.StringAlignment.Center, FormatFlags = SD.StringFormatFlags.NoWrap });
+                    g.DrawString(editText + "|", font, SD.Brushes.Black, rect, Render.LeftLine);
             }
             var state = g.Save();
             g.SetClip(new SD.RectangleF(HeadW, HeadH, Width, Height));
@@ -226,13 +226,12 @@ namespace SpreadsheetGear.Windows.Forms
         {
             g.FillRectangle(SD.SystemBrushes.Control, 0, 0, Width, HeadH);
             g.FillRectangle(SD.SystemBrushes.Control, 0, 0, HeadW, Height);
-            var center = new SD.StringFormat { Alignment = SD.StringAlignment.Center, LineAlignment = SD.StringAlignment.Center };
             using (var font = new SD.Font(SD.FontFamily.GenericSansSerif, 8f)) {
                 Action<string, double, double, double, double> head = (text, x1, y1, x2, y2) => {
                     var r = new SD.RectangleF((float)x1, (float)y1, (float)(x2 - x1), (float)(y2 - y1));
                     if (r.Width <= 0 || r.Height <= 0) return;
                     g.DrawRectangle(SD.Pens.Gray, r.X, r.Y, r.Width, r.Height);
-                    g.DrawString(text, font, SD.Brushes.Black, r, center);
+                    g.DrawString(text, font, SD.Brushes.Black, r, Render.Centered);
                 };
                 foreach (int c in Enumerable.Range(0, FrozenCols).Concat(Enumerable.Range(LeftCol, lastCol - LeftCol + 1))) {
                     RangeToLocation(0, c, out double x1, out _); RangeToLocation(0, c + 1, out double x2, out _);
@@ -364,7 +363,9 @@ namespace SpreadsheetGear.Windows.Forms
         protected override void OnKeyDown(KeyEventArgs e)
         {
             var k = e.KeyCode;
-            int dr = k == Keys.Up ? -1 : k == Keys.Down || k == Keys.Enter ? 1 : 0, dc = k == Keys.Left ? -1 : k == Keys.Right || k == Keys.Tab ? 1 : 0;
+            bool back = e.Shift && (k == Keys.Enter || k == Keys.Tab); // Shift+Enter up, Shift+Tab left
+            int dr = k == Keys.Up || back && k == Keys.Enter ? -1 : k == Keys.Down || k == Keys.Enter ? 1 : 0;
+            int dc = k == Keys.Left || back && k == Keys.Tab ? -1 : k == Keys.Right || k == Keys.Tab ? 1 : 0;
             if (editCell != null) {
                 if (k == Keys.Escape) EndEdit(false);
                 else if (k == Keys.Back) { if (editText.Length > 0) editText = editText.Substring(0, editText.Length - 1); Invalidate(); }

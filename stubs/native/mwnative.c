@@ -2,7 +2,8 @@
  * Stand-in for the user32.dll and gdi32.dll entries that src/ imports (mapped here by
  * MwPharm.dll.config): GetKeyState and GetAsyncKeyState read the X display's key state
  * (XQueryKeymap; Caps Lock and Num Lock toggles from the XKB lock state); GetDeviceCaps answers
- * the screen sizes from the X display; the clipboard and enhanced-metafile entries are plain.
+ * the screen sizes from the X display; the clipboard is held in-process; the enhanced-metafile
+ * entries are plain.
  */
 #include <stdint.h>
 #include <stdio.h>
@@ -107,11 +108,59 @@ static short key_state(int vk)
 short GetKeyState(int vk) { return key_state(vk); }
 short GetAsyncKeyState(int vk) { return key_state(vk); }
 
-/* Clipboard: plain; the data handle is taken and handed back as accepted. */
-int OpenClipboard(void *owner) { return 1; }
-int EmptyClipboard(void) { return 1; }
-void *SetClipboardData(unsigned format, void *data) { return data; }
-int CloseClipboard(void) { return 1; }
+/*
+ * Clipboard: in-process. OpenClipboard fails while it is open, CloseClipboard closes it;
+ * EmptyClipboard and SetClipboardData fail unless it is open. One format and handle are held.
+ */
+static int clip_open;
+static unsigned clip_format;
+static void *clip_data;
+
+int OpenClipboard(void *owner)
+{
+    int ok;
+    pthread_mutex_lock(&lock);
+    ok = !clip_open;
+    clip_open = 1;
+    pthread_mutex_unlock(&lock);
+    return ok;
+}
+
+int EmptyClipboard(void)
+{
+    int ok;
+    pthread_mutex_lock(&lock);
+    ok = clip_open;
+    if (ok) {
+        clip_format = 0;
+        clip_data = NULL;
+    }
+    pthread_mutex_unlock(&lock);
+    return ok;
+}
+
+void *SetClipboardData(unsigned format, void *data)
+{
+    void *res = NULL;
+    pthread_mutex_lock(&lock);
+    if (clip_open) {
+        clip_format = format;
+        clip_data = data;
+        res = data;
+    }
+    pthread_mutex_unlock(&lock);
+    return res;
+}
+
+int CloseClipboard(void)
+{
+    int ok;
+    pthread_mutex_lock(&lock);
+    ok = clip_open;
+    clip_open = 0;
+    pthread_mutex_unlock(&lock);
+    return ok;
+}
 
 /*
  * Enhanced metafiles: Mono's Metafile.GetHenhmetafile gives libgdiplus's own metafile pointer,

@@ -22,6 +22,9 @@ namespace Sysatro.Dorvoza.ModObj
             Add(new TVariable("C", TQuantity.Concentration));
             Cu = Add(new TVariable("Cu", TQuantity.Concentration));
         }
+
+        // The half-life (h): ln 2 V / CL.
+        public double HalfLife => Math.Log(2) * V.Value / CL.Value;
     }
 
     // Blood: whole-blood (Cwb) and red-cell (Crb) concentrations.
@@ -195,11 +198,11 @@ namespace Sysatro.Dorvoza.ModObj
             Thalf = Enumerable.Range(1, 3).Select(i => Add(new TVariable("Thalf" + i, TQuantity.Time))).ToArray();
         }
 
-        // The half-life of C01: ln 2 V / CL.
+        // The half-life of C01.
         public override void Final()
         {
             TCompartment c01 = Model?.FindObject<TCompartment>("C01");
-            if (c01 != null && c01.CL.Value > 0) Thalf[0].Value = Math.Log(2) * c01.V.Value / c01.CL.Value;
+            if (c01 != null && c01.CL.Value > 0) Thalf[0].Value = c01.HalfLife;
         }
     }
 

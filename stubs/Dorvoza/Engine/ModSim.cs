@@ -41,7 +41,7 @@ namespace Sysatro.Dorvoza.ModSim
                 foreach (TObservation ob in model.Observations) last = Math.Max(last, ob.Tobs);
                 double thalf = 24;
                 TCompartment c01 = model.FindObject<TCompartment>("C01");
-                if (c01 != null && c01.CL.Value > 0 && c01.V.Value > 0) thalf = Math.Log(2) * c01.V.Value / c01.CL.Value;
+                if (c01 != null && c01.CL.Value > 0 && c01.V.Value > 0) thalf = c01.HalfLife;
                 tend.Value = last + Math.Max(0, decayFactor) * thalf;
                 if (tend.Value <= 0) tend.Value = 24;
             }

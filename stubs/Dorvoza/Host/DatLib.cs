@@ -148,7 +148,7 @@ namespace Sysatro.Dorvoza.DatLib
                 {
                     case null: case DBNull _: p.Value = DBNull.Value; break;
                     case bool b: p.OdbcType = OdbcType.Int; p.Value = b ? 1 : 0; break;
-                    case string s: p.OdbcType = OdbcType.NText; p.Size = Math.Max(1, s.Length); p.Value = s; break;
+                    case string s: p.OdbcType = OdbcType.NVarChar; p.Size = Math.Max(1, s.Length); p.Value = s; break;
                     case DateTime d: p.OdbcType = OdbcType.NVarChar; p.Value = d.ToString("yyyy-MM-dd HH:mm:ss"); break;
                     default: p.Value = value; break;
                 }
@@ -219,11 +219,12 @@ namespace Sysatro.Dorvoza.DatLib
             if (!string.IsNullOrWhiteSpace(condition)) where.Add("(" + condition + ")");
 
             bool top = max > 0 && DriverID("SQL SERVER");
-            string sql = "SELECT " + (top ? "TOP " + max + " " : "") + (fields == null || fields.Length == 0 ? "*" : string.Join(", ", fields))
+            if (top) values.Insert(0, max);
+            string sql = "SELECT " + (top ? "TOP (?) " : "") + (fields == null || fields.Length == 0 ? "*" : string.Join(", ", fields))
                        + " FROM " + table;
             if (where.Count > 0) sql += " WHERE " + string.Join(" AND ", where);
             if (!string.IsNullOrWhiteSpace(order)) sql += " ORDER BY " + order;
-            if (max > 0 && !top) sql += " LIMIT " + max;
+            if (max > 0 && !top) { sql += " LIMIT ?"; values.Add(max); }
             return Run((c, t) => Read(c, t, sql, values), null);
         }
 
