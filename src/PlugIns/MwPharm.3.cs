@@ -319,6 +319,7 @@ namespace Sysatro.Dorvoza.PlugIns
       List <TRecord>   casLst = dbMwPharm.List("Patient");
       if (casLst == null || casLst.Count == 0)
       {
+        form.Text = txtFormerCaption;
         return;
       }
       casID = dbMwPharm.Select("Drug", new TRecord() {{ "DrugName", "Eculizumab" }});

@@ -108,64 +108,35 @@ namespace Sysatro.Dorvoza.PlugIns
         #endregion
         #region gaps: screens
 
-        private void LoginInit() => throw new NotImplementedException("gap");
-        private bool LoginUpdate() => throw new NotImplementedException("gap");
-        private void LoginAction(IShape shape) => throw new NotImplementedException("gap");
-        private void LoginChange(IRange range) => throw new NotImplementedException("gap");
-        private void Login() => throw new NotImplementedException("gap");
 
-        private void UsersInit() => throw new NotImplementedException("gap");
-        private bool UsersUpdate() => throw new NotImplementedException("gap");
-        private void UsersAction(IShape shape) => throw new NotImplementedException("gap");
 
-        private void PatientInit() => throw new NotImplementedException("gap");
-        private bool PatientUpdate() => throw new NotImplementedException("gap");
         private void PatientAction(IShape shape) => throw new NotImplementedException("gap");
         private void PatientChange(IRange range) => throw new NotImplementedException("gap");
-        private void StandardPatient(bool warn) => throw new NotImplementedException("gap");
         private void SetDefaultCase(int? caseID) => throw new NotImplementedException("gap");
 
-        private void HistoryInit() => throw new NotImplementedException("gap");
         private bool HistoryUpdate() => throw new NotImplementedException("gap");
         private void HistoryAction(IShape shape) => throw new NotImplementedException("gap");
         private void HistoryChange(IRange range) => throw new NotImplementedException("gap");
 
-        private void FittingInit() => throw new NotImplementedException("gap");
         private bool FittingUpdate() => throw new NotImplementedException("gap");
         private void FittingAction(IShape shape) => throw new NotImplementedException("gap");
         private void FittingChange(IRange range) => throw new NotImplementedException("gap");
 
-        private void DosingInit() => throw new NotImplementedException("gap");
         private bool DosingUpdate() => throw new NotImplementedException("gap");
         private void DosingAction(IShape shape) => throw new NotImplementedException("gap");
         private void DosingChange(IRange range) => throw new NotImplementedException("gap");
 
-        private void SettingsInit() => throw new NotImplementedException("gap");
         private bool SettingsUpdate() => throw new NotImplementedException("gap");
         private void SettingsAction(IShape shape) => throw new NotImplementedException("gap");
         private void SettingsChange(IRange range) => throw new NotImplementedException("gap");
 
-        private void HelpInit() => throw new NotImplementedException("gap");
-        private bool HelpUpdate() => throw new NotImplementedException("gap");
-        private void InfoInit() => throw new NotImplementedException("gap");
-        private bool InfoUpdate() => throw new NotImplementedException("gap");
-        private void ErrorInit() => throw new NotImplementedException("gap");
-        private bool ErrorUpdate() => throw new NotImplementedException("gap");
-        private void WriteAbout() => throw new NotImplementedException("gap");
 
         #endregion
         #region gaps: database and case
 
-        private bool DBDeleteMessage(string table, object name, object name2, string tips) => throw new NotImplementedException("gap");
-        private void DBUpdateInsertMessage(string table, object name, object name2) => throw new NotImplementedException("gap");
-        private void DBErrorMessage() => throw new NotImplementedException("gap");
-        private int ImportDrug(TWorkModel model, MwpData data, string file, bool warn) => throw new NotImplementedException("gap");
-        private int ImportModel(TWorkModel model, int drugID, int diagramID, bool warn) => throw new NotImplementedException("gap");
         private void BulkImportCases(string file) => throw new NotImplementedException("gap");
         private void ExportCase(bool warn) => throw new NotImplementedException("gap");
         private void GetC01Notes(TWorkModel model, out string drugDesc, out string drugATC, out string docv, out string pubmed) => throw new NotImplementedException("gap");
-        private MwpData GetMwpData(TWorkModel model, bool create) => throw new NotImplementedException("gap");
-        private void SetMwpData(TWorkModel model, MwpData data, bool store) => throw new NotImplementedException("gap");
         /// <summary>True when the model holds what the screens work on (the check stops at the first missing part).</summary>
         private bool IsModelCompatible(TWorkModel model) => Utility.IsModelCompatible(model, out _, out _, false);
         private void ValidateFitModel(TWorkModel model) => throw new NotImplementedException("gap");
@@ -222,7 +193,6 @@ namespace Sysatro.Dorvoza.PlugIns
 
         private void Annotate(bool init) => throw new NotImplementedException("gap");
         private void InsertCursor() => throw new NotImplementedException("gap");
-        private void DeleteInitialCurve() => throw new NotImplementedException("gap");
         private void ToggleSlotComment(IRange range, string comment) => throw new NotImplementedException("gap");
         private void ValidateSlot(IRange range) => throw new NotImplementedException("gap");
         private void Select(IRange range) => throw new NotImplementedException("gap");

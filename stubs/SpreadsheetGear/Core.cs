@@ -150,7 +150,7 @@ namespace SpreadsheetGear
         IName INames.this[string n] => FindName(n);
         IStyle IStyles.this[string n] => FindStyle(n);
 
-        /// <summary>Resolves an address or defined name, relative to a sheet (null: active sheet).</summary>
+        /// <summary>Resolves an address or defined name (a sheet's own "Sheet!name" first), relative to a sheet (null: active sheet).</summary>
         internal CellRange Resolve(string reference, Worksheet ws)
         {
             string r = reference.Trim().TrimStart('=');
@@ -162,7 +162,7 @@ namespace SpreadsheetGear
             }
             ws = ws ?? active;
             if (Address.TryParse(r, out int r1, out int c1, out int r2, out int c2)) return new CellRange(ws, r1, c1, r2, c2);
-            var nm = FindName(r) ?? throw new ArgumentException("Invalid reference or name '" + reference + "'" + (ws != null ? " on sheet '" + ws.name + "'" : ""));
+            var nm = (ws != null ? FindName(CellRange.SheetRef(ws) + "!" + r) : null) ?? FindName(r) ?? throw new ArgumentException("Invalid reference or name '" + reference + "'" + (ws != null ? " on sheet '" + ws.name + "'" : ""));
             return Resolve(nm.refersTo, ws);
         }
     }

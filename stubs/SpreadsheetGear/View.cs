@@ -53,7 +53,7 @@ namespace SpreadsheetGear.Windows.Forms
 
     public class RangeSelectionChangedEventArgs : EventArgs { }
     public class ScrollPositionChangedEventArgs : EventArgs { }
-    public class ShowErrorEventArgs : EventArgs { public bool Handled { get; set; } }
+    public class ShowErrorEventArgs : EventArgs { public bool Handled { get; set; } public string Message { get; set; } }
 
     public delegate void ShapeActionEventHandler(object sender, ShapeActionEventArgs e);
     public delegate void RangeSelectionChangingEventHandler(object sender, RangeSelectionChangingEventArgs e);
@@ -220,6 +220,24 @@ namespace SpreadsheetGear.Windows.Forms
             g.SetClip(new SD.RectangleF(HeadW, HeadH, Width, Height));
             Render.Shapes(g, ws, sc, ShapePixel);
             g.Restore(state);
+            foreach (var t in Tabs()) {
+                g.FillRectangle(t.Key == ws ? SD.Brushes.White : SD.SystemBrushes.Control, t.Value);
+                g.DrawRectangle(SD.Pens.Gray, t.Value.X, t.Value.Y, t.Value.Width, t.Value.Height);
+                TextRenderer.DrawText(g, t.Key.name, Font, SD.Rectangle.Round(t.Value), SD.Color.Black);
+            }
+        }
+
+        /// <summary>The visible sheets' tabs along the bottom (when more than one); a click on one selects its sheet.</summary>
+        private IEnumerable<KeyValuePair<Worksheet, SD.RectangleF>> Tabs()
+        {
+            float x = HeadW;
+            var shown = book.sheets.Where(w => w.visible == SheetVisibility.Visible).ToList();
+            if (shown.Count < 2) yield break;
+            foreach (var sh in shown) {
+                float w = TextRenderer.MeasureText(sh.name, Font).Width + 12;
+                yield return new KeyValuePair<Worksheet, SD.RectangleF>(sh, new SD.RectangleF(x, Height - 20, w, 19));
+                x += w;
+            }
         }
 
         private void Headings(SD.Graphics g, int lastRow, int lastCol)
@@ -250,7 +268,7 @@ namespace SpreadsheetGear.Windows.Forms
 
         private void Error(string message)
         {
-            var e = new ShowErrorEventArgs();
+            var e = new ShowErrorEventArgs { Message = message };
             ShowError?.Invoke(this, e);
             if (!e.Handled) MessageBox.Show(this, message, "SpreadsheetGear");
         }
@@ -317,6 +335,8 @@ namespace SpreadsheetGear.Windows.Forms
         {
             base.OnMouseDown(e);
             if (CanFocus) Focus();
+            var tab = Tabs().FirstOrDefault(t => t.Value.Contains(e.Location)).Key;
+            if (tab != null) { if (editCell != null) EndEdit(true); tab.Select(); Invalidate(); return; }
             pressed = e.Button == MouseButtons.Left ? ShapeAt(e.Location) : null;
             if (pressed != null) return;
             var cell = (CellRange)LocationToRange(e.Location);

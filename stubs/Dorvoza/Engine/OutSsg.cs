@@ -17,11 +17,31 @@ namespace Sysatro.Dorvoza.OutSsg
         public DateTime? DateOffset { get; set; }
         public MsgBoxProc MsgBox { get; set; }
 
-        public SsgOutput(TWorkModel model, WorkbookView view, string chart) { }
-        public SsgOutput(WorkbookView view, string chart) { }
+        readonly WorkbookView view;
+        readonly string chart;
 
-        // Empties the output range and removes the chart's series.
-        public void Clear() { throw new NotImplementedException("gap"); }
+        public SsgOutput(TWorkModel model, WorkbookView view, string chart) : this(view, chart) { }
+        public SsgOutput(WorkbookView view, string chart) { this.view = view; this.chart = chart; }
+
+        // The chart "Sheet.shape" of the view's workbook.
+        IChart Chart()
+        {
+            string[] part = chart.Split('.');
+            return view.ActiveWorkbook.Worksheets[part[0]].Shapes[part[1]].Chart;
+        }
+
+        // Empties the output range (from the workbook's name "output" to the end of its sheet's used
+        // range) and removes the chart's series.
+        public void Clear()
+        {
+            ISeriesCollection list = Chart().SeriesCollection;
+            while (list.Count > 0) list[0].Delete();
+            IRange output = view.ActiveWorkbook.Names["output"]?.RefersToRange;
+            if (output == null) return;
+            IRange used = output.Worksheet.UsedRange;
+            int rows = used.Row + used.RowCount - output.Row, cols = used.Column + used.ColumnCount - output.Column;
+            if (rows > 0 && cols > 0) output[0, 0, rows - 1, cols - 1].Value = null;
+        }
         public void Run(SimMode mode) { throw new NotImplementedException("gap"); }
         public void StoreECX(string file, List<ISeries> series, string label, string unit) { throw new NotImplementedException("gap"); }
         public void StoreCSV(string file, List<ISeries> series, string label, string unit) { throw new NotImplementedException("gap"); }

@@ -1,0 +1,1 @@
+DROP TABLE IF EXISTS Casus, Model, MwpUser, Diagram, Drug, Patient;

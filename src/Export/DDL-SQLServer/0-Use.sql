@@ -1,0 +1,4 @@
+IF DB_ID('MwPharm') IS NULL CREATE DATABASE MwPharm;
+GO
+USE MwPharm;
+GO

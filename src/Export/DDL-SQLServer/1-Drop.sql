@@ -1,0 +1,2 @@
+DROP TABLE IF EXISTS Casus, Model, MwpUser, Diagram, Drug, Patient;
+GO

@@ -1,0 +1,1 @@
+-- SQLite: the database is the file that sqlite3 opens (see Import.bat); nothing to select.

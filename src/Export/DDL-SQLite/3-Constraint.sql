@@ -1,0 +1,1 @@
+-- SQLite: the foreign keys are part of 2-Create.sql (no ALTER TABLE ... ADD CONSTRAINT).
