@@ -377,7 +377,8 @@ namespace SpreadsheetGear.Windows.Forms
 
         /// <summary>
         /// While a cell is edited the editor owns the keys: Enter/Tab commit the entry (CellEndEdit, the value,
-        /// RangeChanged), then raise KeyDown; Escape cancels, Backspace edits, arrows commit and move. Otherwise
+        /// RangeChanged), then raise KeyDown; Escape cancels, Backspace edits, arrows commit and move; other keys
+        /// and the typed characters go to the entry alone (no KeyDown, no KeyPress). Otherwise
         /// KeyDown is raised first and, when not handled, arrows/Enter/Tab move, F2 edits, Delete clears.
         /// </summary>
         protected override void OnKeyDown(KeyEventArgs e)
@@ -389,7 +390,7 @@ namespace SpreadsheetGear.Windows.Forms
             if (editCell != null) {
                 if (k == Keys.Escape) EndEdit(false);
                 else if (k == Keys.Back) { if (editText.Length > 0) editText = editText.Substring(0, editText.Length - 1); Invalidate(); }
-                else if (dr == 0 && dc == 0) { base.OnKeyDown(e); return; }
+                else if (dr == 0 && dc == 0) return;
                 else {
                     EndEdit(true);
                     if (k == Keys.Enter || k == Keys.Tab) base.OnKeyDown(e);
@@ -415,12 +416,15 @@ namespace SpreadsheetGear.Windows.Forms
 
         protected override void OnKeyPress(KeyPressEventArgs e)
         {
+            if (editCell != null) { // the editor's key, not the view's
+                if (!char.IsControl(e.KeyChar)) { editText += e.KeyChar; Invalidate(); }
+                e.Handled = true;
+                return;
+            }
             base.OnKeyPress(e);
             if (e.Handled || char.IsControl(e.KeyChar)) return;
             e.Handled = true;
-            if (editCell == null) { BeginEdit(CellBeginEditReason.Typing, e.KeyChar.ToString()); return; }
-            editText += e.KeyChar;
-            Invalidate();
+            BeginEdit(CellBeginEditReason.Typing, e.KeyChar.ToString());
         }
     }
 
