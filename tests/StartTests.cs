@@ -1,5 +1,5 @@
-// P0, P1, P2, P11: the plug-in started by the host stand-in's main form, against a fresh SQLite database
-// made from the shipped DDL with its one administrator, and driven through the view as a user drives it.
+// P0, P1, P2, P11: the plug-in started by the host stand-in's main form (PlugInTest), driven through the view
+// as a user drives it.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -13,80 +13,8 @@ using Xunit;
 
 namespace MwPharm.Tests
 {
-    public class StartTests : IDisposable
+    public class StartTests : PlugInTest
     {
-        static readonly string plugin = Path.GetDirectoryName(typeof(Settings).Assembly.Location);
-        readonly string dir = Path.Combine(Path.GetTempPath(), "mwp-" + Guid.NewGuid().ToString("N"));
-        readonly string db;
-        MainForm host;
-
-        public StartTests()
-        {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dir);
-            db = Path.Combine(Directory.CreateDirectory(dir).FullName, "MwPharm.db");
-            string ddl = Path.Combine(plugin, "Export", "DDL-SQLite");
-            Assert.Empty(Sql(File.ReadAllText(Path.Combine(ddl, "2-Create.sql")) + File.ReadAllText(Path.Combine(ddl, "4-Index.sql")) +
-                "INSERT INTO MwpUser (FullName, UserName, PassWord, UserLevel) VALUES ('Administrator', 'admin', 'admin', 3);"));
-            var set = new Settings { Connect = "Driver=SQLite3;Database=" + db };
-            Assert.StartsWith(dir, set.FileName);
-            set.Save();
-        }
-
-        public void Dispose()
-        {
-            if (host != null) Ui.Run(() => host.Close());
-            Directory.Delete(dir, true);
-        }
-
-        string Sql(string sql)
-        {
-            var p = Process.Start(new ProcessStartInfo("sqlite3", db) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true });
-            byte[] bytes = new System.Text.UTF8Encoding(false).GetBytes(sql); // no byte order mark
-            p.StandardInput.BaseStream.Write(bytes, 0, bytes.Length); p.StandardInput.Close();
-            string output = p.StandardOutput.ReadToEnd().Trim() + p.StandardError.ReadToEnd().Trim();
-            p.WaitForExit();
-            return output;
-        }
-
-        WorkbookView View => host.View;
-        T Field<T>(string name) => Ui.Field<T>(host.Plugin, name);
-
-        /// <summary>The host's start: the main form loads the plug-in, OnInit and OnEnter; a message box fails it.</summary>
-        void Start()
-        {
-            string box = null;
-            Ui.Run(() =>
-            {
-                using (Ui.When<MessageDialog>(d => { box = Ui.Field<WorkbookView>(d, "view").ActiveWorksheet.Range["txtMessage"].Text; d.Close(); }))
-                {
-                    host = new MainForm(Path.Combine(plugin, "MwPharm.dll"));
-                    host.Show();
-                    host.Start();
-                }
-            });
-            Assert.Null(box);
-        }
-
-        /// <summary>Types the user name and the password into the Login sheet and presses Enter; the message box's text, if one shows.</summary>
-        string LogIn(string user, string password)
-        {
-            string box = null;
-            Ui.Run(() =>
-            {
-                Field<IRange>("txtUserName").Select();
-                Ui.Type(View, user, Keys.Down);
-                Assert.Equal(Field<IRange>("txtPassWord").Address, View.ActiveCell.Address);
-                using (Ui.When<MessageDialog>(d => { box = Ui.Field<WorkbookView>(d, "view").ActiveWorksheet.Range["txtMessage"].Text; Ui.Key(Ui.Field<WorkbookView>(d, "view"), Keys.Enter); }))
-                    Ui.Type(View, password, Keys.Enter);
-            });
-            return box;
-        }
-
-        void Show(string sheet)
-        {
-            Ui.Run(() => { View.ActiveWorkbook.Worksheets[sheet].Select(); host.Plugin.OnUpdate(null); });
-        }
-
         [Fact]
         public void P0_host_starts_the_plugin_on_the_Login_sheet()
         {

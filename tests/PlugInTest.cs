@@ -1,0 +1,90 @@
+// The plug-in as the host stand-in's main window starts it, against a fresh SQLite database made from
+// the shipped DDL with its one administrator: the base of the plug-in's tests, driven through the view.
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Windows.Forms;
+using SpreadsheetGear;
+using SpreadsheetGear.Windows.Forms;
+using Sysatro.Dorvoza;
+using Sysatro.Dorvoza.App;
+using Sysatro.Dorvoza.PlugIns;
+using Xunit;
+
+namespace MwPharm.Tests
+{
+    public abstract class PlugInTest : IDisposable
+    {
+        protected static readonly string plugin = Path.GetDirectoryName(typeof(Settings).Assembly.Location);
+        protected readonly string dir = Path.Combine(Path.GetTempPath(), "mwp-" + Guid.NewGuid().ToString("N"));
+        protected readonly string db;
+        protected MainForm host;
+
+        protected PlugInTest()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dir);
+            db = Path.Combine(Directory.CreateDirectory(dir).FullName, "MwPharm.db");
+            string ddl = Path.Combine(plugin, "Export", "DDL-SQLite");
+            Assert.Empty(Sql(File.ReadAllText(Path.Combine(ddl, "2-Create.sql")) + File.ReadAllText(Path.Combine(ddl, "4-Index.sql")) +
+                "INSERT INTO MwpUser (FullName, UserName, PassWord, UserLevel) VALUES ('Administrator', 'admin', 'admin', 3);"));
+            var set = new Settings { Connect = "Driver=SQLite3;Database=" + db };
+            Assert.StartsWith(dir, set.FileName);
+            set.Save();
+        }
+
+        public void Dispose()
+        {
+            if (host != null) Ui.Run(() => host.Close());
+            Directory.Delete(dir, true);
+        }
+
+        protected string Sql(string sql)
+        {
+            var p = Process.Start(new ProcessStartInfo("sqlite3", db) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true });
+            byte[] bytes = new System.Text.UTF8Encoding(false).GetBytes(sql); // no byte order mark
+            p.StandardInput.BaseStream.Write(bytes, 0, bytes.Length); p.StandardInput.Close();
+            string output = p.StandardOutput.ReadToEnd().Trim() + p.StandardError.ReadToEnd().Trim();
+            p.WaitForExit();
+            return output;
+        }
+
+        protected WorkbookView View => host.View;
+        protected T Field<T>(string name) => Ui.Field<T>(host.Plugin, name);
+
+        /// <summary>The host's start: the main form loads the plug-in, OnInit and OnEnter; a message box fails it.</summary>
+        protected void Start()
+        {
+            string box = null;
+            Ui.Run(() =>
+            {
+                using (Ui.When<MessageDialog>(d => { box = Ui.Field<WorkbookView>(d, "view").ActiveWorksheet.Range["txtMessage"].Text; d.Close(); }))
+                {
+                    host = new MainForm(Path.Combine(plugin, "MwPharm.dll"));
+                    host.Show();
+                    host.Start();
+                }
+            });
+            Assert.Null(box);
+        }
+
+        /// <summary>Types the user name and the password into the Login sheet and presses Enter; the message box's text, if one shows.</summary>
+        protected string LogIn(string user, string password)
+        {
+            string box = null;
+            Ui.Run(() =>
+            {
+                Field<IRange>("txtUserName").Select();
+                Ui.Type(View, user, Keys.Down);
+                Assert.Equal(Field<IRange>("txtPassWord").Address, View.ActiveCell.Address);
+                using (Ui.When<MessageDialog>(d => { box = Ui.Field<WorkbookView>(d, "view").ActiveWorksheet.Range["txtMessage"].Text; Ui.Key(Ui.Field<WorkbookView>(d, "view"), Keys.Enter); }))
+                    Ui.Type(View, password, Keys.Enter);
+            });
+            return box;
+        }
+
+        protected void Show(string sheet)
+        {
+            Ui.Run(() => { View.ActiveWorkbook.Worksheets[sheet].Select(); host.Plugin.OnUpdate(null); });
+        }
+    }
+}
