@@ -190,7 +190,6 @@ namespace Sysatro.Dorvoza {
 
 			// The counting pass has no file, so only the count is returned.
 			if (file != null) { pdf.Save(file); }
-			if (page > 2) { page--; }
 
 			return page;
 		}

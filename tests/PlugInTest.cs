@@ -84,7 +84,8 @@ namespace MwPharm.Tests
 
         protected void Show(string sheet)
         {
-            Ui.Run(() => { View.ActiveWorkbook.Worksheets[sheet].Select(); host.Plugin.OnUpdate(null); });
+            // a key that the plug-in ignores, after which the host sees the new sheet and has the plug-in update it
+            Ui.Run(() => { View.ActiveWorkbook.Worksheets[sheet].Select(); Ui.Key(View, Keys.ShiftKey); });
         }
     }
 }

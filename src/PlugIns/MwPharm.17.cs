@@ -1,7 +1,10 @@
 /*
- * Part of the MwPharm plug-in: the Settings screen.
+ * Part of the MwPharm plug-in: the Settings screen. A changed setting is saved and loaded again
+ * (MwPharm.PlugAdm.cs); the dialysis modes change the active case's model; the buttons export and
+ * import drug names, dump the database and start the database manager.
  */
 using System;
+using System.IO;
 using SpreadsheetGear;
 using SpreadsheetGear.Shapes;
 using Sysatro.Dorvoza.PluLib;
@@ -44,6 +47,35 @@ namespace Sysatro.Dorvoza.PlugIns
             txtMedDate.AddListbox(MedDate.VList);
             txtQuality.AddListbox(Quality.VList);
             LoadSettings();
+        }
+        private bool SettingsUpdate()
+        {
+            UpdateWindow(wsSettings);
+            txtConnection.Value = set.Connect;
+            WriteDialysisSettings();
+            txtLang.Select();
+            return true;
+        }
+        private void SettingsAction(IShape shape)
+        {
+            switch (shape.Name)
+            {
+                case "butSetExport": ExportNames(); break;
+                case "butSetImport": ImportNames(); break;
+                case "butSetDump": Directory.CreateDirectory(Path.Combine(DocPath, "Export")); DumpDB3(); break;
+                case "butSetDatMan": StartDatMan(); break;
+            }
+        }
+        private void SettingsChange(IRange range)
+        {
+            switch (range.LocalName())
+            {
+                case "txtPreset": ExportPreset(); break;
+                case "txtExternal": case "txtHeader": case "txtFooter": break;
+                case "txtHDmode": case "txtPDmode": case "txtCDmode": ReadDialysisSettings(range.LocalName()); WriteDialysisSettings(); break;
+                case "txtPDVol": case "txtPDDose": ReadDialysisSettings(); WriteDialysisSettings(); break;
+                default: SaveSettings(); LoadSettings(); break;
+            }
         }
         #endregion
     }

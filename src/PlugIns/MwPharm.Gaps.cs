@@ -110,9 +110,6 @@ namespace Sysatro.Dorvoza.PlugIns
 
 
 
-        private void PatientAction(IShape shape) => throw new NotImplementedException("gap");
-        private void PatientChange(IRange range) => throw new NotImplementedException("gap");
-        private void SetDefaultCase(int? caseID) => throw new NotImplementedException("gap");
 
         private bool HistoryUpdate() => throw new NotImplementedException("gap");
         private void HistoryAction(IShape shape) => throw new NotImplementedException("gap");
@@ -126,9 +123,6 @@ namespace Sysatro.Dorvoza.PlugIns
         private void DosingAction(IShape shape) => throw new NotImplementedException("gap");
         private void DosingChange(IRange range) => throw new NotImplementedException("gap");
 
-        private bool SettingsUpdate() => throw new NotImplementedException("gap");
-        private void SettingsAction(IShape shape) => throw new NotImplementedException("gap");
-        private void SettingsChange(IRange range) => throw new NotImplementedException("gap");
 
 
         #endregion
@@ -150,24 +144,11 @@ namespace Sysatro.Dorvoza.PlugIns
         #endregion
         #region gaps: status
 
-        private double CalcAge(DateTime dom = default(DateTime)) => throw new NotImplementedException("gap");
-        private Dictionary<Patient.ERFunc, string> RFuncAge() => throw new NotImplementedException("gap");
-        private double ReadFd() => throw new NotImplementedException("gap");
-        private void WriteStatus(XPatient pat) => throw new NotImplementedException("gap");
-        private void XPlotReferences(XPatient pat) => throw new NotImplementedException("gap");
-        private void WritePatientBox() => throw new NotImplementedException("gap");
-        private void UpdateDom() => throw new NotImplementedException("gap");
-        private void UpdatePGxLists(bool? reset = null) => throw new NotImplementedException("gap");
-        private void UpdateRFuncList() => throw new NotImplementedException("gap");
-        private void UpdateRFuncFields() => throw new NotImplementedException("gap");
-        private void PatDefs() => throw new NotImplementedException("gap");
-        private void ResetToPopulation() => throw new NotImplementedException("gap");
 
         #endregion
         #region gaps: history
 
         private void WriteHistory() => throw new NotImplementedException("gap");
-        private void His2Pat() => throw new NotImplementedException("gap");
         private void SortHistory() => throw new NotImplementedException("gap");
         private bool RowHasData(int row) => throw new NotImplementedException("gap");
         private IStyle InExStyle(bool include) => throw new NotImplementedException("gap");
@@ -213,8 +194,6 @@ namespace Sysatro.Dorvoza.PlugIns
         #endregion
         #region gaps: print
 
-        private void PrintScreen(bool whole, bool pdf) => throw new NotImplementedException("gap");
-        private void PrintReport(bool whole = false, bool xls = false) => throw new NotImplementedException("gap");
 
         #endregion
     }

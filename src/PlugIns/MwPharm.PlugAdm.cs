@@ -427,7 +427,7 @@ namespace Sysatro.Dorvoza.PlugIns
 			if (!DumpDB3("Model"  , "5F-")) return;
 			if (!DumpDB3("Casus"  , "5G-")) return;
 
-			string folder = Path.Combine(Application.StartupPath, "Plugins", "MwPharm", "Export");
+			string folder = Path.Combine(Application.StartupPath, "PlugIns", "MwPharm", "Export");
 
 			if (txtPreset.Text == "MySQL"     ) folder = Path.Combine(folder, "DDL-MySQL"    );
 			else if (txtPreset.Text == "SQLite"    ) folder = Path.Combine(folder, "DDL-SQLite"   );
