@@ -111,7 +111,6 @@ namespace Sysatro.Dorvoza.PlugIns
 
 
 
-        private bool HistoryUpdate() => throw new NotImplementedException("gap");
         private void HistoryAction(IShape shape) => throw new NotImplementedException("gap");
         private void HistoryChange(IRange range) => throw new NotImplementedException("gap");
 
@@ -128,17 +127,8 @@ namespace Sysatro.Dorvoza.PlugIns
         #endregion
         #region gaps: database and case
 
-        private void BulkImportCases(string file) => throw new NotImplementedException("gap");
-        private void ExportCase(bool warn) => throw new NotImplementedException("gap");
-        private void GetC01Notes(TWorkModel model, out string drugDesc, out string drugATC, out string docv, out string pubmed) => throw new NotImplementedException("gap");
         /// <summary>True when the model holds what the screens work on (the check stops at the first missing part).</summary>
         private bool IsModelCompatible(TWorkModel model) => Utility.IsModelCompatible(model, out _, out _, false);
-        private void ValidateFitModel(TWorkModel model) => throw new NotImplementedException("gap");
-        private void PatchModel() => throw new NotImplementedException("gap");
-        private void BackupModel() => throw new NotImplementedException("gap");
-        private void RestoreModel() => throw new NotImplementedException("gap");
-        private void Mwp2Eds(DateTime hsd = default(DateTime)) => throw new NotImplementedException("gap");
-        private void Eds2Mwp() => throw new NotImplementedException("gap");
         private void EventVis(TObject obj, double max) => throw new NotImplementedException("gap");
 
         #endregion
@@ -148,7 +138,6 @@ namespace Sysatro.Dorvoza.PlugIns
         #endregion
         #region gaps: history
 
-        private void WriteHistory() => throw new NotImplementedException("gap");
         private void SortHistory() => throw new NotImplementedException("gap");
         private bool RowHasData(int row) => throw new NotImplementedException("gap");
         private IStyle InExStyle(bool include) => throw new NotImplementedException("gap");
@@ -177,9 +166,6 @@ namespace Sysatro.Dorvoza.PlugIns
         private void ToggleSlotComment(IRange range, string comment) => throw new NotImplementedException("gap");
         private void ValidateSlot(IRange range) => throw new NotImplementedException("gap");
         private void Select(IRange range) => throw new NotImplementedException("gap");
-        private void WriteParms(string trigger) => throw new NotImplementedException("gap");
-        private void WriteFitSettings(string trigger) => throw new NotImplementedException("gap");
-        private void WriteDoseSettings(bool reset) => throw new NotImplementedException("gap");
         private void ReadDoseSettings() => throw new NotImplementedException("gap");
         private void ReadReg(Regimen regimen, int column) => throw new NotImplementedException("gap");
         private void ReadReg(bool references) => throw new NotImplementedException("gap");

@@ -25,7 +25,7 @@ CREATE TABLE Patient (
 ) ENGINE=InnoDB;
 CREATE TABLE Drug (
   DrugID       INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  DrugName     VARCHAR(255),
+  DrugName     VARCHAR(255) NOT NULL,
   DrugNameLOC  VARCHAR(255),
   ATCode       VARCHAR(20),
   DrugDesc     TEXT,
@@ -48,7 +48,7 @@ CREATE TABLE MwpUser (
 ) ENGINE=InnoDB;
 CREATE TABLE Model (
   ModelID       INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  ModelName     VARCHAR(255),
+  ModelName     VARCHAR(255) NOT NULL,
   RefDrugID     INT,
   RefModDiaID   INT,
   PubMedID      VARCHAR(50),

@@ -25,7 +25,7 @@ CREATE TABLE Patient (
 );
 CREATE TABLE Drug (
   DrugID       INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
-  DrugName     NVARCHAR(255),
+  DrugName     NVARCHAR(255) NOT NULL,
   DrugNameLOC  NVARCHAR(255),
   ATCode       NVARCHAR(20),
   DrugDesc     NVARCHAR(MAX),
@@ -48,7 +48,7 @@ CREATE TABLE MwpUser (
 );
 CREATE TABLE Model (
   ModelID       INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
-  ModelName     NVARCHAR(255),
+  ModelName     NVARCHAR(255) NOT NULL,
   RefDrugID     INT,
   RefModDiaID   INT,
   PubMedID      NVARCHAR(50),

@@ -25,7 +25,7 @@ CREATE TABLE Patient (
 );
 CREATE TABLE Drug (
   DrugID       INTEGER PRIMARY KEY AUTOINCREMENT,
-  DrugName     TEXT,
+  DrugName     TEXT NOT NULL,
   DrugNameLOC  TEXT,
   ATCode       TEXT,
   DrugDesc     TEXT,
@@ -48,7 +48,7 @@ CREATE TABLE MwpUser (
 );
 CREATE TABLE Model (
   ModelID       INTEGER PRIMARY KEY AUTOINCREMENT,
-  ModelName     TEXT,
+  ModelName     TEXT NOT NULL,
   RefDrugID     INT REFERENCES Drug (DrugID) ON DELETE CASCADE,
   RefModDiaID   INT REFERENCES Diagram (DiagramID),
   PubMedID      TEXT,
