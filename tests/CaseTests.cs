@@ -29,33 +29,9 @@ namespace MwPharm.Tests
             return box;
         }
         void Pick(string list, int index) { L(list).ListIndex = index; host.Plugin.OnShapeAction(View, new ShapeActionEventArgs(View.ActiveWorksheet.Shapes[list])); }
-        static Control[] All(Control c) => c.Controls.Cast<Control>().SelectMany(x => All(x).Concat(new[] { x })).ToArray();
 
-        /// <summary>An adult made active (Patch files' models looked up in an empty folder), the Case sheet.</summary>
-        void Begin()
-        {
-            Sql("INSERT INTO Patient (PatNum, PatName, PatDob) VALUES ('1', 'Doe', date('now', '-50 years'));");
-            Start();
-            string cwd = Environment.CurrentDirectory;
-            Environment.CurrentDirectory = dir; LogIn("admin", "admin"); Environment.CurrentDirectory = cwd;
-            Ui.Run(() => { Pick("lstPatient", 0); Ui.Click(View, "butPatActive"); });
-            Show("Case");
-        }
-
-        /// <summary>Answers the next file dialog with the name and the button.</summary>
-        void Answer(string name, string button)
-        {
-            var timer = new Timer { Interval = 50 };
-            timer.Tick += (s, e) =>
-            {
-                var f = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Visible && x != host && x.Modal && !(x is MessageDialog));
-                if (f == null) return;
-                timer.Dispose();
-                All(f).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = name;
-                All(f).OfType<Button>().First(b => b.Text == button).PerformClick();
-            };
-            timer.Start();
-        }
+        /// <summary>An adult made active, the Case sheet.</summary>
+        void Begin() { ActivePatient(); Show("Case"); }
 
         /// <summary>Inserts the drug, imports the model file: the message box's text.</summary>
         string Import(string drug, string file = "gentamicin_adult_C1.edx")

@@ -3,6 +3,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using SpreadsheetGear;
 using SpreadsheetGear.Windows.Forms;
@@ -86,6 +87,38 @@ namespace MwPharm.Tests
         {
             // a key that the plug-in ignores, after which the host sees the new sheet and has the plug-in update it
             Ui.Run(() => { View.ActiveWorkbook.Worksheets[sheet].Select(); Ui.Key(View, Keys.ShiftKey); });
+        }
+
+        static Control[] All(Control c) => c.Controls.Cast<Control>().SelectMany(x => All(x).Concat(new[] { x })).ToArray();
+
+        /// <summary>Answers the next file dialog (Mono's) with the name and the button.</summary>
+        protected void Answer(string name, string button)
+        {
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                var f = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Visible && x != host && x.Modal && !(x is MessageDialog));
+                if (f == null) return;
+                timer.Dispose();
+                All(f).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = name;
+                All(f).OfType<Button>().First(b => b.Text == button).PerformClick();
+            };
+            timer.Start();
+        }
+
+        /// <summary>An adult in the database, admin logged in (the Patch files' models looked up in an empty folder), the adult made active.</summary>
+        protected void ActivePatient()
+        {
+            Sql("INSERT INTO Patient (PatNum, PatName, PatDob) VALUES ('1', 'Doe', date('now', '-50 years'));");
+            Start();
+            string cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = dir; LogIn("admin", "admin"); Environment.CurrentDirectory = cwd;
+            Ui.Run(() =>
+            {
+                Field<SpreadsheetGear.Shapes.IControlFormat>("lstPatient").ListIndex = 0;
+                host.Plugin.OnShapeAction(View, new ShapeActionEventArgs(View.ActiveWorksheet.Shapes["lstPatient"]));
+                Ui.Click(View, "butPatActive");
+            });
         }
     }
 }

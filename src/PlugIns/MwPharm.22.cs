@@ -29,6 +29,7 @@ namespace Sysatro.Dorvoza.PlugIns
         /// <summary>
         /// The plug-in's data into the model. A new history start hsd keeps the doses and observations
         /// at their dates: their times (hours from the start) move by the change of the start.
+        /// The History rows, when a case is active, give the events and observations (His2Eds).
         /// </summary>
         private void Mwp2Eds(DateTime hsd = default(DateTime))
         {
@@ -39,6 +40,7 @@ namespace Sysatro.Dorvoza.PlugIns
                 foreach (TVariable v in model.Variables.Values) foreach (TObservation ob in v.Observations) ob.Tobs += dt;
                 mwp.Patient.Hsd = hsd;
             }
+            His2Eds();
             pman.SetData("MwPharm", mwp);
         }
 
@@ -124,9 +126,6 @@ namespace Sysatro.Dorvoza.PlugIns
         private void WriteParms(string trigger) { }
         private void WriteFitSettings(string trigger) { }
         private void WriteDoseSettings(bool reset) { }
-        private void WriteHistory() { }
-        /// <summary>The case's sheets show (UpdateCaseGUI) also when a patient's default case loads from the Patient sheet.</summary>
-        private bool HistoryUpdate() { UpdateCaseGUI(); UpdateWindow(wsHistory); return true; }
         #endregion
     }
 }

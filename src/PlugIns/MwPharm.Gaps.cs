@@ -111,8 +111,6 @@ namespace Sysatro.Dorvoza.PlugIns
 
 
 
-        private void HistoryAction(IShape shape) => throw new NotImplementedException("gap");
-        private void HistoryChange(IRange range) => throw new NotImplementedException("gap");
 
         private bool FittingUpdate() => throw new NotImplementedException("gap");
         private void FittingAction(IShape shape) => throw new NotImplementedException("gap");
@@ -138,25 +136,6 @@ namespace Sysatro.Dorvoza.PlugIns
         #endregion
         #region gaps: history
 
-        private void SortHistory() => throw new NotImplementedException("gap");
-        private bool RowHasData(int row) => throw new NotImplementedException("gap");
-        private IStyle InExStyle(bool include) => throw new NotImplementedException("gap");
-        private bool CheckRowColor(IRange range, int row, IStyle style) => throw new NotImplementedException("gap");
-        private void SetRowColor(IRange range, int row, IStyle style) => throw new NotImplementedException("gap");
-        private DateTime FindLastDate(IRange cell) => throw new NotImplementedException("gap");
-        private double FindLastTime(IRange cell) => throw new NotImplementedException("gap");
-        private int FindPrevDoseRow(int row) => throw new NotImplementedException("gap");
-        private int FindNextDoseRow(int row) => throw new NotImplementedException("gap");
-        private DateTime GetDateTime(int row) => throw new NotImplementedException("gap");
-        private void InsertRow(int row) => throw new NotImplementedException("gap");
-        private void DeleteRow(int row) => throw new NotImplementedException("gap");
-        private void InsertDose(bool first) => throw new NotImplementedException("gap");
-        private void BoostDose(bool boost) => throw new NotImplementedException("gap");
-        private void InsertStatus() => throw new NotImplementedException("gap");
-        private void F6_KinDataEV() => throw new NotImplementedException("gap");
-        private void F7_PatientData() => throw new NotImplementedException("gap");
-        private void F8_KinData() => throw new NotImplementedException("gap");
-        private void F9_DoseData() => throw new NotImplementedException("gap");
 
         #endregion
         #region gaps: simulation, fitting, dosing
