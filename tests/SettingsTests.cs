@@ -128,6 +128,8 @@ public class SettingsTests : PlugInTest
         Assert.True(Cell("txtHDmode").EntireRow.Hidden); // no case
         var model = host.Plugin.model;
         model.AddObject(new TCompartment("C01") { Substance = new TSubstance("amikacin", 585) });
+        var R01 = new TReference("R01"); R01.Max.Value = 50;
+        model.AddObject(R01);
         ActiveState.caseID = 1;
         try
         {
@@ -135,6 +137,7 @@ public class SettingsTests : PlugInTest
             Assert.False(Cell("txtHDmode").EntireRow.Hidden);
             Space("txtHDmode"); Space("txtCDmode"); Space("txtCDmode"); // empty, None, On
             Assert.Equal("C01.C", model.FindObject<THemoDialysis>("HD").Links["M"]);
+            Assert.Equal(1.0, model.FindObject<THemoDialysis>("HD").Symbols["OnOff2"].Value); // on/off level at 2 % of R01's maximum
             Assert.NotNull(model.FindObject<TCRRT>("CD"));
             Space("txtPDmode");
             Assert.Equal("amikacin", model.FindObject<TPeriDialysis>("PD").Substance.Name);

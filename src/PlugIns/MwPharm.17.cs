@@ -7,6 +7,7 @@ using System;
 using System.IO;
 using SpreadsheetGear;
 using SpreadsheetGear.Shapes;
+using Sysatro.Dorvoza.ModLib;
 using Sysatro.Dorvoza.PluLib;
 
 namespace Sysatro.Dorvoza.PlugIns
@@ -47,6 +48,12 @@ namespace Sysatro.Dorvoza.PlugIns
             txtMedDate.AddListbox(MedDate.VList);
             txtQuality.AddListbox(Quality.VList);
             LoadSettings();
+        }
+        /// <summary>Shows a dialysis object's on/off events on the chart: its OnOff2 level at 2 % of the reference maximum max, as the simulation sets it.</summary>
+        private void EventVis(TObject obj, double max)
+        {
+            TSymbol level;
+            if (obj.Symbols.TryGetValue("OnOff2", out level)) level.Value = max * 0.02;
         }
         private bool SettingsUpdate()
         {

@@ -127,7 +127,6 @@ namespace Sysatro.Dorvoza.PlugIns
 
         /// <summary>True when the model holds what the screens work on (the check stops at the first missing part).</summary>
         private bool IsModelCompatible(TWorkModel model) => Utility.IsModelCompatible(model, out _, out _, false);
-        private void EventVis(TObject obj, double max) => throw new NotImplementedException("gap");
 
         #endregion
         #region gaps: status
