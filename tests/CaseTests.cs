@@ -15,13 +15,12 @@ namespace MwPharm.Tests
 {
     public class CaseTests : PlugInTest
     {
-        IRange F(string name) => Field<IRange>(name);
         IControlFormat L(string name) => Field<IControlFormat>(name);
         int N(string list) => L(list).ListCount;
         bool On(string box) => Field<ShapeCheckBox>(box).Checked;
         void Type(string field, string text) { F(field).Select(); Ui.Type(View, text); }
         /// <summary>Clicks the shape; a message box is answered with Enter (OK, Yes): its text.</summary>
-        string Click(string shape)
+        new string Click(string shape)
         {
             string box = null;
             using (Ui.When<MessageDialog>(d => { var v = Ui.Field<WorkbookView>(d, "view"); box = v.ActiveWorksheet.Range["txtMessage"].Text; Ui.Key(v, Keys.Enter); }))

@@ -13,38 +13,12 @@ namespace MwPharm.Tests
 {
     public class HistoryTests : PlugInTest
     {
-        IRange F(string name) => Field<IRange>(name);
         IRange D(int row, int col) => F("rngHisData")[row, col];
-        void Type(IRange cell, string text) { cell.Select(); Ui.Type(View, text); }
-        void Click(string shape)
-        {
-            using (Ui.When<MessageDialog>(d => Ui.Key(Ui.Field<WorkbookView>(d, "view"), Keys.Enter))) Ui.Click(View, shape);
-        }
-        void Key(IRange cell, Keys key)
-        {
-            cell.Select();
-            using (Ui.When<MessageDialog>(d => Ui.Key(Ui.Field<WorkbookView>(d, "view"), Keys.Enter))) Ui.Key(View, key);
-        }
-
-        /// <summary>An adult made active, gentamicin's model imported, a new case loaded: the History sheet.</summary>
-        void Begin()
-        {
-            ActivePatient();
-            Show("Case");
-            string file = System.IO.Path.Combine(plugin, "Models", "EDX", "MwPharm", "gentamicin_adult_C1.edx");
-            Ui.Run(() =>
-            {
-                Type(F("txtDrugName"), "gentamicin"); Click("butDrugInsert");
-                Answer(file, "Open"); Click("butModelImport");
-                Click("butCaseInsert");
-            });
-            Show("History ");
-        }
 
         [Fact]
         public void P6_typed_doses_and_concentrations_survive_a_case_update_and_reload()
         {
-            Begin();
+            LoadedCase();
             Ui.Run(() =>
             {
                 Type(D(0, 0), "01122026"); Type(D(0, 1), "8:00"); Type(D(0, 2), "I"); Type(D(0, 3), "0.24g");
@@ -73,7 +47,7 @@ namespace MwPharm.Tests
         [Fact]
         public void P6_keys_insert_and_boost_doses_insert_the_status_copy_a_row_and_move()
         {
-            Begin();
+            LoadedCase();
             Ui.Run(() =>
             {
                 Type(D(0, 0), "01122026"); Type(D(0, 1), "8:00"); Type(D(0, 2), "I"); Type(D(0, 3), "100");
@@ -98,7 +72,7 @@ namespace MwPharm.Tests
         [Fact]
         public void P6_entries_convert_units_and_date_and_time_shortcuts()
         {
-            Begin();
+            LoadedCase();
             Ui.Run(() =>
             {
                 Type(D(0, 0), "p"); Type(D(0, 1), "p"); Type(D(0, 2), "I");
@@ -115,6 +89,25 @@ namespace MwPharm.Tests
                 Type(D(2, 0), "_"); // after the 3 doses every 672 h of row 0
                 Assert.Equal(DateTime.Today.AddHours(10 + 3 * 672), DateTime.FromOADate((double)D(2, 0).Value + (double)D(2, 1).Value));
             });
+        }
+
+        [Fact]
+        public void P6_rows_imported_from_a_workbook_and_their_last_weight_on_the_status_sheet()
+        {
+            LoadedCase();
+            string file = System.IO.Path.Combine(dir, "rows.xls");
+            System.IO.File.WriteAllText(file, "workbook\nsheet Rows\nA1 = Date\nA2 # 46357\nB2 # 0.25\nC2 = INF\nD2 # 240\nF2 # 1\n" +
+                                               "A3 # 46358\nB3 # 0.25\nI3 # 8.5\nJ3 # 64\nA4 # 46359\nJ4 # 63\nL4 # 40\n");
+            Ui.Run(() =>
+            {
+                Type(D(0, 0), "30112026"); Type(D(0, 1), "8:00"); Type(D(0, 9), "70");
+                Answer(file, "Open"); Click("butHisImport");
+                Assert.Equal("INF", D(1, 2).Text); Assert.Equal("mg", D(1, 4).Text); Assert.Equal(8.5, D(2, 8).Value);
+                Key(D(3, 9), Keys.Space);
+            });
+            Show("Status");
+            Assert.Equal(64.0, F("txtPatBw").Value);
+            Assert.Equal(40.0, F("txtPatLF").Value);
         }
     }
 }

@@ -14,14 +14,7 @@ namespace MwPharm.Tests
 {
     public class PatientTests : PlugInTest
     {
-        IRange F(string name) => Field<IRange>(name);
         void Type(string field, string text) { F(field).Select(); Ui.Type(View, text); }
-
-        /// <summary>Clicks the shape; a message box that shows is answered with Enter (OK, Yes).</summary>
-        void Click(string shape)
-        {
-            using (Ui.When<MessageDialog>(d => Ui.Key(Ui.Field<WorkbookView>(d, "view"), Keys.Enter))) Ui.Click(View, shape);
-        }
 
         /// <summary>Logs in as admin; the database's patients make it apply the Patch files, whose models are read from the host's folder: none here.</summary>
         void LogIn()

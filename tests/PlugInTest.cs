@@ -120,5 +120,36 @@ namespace MwPharm.Tests
                 Ui.Click(View, "butPatActive");
             });
         }
+
+        protected IRange F(string name) => Field<IRange>(name);
+        protected void Type(IRange cell, string text) { cell.Select(); Ui.Type(View, text); }
+
+        /// <summary>Clicks the shape; a message box that shows is answered with Enter.</summary>
+        protected void Click(string shape)
+        {
+            using (Ui.When<MessageDialog>(d => Ui.Key(Ui.Field<WorkbookView>(d, "view"), Keys.Enter))) Ui.Click(View, shape);
+        }
+
+        /// <summary>Presses the key on the cell; a message box that shows is answered with Enter.</summary>
+        protected void Key(IRange cell, Keys key)
+        {
+            cell.Select();
+            using (Ui.When<MessageDialog>(d => Ui.Key(Ui.Field<WorkbookView>(d, "view"), Keys.Enter))) Ui.Key(View, key);
+        }
+
+        /// <summary>An adult made active, gentamicin's model imported, a new case loaded: the History sheet.</summary>
+        protected void LoadedCase()
+        {
+            ActivePatient();
+            Show("Case");
+            string file = Path.Combine(plugin, "Models", "EDX", "MwPharm", "gentamicin_adult_C1.edx");
+            Ui.Run(() =>
+            {
+                Type(F("txtDrugName"), "gentamicin"); Click("butDrugInsert");
+                Answer(file, "Open"); Click("butModelImport");
+                Click("butCaseInsert");
+            });
+            Show("History ");
+        }
     }
 }

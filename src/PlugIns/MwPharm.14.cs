@@ -62,8 +62,26 @@ namespace Sysatro.Dorvoza.PlugIns
             switch (shape.Name)
             {
                 case "butHisStore": UpdateCase(ActiveState.caseID); break;
-                case "butHisImport": throw new NotImplementedException("gap");
+                case "butHisImport": ImportHistory(); break;
             }
+        }
+        /// <summary>
+        /// Rows from a workbook file: below its first sheet's header row, the History columns in order,
+        /// added after the rows with data; each imported dose's unit follows its route.
+        /// </summary>
+        private void ImportHistory()
+        {
+            string file = "";
+            if (!Sysatro.Dialogs.FileBox.OpenFile(ref file, DocPath, "xls", "Excel XLS? File (*.xls?)|*.xls?")) return;
+            IWorksheet ws = Factory.GetWorkbookSet().Workbooks.Open(file).Worksheets[0];
+            SortHistory();
+            int n = Enumerable.Range(0, rngHisData.RowCount).Count(RowHasData);
+            for (int r = 1; r < ws.UsedRange.Row + ws.UsedRange.RowCount && n < rngHisData.RowCount; r++, n++)
+            {
+                for (int c = 0; c < rngHisData.ColumnCount; c++) if (c != rngHisUnit.Column - rngHisData.Column) rngHisData[n, c].Value = ws.Cells[r, c].Value;
+                HistoryChange(rngHisRoas[n, 0]);
+            }
+            SortHistory();
         }
         /// <summary>A dose's unit follows its route.</summary>
         private void HistoryChange(IRange range)

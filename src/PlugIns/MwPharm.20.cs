@@ -9,6 +9,7 @@ using System.Linq;
 using SpreadsheetGear;
 using Sysatro.Dorvoza.DatLib;
 using Sysatro.Dorvoza.MatLib;
+using Sysatro.Dorvoza.ModLib;
 using Sysatro.Dorvoza.PluLib;
 using Patient = Sysatro.Dorvoza.PatLib.Patient;
 
@@ -122,7 +123,8 @@ namespace Sysatro.Dorvoza.PlugIns
         }
         /// <summary>
         /// The active patient's covariates (its Patient record, standard units) into the Status sheet,
-        /// unmarked. The rows of an active case's history (the History screen) are not read here.
+        /// unmarked; with a case loaded, the last weight, creatinine and liver function in the History
+        /// rows (marked in) take the place of the record's.
         /// </summary>
         private void His2Pat()
         {
@@ -136,6 +138,17 @@ namespace Sysatro.Dorvoza.PlugIns
                 XPatient.Symbol s = symbols[c.Value];
                 s.Value = rec[c.Key].Convert(s.PopValue);
                 c.Value.Value = s.UnitValue; MarkField(c.Value, true);
+            }
+            TVariable[] vars = ActiveState.caseID == 0 ? new TVariable[0] : ObsVariables();
+            for (int k = 1; k < vars.Length; k++)
+            {
+                int r = rngHisData.RowCount - 1;
+                while (r >= 0 && !(vars[k] != null && rngHisObs[r, k].Value is double && rngHisObs[r, k].Style.Name == InExStyle(true).Name)) r--;
+                if (r < 0) continue;
+                IRange field = PatCovariates[new[] { null, "Bw", "Ccr", "LF" }[k]];
+                XPatient.Symbol s = symbols[field];
+                s.Value = (double)rngHisObs[r, k].Value * vars[k].Unit.Factor;
+                field.Value = s.UnitValue;
             }
             SyncLFunc(txtPatLF); PatDefs();
         }

@@ -28,6 +28,30 @@ namespace Sysatro.Dorvoza.ModSim
 
         public TSimulator(TModel model) { this.model = model; }
 
+        // C01.C (mg/L) at time t (h): the one-compartment sum of the expanded dose events (ExpandEvents)
+        // of the inputs (bolus, infusion over Tdur, first-order absorption k with bioavailability F)
+        // with k = CL / V of C01; 0 without C01 or with a zero volume or clearance.
+        public static double Conc(TModel model, double t)
+        {
+            TCompartment c01 = model.FindObject<TCompartment>("C01");
+            if (c01 == null || c01.V.Value <= 0 || c01.CL.Value <= 0) return 0;
+            double v = c01.V.Value, k = c01.CL.Value / v, c = 0;
+            foreach (TEvent ev in model.Events)
+            {
+                double dt = t - ev.Texe;
+                if (ev.Type != EventType.Adm || dt < 0 || !(ev.Object is TInput input) || ev.Object is TIPeriDialysis) continue;
+                if (input is TAbsorption abs)
+                {
+                    double ka = abs.k.Value, d = abs.F.Value * ev.Eval / v;
+                    c += Math.Abs(ka - k) < 1e-9 ? d * ka * dt * Math.Exp(-k * dt) : d * ka / (ka - k) * (Math.Exp(-k * dt) - Math.Exp(-ka * dt));
+                }
+                else if (ev.Tdur > 0)
+                    c += ev.Eval / ev.Tdur / (k * v) * (1 - Math.Exp(-k * Math.Min(dt, ev.Tdur))) * Math.Exp(-k * Math.Max(0, dt - ev.Tdur));
+                else c += ev.Eval / v * Math.Exp(-k * dt);
+            }
+            return c;
+        }
+
         // Sets Settings.Xend to Sys.Tend; when that is 0 (automatic), first sets Tend to the end of
         // the last dose or observation plus decayFactor half-lives of C01 (ln 2 V / CL; 24 h unknown).
         public void SmartXend(double decayFactor)
