@@ -83,6 +83,8 @@ namespace MwPharm.Tests
             Ui.Run(() => { Type("txtCaseDesc", "second"); Click("butCaseUpdate"); Click("butCaseLoad"); });
             Assert.Equal("History ", View.ActiveSheet.Name);
             Show("Case");
+            Assert.StartsWith("gentamicin  ", View.ActiveWorksheet.Range["DrugHeader"].Text);
+            Assert.Equal(4.8, F("txtPatCL").Value);
             Ui.Run(() => Click("butCaseCopy"));
             Show("Case");
             string file = Path.Combine(dir, "case.edx");

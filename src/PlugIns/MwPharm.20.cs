@@ -10,6 +10,7 @@ using SpreadsheetGear;
 using Sysatro.Dorvoza.DatLib;
 using Sysatro.Dorvoza.MatLib;
 using Sysatro.Dorvoza.ModLib;
+using Sysatro.Dorvoza.ModObj;
 using Sysatro.Dorvoza.PluLib;
 using Patient = Sysatro.Dorvoza.PatLib.Patient;
 
@@ -103,6 +104,13 @@ namespace Sysatro.Dorvoza.PlugIns
                 txtPatLFunc.Text };
             ClearRange(rngPatBox);
             for (int i = 0; i < lines.Length; i++) rngPatBox[i, 0].Value = lines[i];
+            // the loaded case (drug and date, model) and its central compartment's kinetics
+            TRecord rec = ActiveState.caseID == 0 ? null : ActiveState.caseREC;
+            TCompartment c01 = rec == null ? null : model.FindObject<TCompartment>("C01");
+            txtPatCase.Value = rec == null ? null : rec["DrugName"] + "  " + rec["CaseDate"].FromISO(true).ToString("g");
+            txtPatModel.Value = rec?["ModelName"];
+            txtPatCL.Value = c01?.CL.Value; txtPatV.Value = txtPatV1.Value = c01?.V.Value;
+            txtPatThalf.Value = c01 == null || c01.CL.Value <= 0 ? (double?)null : c01.HalfLife;
         }
 
         /// <summary>Empty covariates take the population values (user's units), empty lists their first item.</summary>
