@@ -66,6 +66,7 @@ namespace MwPharm.Tests
                 Key(D(2, 4), Keys.Home); Assert.Equal(D(0, 0).Address, View.ActiveCell.Address);
                 Click("butHisStore"); Assert.Equal("1", Sql("SELECT ModelXML LIKE '%eval=\"99\"%' FROM Casus;"));
                 Key(D(2, 4), Keys.F7); Assert.Equal("Status", View.ActiveSheet.Name);
+                Key(F("txtPatBw"), Keys.Control | Keys.Right); Assert.Equal("Case", View.ActiveSheet.Name);
             });
         }
 

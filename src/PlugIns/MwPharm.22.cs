@@ -123,9 +123,6 @@ namespace Sysatro.Dorvoza.PlugIns
         }
 
         #region minimal until the History, Simulation, Fitting and Dosing screens are written
-        private void WriteParms(string trigger) { }
-        private void WriteFitSettings(string trigger) { }
-        private void WriteDoseSettings(bool reset) { }
         #endregion
     }
 }

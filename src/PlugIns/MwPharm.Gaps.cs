@@ -112,13 +112,7 @@ namespace Sysatro.Dorvoza.PlugIns
 
 
 
-        private bool FittingUpdate() => throw new NotImplementedException("gap");
-        private void FittingAction(IShape shape) => throw new NotImplementedException("gap");
-        private void FittingChange(IRange range) => throw new NotImplementedException("gap");
 
-        private bool DosingUpdate() => throw new NotImplementedException("gap");
-        private void DosingAction(IShape shape) => throw new NotImplementedException("gap");
-        private void DosingChange(IRange range) => throw new NotImplementedException("gap");
 
 
 
@@ -139,21 +133,6 @@ namespace Sysatro.Dorvoza.PlugIns
         #endregion
         #region gaps: simulation, fitting, dosing
 
-        private void Annotate(bool init) => throw new NotImplementedException("gap");
-        private void InsertCursor() => throw new NotImplementedException("gap");
-        private void ToggleSlotComment(IRange range, string comment) => throw new NotImplementedException("gap");
-        private void ValidateSlot(IRange range) => throw new NotImplementedException("gap");
-        private void Select(IRange range) => throw new NotImplementedException("gap");
-        private void ReadDoseSettings() => throw new NotImplementedException("gap");
-        private void ReadReg(Regimen regimen, int column) => throw new NotImplementedException("gap");
-        private void ReadReg(bool references) => throw new NotImplementedException("gap");
-        private void DisplayReg() => throw new NotImplementedException("gap");
-        private void DisplayReg(Regimen regimen, int column) => throw new NotImplementedException("gap");
-        private void SimReg() => throw new NotImplementedException("gap");
-        private void RefMode(bool on) => throw new NotImplementedException("gap");
-        private void Tick(bool start) => throw new NotImplementedException("gap");
-        private void FormatRange(IRange range, IStyle style, bool locked) => throw new NotImplementedException("gap");
-        private IRange ShowImageHelp(IRange range) => throw new NotImplementedException("gap");
 
         #endregion
         #region gaps: print

@@ -140,10 +140,12 @@ namespace SpreadsheetGear.Charts
         internal bool hasTitle;
         public Axis(Chart chart, AxisType type, AxisGroup group) { this.chart = chart; this.type = type; this.group = group; }
         /// <summary>While automatic, the scale computed from the chart's series (see Bounds).</summary>
-        public double MinimumScale { get { if (!MinimumScaleIsAuto) return min; Bounds(out double lo, out _); return lo; } set { min = value; MinimumScaleIsAuto = false; } }
-        public double MaximumScale { get { if (!MaximumScaleIsAuto) return max; Bounds(out _, out double hi); return hi; } set { max = value; MaximumScaleIsAuto = false; } }
-        public bool MinimumScaleIsAuto { get; set; } = true;
-        public bool MaximumScaleIsAuto { get; set; } = true;
+        public double MinimumScale { get { if (!MinimumScaleIsAuto) return min; Bounds(out double lo, out _); return lo; } set { minAuto = false; min = value; } }
+        public double MaximumScale { get { if (!MaximumScaleIsAuto) return max; Bounds(out _, out double hi); return hi; } set { maxAuto = false; max = value; } }
+        // turning automatic off keeps the bound shown
+        public bool MinimumScaleIsAuto { get => minAuto; set { if (minAuto && !value) Bounds(out min, out _); minAuto = value; } }
+        public bool MaximumScaleIsAuto { get => maxAuto; set { if (maxAuto && !value) Bounds(out _, out max); maxAuto = value; } }
+        bool minAuto = true, maxAuto = true;
         public double MajorUnit { get { return unit; } set { unit = value; MajorUnitIsAuto = false; } }
         public bool MajorUnitIsAuto { get; set; } = true;
         public ScaleType ScaleType { get; set; } = ScaleType.Linear;
@@ -275,7 +277,7 @@ namespace SpreadsheetGear.Charts
             }
             return src as double[] ?? new double[0];
         }
-        internal double[] Y => Data(values);
+        internal double[] Y => chart.PlotVisibleOnly && values is CellRange r && Enumerable.Range(r.c1, r.c2 - r.c1 + 1).All(r.sheet.hiddenCols.Contains) ? new double[0] : Data(values);
         internal double[] X { get { var x = Data(xvalues); return x.Length > 0 ? x : Enumerable.Range(1, Y.Length).Select(i => (double)i).ToArray(); } }
 
         public AxisGroup AxisGroup { get; set; } = AxisGroup.Primary;

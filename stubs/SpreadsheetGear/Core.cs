@@ -93,9 +93,9 @@ namespace SpreadsheetGear
         internal Workbook Add() { var wb = new Workbook(this, "Book" + (books.Count + 1)); wb.AddSheet("Sheet1"); return Add(wb); }
         public IWorkbook Open(string file)
         {
-            if (Path.GetExtension(file).ToLowerInvariant() == ".xlsx") throw new NotImplementedException("gap");
             var wb = new Workbook(this, Path.GetFileName(file));
-            TextFormat.Read(wb, File.ReadAllText(file));
+            if (Path.GetExtension(file).ToLowerInvariant() == ".xlsx") Xlsx.Open(wb, file);
+            else TextFormat.Read(wb, File.ReadAllText(file));
             return Add(wb);
         }
     }
@@ -132,7 +132,7 @@ namespace SpreadsheetGear
         public IWorkbookWindowInfo WindowInfo => this;
         public bool DisplayHorizontalScrollBar { get; set; } = true;
         public bool DisplayVerticalScrollBar { get; set; } = true;
-        public void SaveAs(string file, FileFormat format) => throw new NotImplementedException("gap");
+        public void SaveAs(string file, FileFormat format) => Xlsx.Save(this, file);
         public void Close() { set.books.Remove(this); if (set.active == this) set.active = set.books.LastOrDefault(); }
 
         public int Count => sheets.Count;

@@ -47,6 +47,7 @@ namespace SpreadsheetGear
         bool HasValidation { get; }
         IComment Comment { get; }
         void ClearComments();
+        IComment AddComment(string text);
         IHyperlinks Hyperlinks { get; }
 
         void Copy(IRange destination);
@@ -276,6 +277,7 @@ namespace SpreadsheetGear
         public bool HasValidation => TopLeft?.Validation != null;
         public IComment Comment => TopLeft?.Comment;
         public void ClearComments() => Existing(c => c.Comment = null);
+        public IComment AddComment(string text) => sheet.GetCell(r1, c1, true).Comment = new Comment { text = text };
         public IHyperlinks Hyperlinks => new HyperlinkList(sheet, this);
 
         // editing

@@ -67,7 +67,10 @@ namespace SpreadsheetGear
 
     internal class Cell
     {
-        internal object Value;
+        private object v;
+        /// <summary>A formula "=ref": the value read from that cell (the text format's "~").</summary>
+        internal Func<object> Link;
+        internal object Value { get => Link != null ? Link() : v; set { v = value; Link = null; } }
         internal Style Style;
         internal Format Fmt;
         internal Comment Comment;

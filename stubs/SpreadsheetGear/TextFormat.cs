@@ -11,6 +11,7 @@
 //   name <Name> <ref>                        defined name; a bare A1 ref means the current sheet
 //   sheet <name> [hidden|veryhidden] [protected[=pw]] [active] [zoom=N] [nogrid] [noheadings] [freeze=rows,cols]
 //   <A1> = text | <A1> # 1.5 | <A1> ? true   string (rest of the line), number (invariant), boolean
+//   <A1> ~ <ref>                             the value of the cell ref (a formula =ref)
 //   format <A1[:B2]> [style=<name>] [opts]   per-cell format (style= first resets the cells to that style)
 //   col <A[:C]> [width=chars] [hidden]       also: row <1[:3]> [height=points] [hidden]
 //   merge <A1:C1>
@@ -61,6 +62,11 @@ namespace SpreadsheetGear
                     Func<Shape> shp = () => Need(ws).FindShape(t[1]) ?? throw new FormatException("no shape " + t[1]);
                     Func<Chart> cht = () => shp().chart ?? throw new FormatException(t[1] + " is not a chart");
                     string rest = Rest(line, 2);
+                    if (t.Count >= 3 && t[1] == "~" && Address.TryParse(kw, out int lr, out int lc, out _, out _)) {
+                        var from = Need(ws);
+                        from.GetCell(lr, lc, true).Link = () => wb.Resolve(rest, from).Value;
+                        continue;
+                    }
                     if (t.Count >= 2 && t[1].Length == 1 && "=#?".Contains(t[1]) && Address.TryParse(kw, out int r, out int c, out _, out _)) {
                         object v = t[1] == "=" ? Unescape(rest) : t[1] == "#" ? D(rest) : (object)bool.Parse(rest);
                         Need(ws).GetCell(r, c, true).Value = CellRange.Normalize(v);

@@ -79,13 +79,14 @@ namespace Sysatro.Dorvoza.App
             View.ContextMenuStrip.Items.Add("Clear", null, (s, e) => Do(() => p.OnClear(View, e)));
         }
 
-        // Runs a handler of the plug-in; when it changed the active sheet, the plug-in updates it.
+        // Runs a handler of the plug-in; when it changed the active sheet, the host has the plug-in update
+        // (with event arguments, as the host's own update after the events it processed).
         void Do(Action handler)
         {
             handler();
             if (Plugin == null || View.ActiveSheet == sheet) return;
             sheet = View.ActiveSheet;
-            Plugin.OnUpdate(null);
+            Plugin.OnUpdate(new PlugEventArgs());
             sheet = View.ActiveSheet;
         }
 

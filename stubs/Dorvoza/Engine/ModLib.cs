@@ -282,6 +282,7 @@ namespace Sysatro.Dorvoza.ModLib
         Dictionary<string, TParameter> parameters;
         Dictionary<string, double> swapped;
         string profVar;
+        double[] profT;
 
         public TModel() { Sys = (TSystem)AddObject(new TSystem("Sys")); }
 
@@ -360,8 +361,8 @@ namespace Sysatro.Dorvoza.ModLib
                     for (int i = 0; i < Math.Max(1, ev.Nevt); i++)
                     {
                         double t = ev.Tnul + ev.Tlag + i * ev.Tint;
-                        list.Add(Expanded(obj, ev, EventType.Adm, t));
-                        if (TermEvent && ev.Tdur > 0) list.Add(Expanded(obj, ev, EventType.Termination, t + ev.Tdur));
+                        list.Add(Expanded(obj, ev, EventType.Adm, t, i));
+                        if (TermEvent && ev.Tdur > 0) list.Add(Expanded(obj, ev, EventType.Termination, t + ev.Tdur, i));
                     }
                 }
             }
@@ -369,9 +370,10 @@ namespace Sysatro.Dorvoza.ModLib
             Events.AddRange(list.OrderBy(e => e.Texe));
         }
 
-        static TEvent Expanded(TObject obj, TEvent ev, EventType type, double texe)
+        static TEvent Expanded(TObject obj, TEvent ev, EventType type, double texe, int nth)
         {
-            return new TEvent { Object = obj, Type = type, Eval = ev.Eval, Tnul = ev.Tnul, Tdur = ev.Tdur, Tint = ev.Tint, Tlag = ev.Tlag, Texe = texe };
+            // Tnul: the start of this dose of the series
+            return new TEvent { Object = obj, Type = type, Eval = ev.Eval, Tnul = ev.Tnul + nth * ev.Tint, Tdur = ev.Tdur, Tint = ev.Tint, Tlag = ev.Tlag, Texe = texe };
         }
 
         public void Build()
@@ -406,13 +408,17 @@ namespace Sysatro.Dorvoza.ModLib
         }
 
         // Requests the profile of a variable: its values tdal h before and ttop h after each dose.
-        public void AddProfile(double tdal, double ttop, string name) { profVar = name; }
+        public void AddProfile(double tdal, double ttop, string name) { profVar = name; profT = new[] { tdal, ttop }; }
 
         // The profile's times (h) and values after a run; false when none was requested.
         public bool GetProfile(ref double[] t, ref double[] y, bool inUnits)
         {
-            if (profVar == null) return false;
-            throw new NotImplementedException("gap");
+            if (profVar == null || !(FindSymbol<TVariable>(profVar) is TVariable v)) return false;
+            var times = Events.Where(e => e.Type == EventType.Adm).SelectMany(e => new[] { e.Texe - profT[0], e.Texe + e.Tdur + profT[1] })
+                .Where(x => x >= 0).Distinct().OrderBy(x => x).ToArray();
+            t = times;
+            y = times.Select(x => ModSim.TSimulator.Conc(this, x)).Select(c => inUnits ? v.UsrUnitValue(c) : c).ToArray();
+            return true;
         }
     }
 }

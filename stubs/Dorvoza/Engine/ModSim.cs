@@ -28,6 +28,15 @@ namespace Sysatro.Dorvoza.ModSim
 
         public TSimulator(TModel model) { this.model = model; }
 
+        // Fires OutputEvent for a step of a run; false (and Abort set) when a handler aborts.
+        internal bool Output(long index)
+        {
+            bool abort = false;
+            OutputEvent?.Invoke(index, OutType.Step, ref abort);
+            Abort = abort;
+            return !abort;
+        }
+
         // C01.C (mg/L) at time t (h): the one-compartment sum of the expanded dose events (ExpandEvents)
         // of the inputs (bolus, infusion over Tdur, first-order absorption k with bioavailability F)
         // with k = CL / V of C01; 0 without C01 or with a zero volume or clearance.
@@ -53,7 +62,8 @@ namespace Sysatro.Dorvoza.ModSim
         }
 
         // Sets Settings.Xend to Sys.Tend; when that is 0 (automatic), first sets Tend to the end of
-        // the last dose or observation plus decayFactor half-lives of C01 (ln 2 V / CL; 24 h unknown).
+        // the last dose or observation plus decayFactor half-lives of C01 (ln 2 V / CL; 24 h unknown),
+        // or with a factor below 1 the half-lives for the level to fall to that fraction.
         public void SmartXend(double decayFactor)
         {
             TSymbol tend = model.Sys.Tend;
@@ -66,7 +76,9 @@ namespace Sysatro.Dorvoza.ModSim
                 double thalf = 24;
                 TCompartment c01 = model.FindObject<TCompartment>("C01");
                 if (c01 != null && c01.CL.Value > 0 && c01.V.Value > 0) thalf = c01.HalfLife;
-                tend.Value = last + Math.Max(0, decayFactor) * thalf;
+                // a factor below 1 is the fraction of the level left at the end (0.05: 4.3 half-lives)
+                double n = decayFactor > 0 && decayFactor < 1 ? Math.Log(1 / decayFactor, 2) : Math.Max(0, decayFactor);
+                tend.Value = last + n * thalf;
                 if (tend.Value <= 0) tend.Value = 24;
             }
             Settings.Xend = tend.Value;

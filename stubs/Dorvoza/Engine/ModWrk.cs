@@ -23,11 +23,11 @@ namespace Sysatro.Dorvoza.ModWrk
 
         string version = EngineVersion;
         public TSimulator Simulator { get; }
-        public TFitter Fitter { get; } = new TFitter();
+        public TFitter Fitter { get; }
         // Data of the plug-ins by plug-in name: the outer XML of each one's data element.
         public Dictionary<string, string> Applications { get; } = new Dictionary<string, string>();
 
-        public TWorkModel() { Simulator = new TSimulator(this); }
+        public TWorkModel() { Simulator = new TSimulator(this); Fitter = new TFitter(this); }
 
         // True when this engine reads the model's version (same major number).
         public bool IsVersionCompatible(out string version)
