@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Xml.Serialization;
 using Sysatro.Dorvoza;
 using Sysatro.Dorvoza.PlugIns;
@@ -44,6 +45,23 @@ namespace MwPharm.Tests
             Assert.Null(g.BwLo);
             Assert.Equal(60.0, g.CcrHi);
             Assert.Equal("C01.C", g.Selection[3]);
+        }
+
+        [Fact]
+        public void Clock_differences_become_elapsed_time_and_a_dose_sequence_over_a_daylight_saving_change_keeps_its_clock_time()
+        {
+            var pat = new Sysatro.Dorvoza.MwpLib.Patient("Europe/Amsterdam") { Hsd = new DateTime(2026, 10, 24, 8, 0, 0), Fix = true };
+            var model = new Sysatro.Dorvoza.ModWrk.TWorkModel();
+            var inf = model.AddObject(new Sysatro.Dorvoza.ModObj.TInfusion("INF"));
+            var c01 = model.AddObject(new Sysatro.Dorvoza.ModObj.TCompartment("C01"));
+            inf.AddEvent(100, 0, 0.5, 24, 3, 0); // clocks go back on 25 October at 3:00
+            ((Sysatro.Dorvoza.ModLib.TVariable)c01.Symbols["C"]).AddObservation(72, 5, false); // 27 October 8:00
+            pat.FixModelDST(model);
+            Assert.Equal(73.0, model.Observations[0].Tobs);
+            Assert.False(pat.Fix);
+            pat.FixSequenceDST(model);
+            Assert.Equal(new[] { 0.0, 25, 49 }, inf.Events.Select(e => e.Tnul).ToArray());
+            Assert.Equal(new DateTime(2026, 10, 26, 8, 0, 0), pat.HsdAddHours(49));
         }
     }
 }

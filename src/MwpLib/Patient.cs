@@ -5,7 +5,9 @@
  * saving change keeps its true length.
  */
 using System;
+using System.Linq;
 using System.Xml.Serialization;
+using Sysatro.Dorvoza.ModLib;
 using Sysatro.Dorvoza.ModWrk;
 
 namespace Sysatro.Dorvoza.MwpLib
@@ -69,14 +71,28 @@ namespace Sysatro.Dorvoza.MwpLib
         public void FixModelDST(TWorkModel model)
         {
             if (!Zone.SupportsDaylightSavingTime) { Fix = false; return; } // clock and elapsed time agree
-            throw new NotImplementedException("gap");
+            Func<double, double> elapsed = t => DifHours(Hsd, Hsd.AddHours(t));
+            foreach (TObject obj in model.Objects.Values) foreach (TEvent ev in obj.Events) ev.Tnul = elapsed(ev.Tnul);
+            foreach (TVariable v in model.Variables.Values) foreach (TObservation ob in v.Observations) ob.Tobs = elapsed(ob.Tobs);
+            Fix = false;
         }
 
-        /// <summary>Keeps repeated doses at their clock time across a daylight saving change.</summary>
+        /// <summary>
+        /// Keeps repeated doses at their clock time across a daylight saving change: a sequence over a change
+        /// becomes single doses at the first dose's clock time plus whole intervals.
+        /// </summary>
         public void FixSequenceDST(TWorkModel model)
         {
             if (!Zone.SupportsDaylightSavingTime) return; // clock and elapsed time agree
-            throw new NotImplementedException("gap");
+            foreach (TObject obj in model.Objects.Values)
+                foreach (TEvent ev in obj.Events.Where(e => e.Nevt > 1).ToList())
+                {
+                    DateTime first = AddHours(Hsd, ev.Tnul);
+                    double[] t = Enumerable.Range(0, ev.Nevt).Select(i => DifHours(Hsd, first.AddHours(i * ev.Tint))).ToArray();
+                    if (Math.Abs(t[ev.Nevt - 1] - ev.Tnul - (ev.Nevt - 1) * ev.Tint) < 1e-6) continue;
+                    obj.Events.Remove(ev);
+                    foreach (double ti in t) obj.AddEvent(ev.Eval, ti, ev.Tdur, ev.Tint, 1, ev.Tlag).Exclude = ev.Exclude;
+                }
         }
 
         static DateTime ToUtc(DateTime time, TimeZoneInfo zone)

@@ -1,8 +1,6 @@
 /*
- * Members of the MwPharm plug-in that the other partial files call but that are not written yet.
- * Each method stands as a gap (NotImplementedException "gap") with the signature its callers
- * need, and moves to its screen's partial file (MwPharm.12.cs, ...) when it is written. The
- * shared fields and the lookup lists (code -> label, DictionaryEx) have their plain values here.
+ * Part of the MwPharm plug-in: the lookup lists (code -> label, DictionaryEx) and the shared fields that
+ * the other partial files use, with their plain values, and the model check the case screens call.
  */
 using System;
 using System.Collections.Generic;
@@ -106,37 +104,10 @@ namespace Sysatro.Dorvoza.PlugIns
         bool resetUserRegimen;
 
         #endregion
-        #region gaps: screens
-
-
-
-
-
-
-
-
-
-        #endregion
-        #region gaps: database and case
+        #region database and case
 
         /// <summary>True when the model holds what the screens work on (the check stops at the first missing part).</summary>
         private bool IsModelCompatible(TWorkModel model) => Utility.IsModelCompatible(model, out _, out _, false);
-
-        #endregion
-        #region gaps: status
-
-
-        #endregion
-        #region gaps: history
-
-
-        #endregion
-        #region gaps: simulation, fitting, dosing
-
-
-        #endregion
-        #region gaps: print
-
 
         #endregion
     }
