@@ -36,7 +36,7 @@ namespace MwPharm.Tests
                 Type(D(0, 5), "2"); Type(D(0, 6), "12"); Type(D(0, 7), "0.5"); Type(F("rngHisNote")[0, 0], "first dose");
                 if (level) { Type(D(1, 0), "="); Type(D(1, 1), "19:00"); Type(D(1, 8), "4"); }
             });
-            Show("Simulation"); Show("History "); Show("Simulation");
+            Show("Simulation"); // the rows reach the model as the host updates the plug-in after the sheet change
         }
 
         int Row(double t) { int i = 0; while (Math.Abs((double)O(i, 0).Value - t) > 1e-9) i++; return i; }
@@ -48,6 +48,7 @@ namespace MwPharm.Tests
             Ui.Run(() =>
             {
                 var clone = Field<TWorkModel>("clone");
+                Assert.Equal(1.0, F("txtSimN0").Value);
                 Assert.Equal("C01.C", O(-2, 1).Text); Assert.Equal("mg/L", O(-1, 1).Text);
                 double peak1 = (double)O(Row(0.5), 1).Value, peak2 = (double)O(Row(12.5), 1).Value;
                 Assert.Equal(TSimulator.Conc(clone, 12.5), peak2, 9);

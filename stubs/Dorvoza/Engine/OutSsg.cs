@@ -52,7 +52,7 @@ namespace Sysatro.Dorvoza.OutSsg
         // Runs the model (Simulator.Settings.Xend h): the output range gets the time (row -2 "Time", row -1
         // its unit; hours in Sys.Tend's unit, or dates from DateOffset) and one column per observed
         // variable (name, unit, values in its unit), the chart one series per column (hidden when NoPlot)
-        // and one per observed variable with observations (sheet Observations: time, value). CI adds
+        // and one per plotted variable with observations (sheet Observations: time, value). CI adds
         // after a variable of ListCI the columns name_lo and name_up: the half band (hidden, error bars).
         public void Run(SimMode mode)
         {
@@ -101,7 +101,7 @@ namespace Sysatro.Dorvoza.OutSsg
             IWorksheet obs = view.ActiveWorkbook.Worksheets["Observations"];
             obs.UsedRange.Value = null;
             int k = 0;
-            foreach (TVariable v in model.Variables.Values.Where(v => v.Observations.Any(o => !o.Exclude)).ToList())
+            foreach (TVariable v in model.Variables.Values.Where(v => v.Observed && !v.NoPlot && v.Observations.Any(o => !o.Exclude)).ToList())
             {
                 var list = v.Observations.Where(o => !o.Exclude).OrderBy(o => o.Tobs).ToList();
                 obs.Cells[0, 4 * k].Value = v.FullName; obs.Cells[0, 4 * k + 1].Value = v.Unit.Name;
