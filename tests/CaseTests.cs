@@ -73,10 +73,7 @@ namespace MwPharm.Tests
         [Fact]
         public void P5_a_case_is_inserted_loaded_updated_copied_exported_and_deleted()
         {
-            Begin();
-            Import("gentamicin");
-            Ui.Run(() => Click("butCaseInsert"));
-            Assert.Equal("History ", View.ActiveSheet.Name);
+            LoadedCase();
             Assert.Equal(SheetVisibility.Visible, Field<IWorksheet>("wsDosing").Visible);
             Show("Case");
             Assert.Equal(1, N("lstCase"));
@@ -106,9 +103,7 @@ namespace MwPharm.Tests
         [Fact]
         public void Filters_take_wild_cards_a_number_filters_case_dates_an_empty_filter_stays_off_and_age_notes_match()
         {
-            Begin();
-            Import("gentamicin");
-            Ui.Run(() => Click("butCaseInsert"));
+            LoadedCase();
             Show("Case");
             Ui.Run(() =>
             {
