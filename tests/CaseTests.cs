@@ -48,8 +48,8 @@ namespace MwPharm.Tests
             Assert.Equal("gentamicin_adult_C1", F("txtModelName").Text);
             Ui.Run(() =>
             {
-                Type("txtModelPMID", "#123"); Click("butModelUpdate");
-                Assert.Equal("https://pubmed.ncbi.nlm.nih.gov/123", Ui.Field<string>(F("txtModelPMID").Offset(0, -1).Hyperlinks[0], "address"));
+                Type("txtModelPMID", "87654321"); Click("butModelUpdate");
+                Assert.Equal("https://pubmed.ncbi.nlm.nih.gov/87654321", Ui.Field<string>(F("txtModelPMID").Offset(0, -1).Hyperlinks[0], "address"));
                 Click("butModelCopy");
                 Assert.Equal(2, N("lstModel"));
                 Click("butModelDefault");
@@ -66,7 +66,7 @@ namespace MwPharm.Tests
             });
             File.WriteAllText(Path.Combine(dir, "bad.edx"), "<Dorvoza><TWorkModel /><Diagram /></Dorvoza>");
             Assert.StartsWith("Import stopped: the model does not fit", Import("aspirin", Path.Combine(dir, "bad.edx")));
-            Assert.Equal("#123|1", Sql("SELECT PubMedID || '|' || HideModel FROM Model WHERE ModelName LIKE '%~%';"));
+            Assert.Equal("87654321|1", Sql("SELECT PubMedID || '|' || HideModel FROM Model WHERE ModelName LIKE '%~%';"));
             Assert.Equal("1~gentamicin|J01GB03|1|2", Sql("SELECT DrugName || '|' || ATCode || '|' || HideDrug || '|' || DefModelID FROM Drug WHERE DrugID = 1;"));
         }
 

@@ -79,6 +79,7 @@ namespace MwPharm.Tests
                 Assert.Equal(0.0, X.MinimumScale); Assert.Equal(O(Field<int>("index"), 1).Value, F("txtSimConc").Value);
                 Type(F("txtSimGmax"), "20");
                 Assert.Equal(20.0, Chart.Axes[AxisType.Value].MaximumScale);
+                Assert.Equal(20.0, F("rngCursorY0")[1, 0].Value); // the reference dose line spans the axis
                 Pick("txtSimScaleY", "log 2 decades");
                 Assert.Equal(ScaleType.Logarithmic, Chart.Axes[AxisType.Value].ScaleType);
                 Assert.Equal(0.2, Chart.Axes[AxisType.Value].MinimumScale, 9);
@@ -94,8 +95,11 @@ namespace MwPharm.Tests
         public void P7_user_slots_population_curve_notes_and_the_cursor_row()
         {
             TwoDoses(level: true);
+            Show("Status"); Ui.Run(() => Type(F("txtPatBw"), "80")); Show("Simulation");
             Ui.Run(() =>
             {
+                Pick("txtSimUserV01", "P.Bw");
+                Assert.Equal(80.0, F("txtSimUser01").Value); // the model's patient has the typed weight
                 Pick("txtSimUserV01", "C01.Cu");
                 int col = (int)Call("Index", "C01.Cu");
                 Assert.True(col > 0 && !O(0, col).EntireColumn.Hidden);

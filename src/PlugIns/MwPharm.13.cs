@@ -200,7 +200,7 @@ namespace Sysatro.Dorvoza.PlugIns
             {
                 SearchState.patREC = rec;
                 SearchState.patID = rec["PatID"].Convert(0);
-                if (SearchState.patID == ActiveState.patID) { ActiveState.patREC = rec; txtPatHeader.Value = PatText(rec); }
+                if (SearchState.patID == ActiveState.patID) { ActiveState.patREC = rec; txtPatHeader.Value = PatText(rec); His2Pat(false); }
                 if (warn) DBUpdateInsertMessage("Patient", rec["PatName"], rec["PatNum"]);
             }
             else DBErrorMessage();
@@ -233,7 +233,7 @@ namespace Sysatro.Dorvoza.PlugIns
             ActiveState.Clear();
             ActiveState.patID = SearchState.patID; ActiveState.patREC = rec;
             txtPatHeader.Value = PatText(rec);
-            UpdateDom(); txtPatAge.Value = CalcAge(); His2Pat();
+            UpdateDom(); txtPatAge.Value = CalcAge(); His2Pat(false);
             int caseID = rec["DefCaseID"].Convert(0);
             if (caseID != 0) LoadCase(caseID, false, true);
         }

@@ -132,9 +132,10 @@ namespace Sysatro.Dorvoza.PlugIns
         /// <summary>
         /// The active patient's covariates (its Patient record, standard units) into the Status sheet,
         /// unmarked; with a case loaded, the last weight, creatinine and liver function in the History
-        /// rows (marked in) take the place of the record's.
+        /// rows (marked in) take the place of the record's. A value typed and not stored yet (marked) is kept
+        /// unless keepTyped is false.
         /// </summary>
-        private void His2Pat()
+        private void His2Pat(bool keepTyped = true)
         {
             TRecord rec = ActiveState.patREC;
             XPatient pat = new XPatient(); pat.SetUnits(set);
@@ -144,6 +145,7 @@ namespace Sysatro.Dorvoza.PlugIns
             foreach (var c in PatCovariates)
             {
                 XPatient.Symbol s = symbols[c.Value];
+                if (keepTyped && c.Value.Style.Name == "mwpHighlight") continue;
                 s.Value = rec[c.Key].Convert(s.PopValue);
                 c.Value.Value = s.UnitValue; MarkField(c.Value, true);
             }

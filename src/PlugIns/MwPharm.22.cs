@@ -29,7 +29,8 @@ namespace Sysatro.Dorvoza.PlugIns
         /// <summary>
         /// The plug-in's data into the model. A new history start hsd keeps the doses and observations
         /// at their dates: their times (hours from the start) move by the change of the start.
-        /// The History rows, when a case is active, give the events and observations (His2Eds).
+        /// The History rows, when a case is active, give the events and observations (His2Eds);
+        /// the model's patient P takes the active patient's status at the history start.
         /// </summary>
         private void Mwp2Eds(DateTime hsd = default(DateTime))
         {
@@ -41,6 +42,13 @@ namespace Sysatro.Dorvoza.PlugIns
                 mwp.Patient.Hsd = hsd;
             }
             His2Eds();
+            BPatient P = model.FindObject<BPatient>("P", false);
+            if (P != null && ActiveState.patREC != null)
+            {
+                XPatient pat = new XPatient(); ReadStatus(pat, mwp.Patient.Hsd);
+                foreach (var f in typeof(XPatient).GetFields())
+                    if (f.GetValue(pat) is XPatient.Symbol s && P.Symbols.TryGetValue(f.Name, out TSymbol sym)) sym.Value = sym.Vini = s.Value;
+            }
             pman.SetData("MwPharm", mwp);
         }
 

@@ -146,7 +146,7 @@ namespace SpreadsheetGear
         internal string Formula
         {
             get { var v = TopLeft?.Value; return v == null ? "" : v is string s ? s : v is bool b ? (b ? "TRUE" : "FALSE") : Convert.ToString(v, CultureInfo.InvariantCulture); }
-            set { Value = ParseEntry(value, sheet.book.set.culture); }
+            set { Value = NumberFormat == "@" ? value : ParseEntry(value, sheet.book.set.culture); }
         }
 
         internal static object ParseEntry(string s, CultureInfo culture)
