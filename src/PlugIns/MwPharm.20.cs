@@ -144,8 +144,8 @@ namespace Sysatro.Dorvoza.PlugIns
             txtPatRace.Value = Race[(ERace)rec["Race"].Convert(0)];
             foreach (var c in PatCovariates)
             {
-                XPatient.Symbol s = symbols[c.Value];
                 if (keepTyped && c.Value.Style.Name == "mwpHighlight") continue;
+                XPatient.Symbol s = symbols[c.Value];
                 s.Value = rec[c.Key].Convert(s.PopValue);
                 c.Value.Value = s.UnitValue; MarkField(c.Value, true);
             }
