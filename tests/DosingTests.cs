@@ -28,8 +28,10 @@ namespace MwPharm.Tests
                 Assert.Equal(24.0, V(2, 1));
                 Assert.Equal(0.5, V(6, 1), 1); // trough target (VTmin) at dose Ndos, within pSS of steady state
                 Assert.Equal(V(1, 1), V(1, 0)); // the user regimen starts as the theoretical one
-                Type(F("txtFTint"), "0"); // free interval: trough 0.5 and peak 15
                 double k = 4.8 / 21;
+                Type(F("txtLTarget"), "V"); Type(F("txtLTarget"), " "); // VTmax: one 0.5 h infusion of the loading dose reaches 15 mg/L at its end
+                Assert.Equal(15 / ((1 - Math.Exp(-k * 0.5)) / (0.5 * k * 21)), V(0, 1), 1);
+                Type(F("txtFTint"), "0"); // free interval: trough 0.5 and peak 15
                 Assert.Equal(0.5 + Math.Log(30) / k, V(2, 1), 3);
                 double top = 15 * Math.Exp(-k * 0.5); // the peak 1 h (Ttop) after the start of the 0.5 h infusion
                 Assert.InRange(V(7, 1), 0.95 * top, top + 0.01);

@@ -114,7 +114,7 @@ namespace Sysatro.Dorvoza.DosLib
             double level = Level(MTarget.ToString());
             if (level <= 0) return Fail("The target " + MTarget + " must be above zero.");
             Dose = level / PerDose(MTarget.ToString());
-            Load = LTarget == ELTarget.None ? Dose : Level(LTarget.ToString()) / PerDose(LTarget.ToString()) * (1 - Math.Exp(-K * Tint));
+            Load = LTarget == ELTarget.None ? Dose : Level(LTarget.ToString()) / (PerDose(LTarget.ToString()) * (1 - Math.Exp(-K * Tint)));
             Rate = Dose / Tint;
             CalcNdos();
             return true;
