@@ -72,7 +72,9 @@ namespace MwPharm.Tests
             {
                 F("txtPatRFunc").UndoValue(View, "CockcroftGault");
                 Type("txtPatBw", "80"); Ui.Type(View, "180"); Type("txtPatCcr1", "90");
+                Type("txtPatLF", "abc");
             });
+            Assert.Equal("Unknown", F("txtPatLFunc").Text); // a liver function that is no number has no class
             double bsa = 0.007184 * Math.Pow(80, 0.425) * Math.Pow(180, 0.725), age = (double)F("txtPatAge2").Value;
             Assert.Equal(bsa, (double)F("txtPatBsa").Value, 6);
             Assert.Equal(80 / 1.8 / 1.8, (double)F("txtPatBmi").Value, 6);

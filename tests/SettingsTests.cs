@@ -101,6 +101,14 @@ public class SettingsTests : PlugInTest
         Assert.Equal(Text(plugin, "Export", "DDL-SQLite", "2-Create.sql"), Text(export, "2-Create.sql"));
         Assert.Contains("DatMan.exe", cmd);
         Assert.Equal("Driver=SQLite3;Database=" + db, Text(dir, "Sysatro", "MwPharm++", "DatMan.ini"));
+        Sql("INSERT INTO Patient (PatNum, PatName, Bw) VALUES ('1', 'Doe', 80.5);");
+        Ui.Run(() => // numbers are written in SQL's form whatever the culture
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("nl-NL");
+            try { Assert.True((bool)Ui.Call(host.Plugin, "DumpDB3", "Patient", "5B-")); } finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+        });
+        Assert.Contains(",80.5,175,80,100,40,0.8,0);", Text(Field<string>("DocPath"), "Export", "5B-Patient.sql"));
     }
 
     [Fact]

@@ -111,6 +111,8 @@ namespace MwPharm.Tests
                 Ui.Click(View, F("txtSimPOP").Offset(0, -2));
                 int pop = (int)Call("Index", "C01.C_pop");
                 Assert.True(pop > 0 && O(0, pop).Value is double);
+                Pick(F("txtSimUserV01").Offset(2, 0), "Conc_pop"); Call("ReadViewSettings"); Call("WriteViewSettings");
+                Assert.Equal("Conc_pop", F("txtSimUserV01").Offset(2, 0).Text); // kept with population statistics on and CI off
                 Ui.Click(View, F("txtSimCI").Offset(0, -2));
                 int lo = (int)Call("Index", "C01.C_lo");
                 Assert.Equal(1.96 * 0.25 * (double)O(20, 1).Value, (double)O(20, lo).Value, 9);
@@ -175,6 +177,9 @@ namespace MwPharm.Tests
                 Assert.Equal(24.0, X.MinimumScale); Assert.Equal((double)O(Field<int>("indexMax"), 0).Value, X.MaximumScale);
                 Call("ChangePage", -3);
                 Assert.Equal(0.0, X.MinimumScale);
+                host.Plugin.GetType().GetField("iAUCC", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(host.Plugin, -1);
+                Call("SetRef"); // a model without an AUC integrator
+                Assert.Equal(0.0, Field<double>("AUCCref"));
                 // a run stops where its output handler aborts it (Escape's way)
                 var clone = Field<TWorkModel>("clone");
                 clone.Simulator.OutputEvent += (long k, OutType type, ref bool abort) => abort = k >= 10;

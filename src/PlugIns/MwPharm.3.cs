@@ -618,9 +618,9 @@ namespace Sysatro.Dorvoza.PlugIns
       if (!PATCH006)                  // PATCH006 = false
       {
         form.Text = "Applying PATCH006 to Patient table ...";
-        dbMwPharm.Execute(String.Format(sqlTableRepat, "Patient",     "Ccy",         "FLOAT(53)",   0.8));
+        dbMwPharm.Execute(String.Format(System.Globalization.CultureInfo.InvariantCulture, sqlTableRepat, "Patient",     "Ccy",         "FLOAT(53)",   0.8));
         PATCH006 = dbMwPharm.Error == null || !dbMwPharm.Error.ToUpper().Contains("CCY");
-        patchMsg += ", PATCH006 (" + (PATCH006 ? "OK)" : "ERROR)");
+        patchMsg += (patchMsg != "" ? ", " : "") + "PATCH006 (" + (PATCH006 ? "OK)" : "ERROR)");
       }
 
       //
@@ -698,7 +698,7 @@ namespace Sysatro.Dorvoza.PlugIns
             }
           }
         }
-        patchMsg += ", PATCH009 (" + (PATCH009 ? "OK)" : "ERROR)");
+        patchMsg += (patchMsg != "" ? ", " : "") + "PATCH009 (" + (PATCH009 ? "OK)" : "ERROR)");
       }
       //
       //  Apply the patch ...
@@ -732,7 +732,7 @@ namespace Sysatro.Dorvoza.PlugIns
           casID["ModelName"] = "Eculizumab_Jodele_2016_C1";
           dbMwPharm.Store("Model", casID);
         }
-        patchMsg += ", PATCH10 (" + (PATCH010 ? "OK)" : "ERROR)");
+        patchMsg += (patchMsg != "" ? ", " : "") + "PATCH10 (" + (PATCH010 ? "OK)" : "ERROR)");
       }
       //
       //  Apply the patch ...

@@ -135,7 +135,7 @@ namespace Sysatro.Dorvoza.PlugIns
         // Mw-Pharm version of Select() which avoids expanding sheet.History
         private void SafeSelect(IWorksheet sheet)
         {   // avoids a select bug where possibly sheet.History is expanded
-            var wasHidden = wsHistory.Visible; wsHistory.Visible = SheetVisibility.Visible; wsHistory.Select(); wsHistory.Visible = wasHidden;
+            var wasHidden = sheet.Visible; sheet.Visible = SheetVisibility.Visible; sheet.Select(); sheet.Visible = wasHidden;
         }
         #endregion
 

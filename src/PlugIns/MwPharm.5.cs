@@ -16,7 +16,7 @@ namespace Sysatro.Dorvoza.PlugIns
         public override void OnKeyDown(object sender, KeyEventArgs e)
         {
             // Ignore modifier keys
-            if (e.KeyCode == Keys.ShiftKey || e.KeyCode == Keys.Control || e.KeyCode == Keys.Alt)
+            if (e.KeyCode == Keys.ShiftKey || e.KeyCode == Keys.ControlKey || e.KeyCode == Keys.Menu)
             {
                 e.Handled = true;
                 e.SuppressKeyPress = true;
@@ -353,7 +353,7 @@ namespace Sysatro.Dorvoza.PlugIns
 
             // Ignore all control shortcuts
             if ((e.Modifiers & Keys.Control) == Keys.Control ||
-                (e.Modifiers & Keys.Control) == Keys.Alt)
+                (e.Modifiers & Keys.Alt) == Keys.Alt)
             {
                 e.Handled = true;
                 e.SuppressKeyPress = true;
@@ -538,7 +538,7 @@ namespace Sysatro.Dorvoza.PlugIns
                 {
                     int rw = cell.Row - rngHisNevt.Row;
                     int drow = FindNextDoseRow(rw + 1);
-                    if (drow > rw && cell.Value != null && cell.Offset(0, 1).Value != null) // Difference in rows
+                    if (drow > rw && cell.Value != null && MathExt.Convert<double>(cell.Offset(0, 1).Value, null, 0.0) > 0) // Difference in rows
                     {
                         DateTime first = GetDateTime(rw);
                         DateTime next = GetDateTime(drow);

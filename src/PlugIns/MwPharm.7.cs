@@ -500,7 +500,7 @@ namespace Sysatro.Dorvoza.PlugIns
 
           if (IsCIVar(name, out string bname) || IsPOPVar(name, out bname))
           {
-            if (GetSimVar(bname) == null || !wsSimulation.Range["chkSimCI"].GetCheckBox()) // CI/POP available
+            if (GetSimVar(bname) == null || !wsSimulation.Range[IsCIVar(name) ? "chkSimCI" : "chkSimPOP"].GetCheckBox()) // CI/POP available
             {
               name = Msg("msgSelect");
             }

@@ -105,7 +105,7 @@ namespace Sysatro.Dorvoza.PlugIns
             txtMarkerX0.Value = xMin + on;
 
             int refIndex = FindIndex(xMin + on);
-            AUCCref = (double)output.Offset(refIndex, iAUCC).Value;
+            AUCCref = iAUCC < 0 ? 0 : (double)output.Offset(refIndex, iAUCC).Value;
             Track(txtSimAUCC, index, iAUCC, AUCCref );
 
             wsSimulation.WorkbookSet.Calculate();

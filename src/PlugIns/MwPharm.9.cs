@@ -391,7 +391,7 @@ namespace Sysatro.Dorvoza.PlugIns
         {
             if (field.Address == txtPatLF.Address)
             {
-                var value = (int)(double)txtPatLF.Value;
+                var value = (int)txtPatLF.Value.Convert<double>(null, -1);
                 int key = 100;
                 var keys = LFunc.Keys.Where(k => k >= value).ToList();
                 if (keys.Count > 0)
@@ -447,7 +447,7 @@ namespace Sysatro.Dorvoza.PlugIns
             gui.dt.UnitValue = txtPatDt.Value.Convert<double>(null, gui.dt.UnitPopValue);
             gui.Ccy.UnitValue = txtPatCcy.Value.Convert<double>(null, gui.Ccy.UnitPopValue);
             gui.Ccr.UnitValue = txtPatCcr1.Value.Convert<double>(null, gui.Ccr.UnitPopValue);
-            gui.Ccr0.UnitValue = txtPatCcr0.Value.Convert<double>(null, gui.Ccr.UnitPopValue);
+            gui.Ccr0.UnitValue = txtPatCcr0.Value.Convert<double>(null, gui.Ccr0.UnitPopValue);
             gui.LF.UnitValue = txtPatLF.Value.Convert<double>(null, gui.LF.UnitPopValue);
             gui.CLcr.UnitValue = txtPatCLcr.Value.Convert<double>(null, gui.CLcr.UnitPopValue);
             gui.Calculate();

@@ -493,11 +493,11 @@ namespace Sysatro.Dorvoza.PlugIns
 											else if (record[key] is string
 												|| record[key] is DateTime) 
 											{
-												record[key] = record[key].ToString().Replace("'", "''"); // 'quoted' if string or datetime
+												record[key] = (record[key] is DateTime date ? date.ToISO() : record[key].ToString()).Replace("'", "''"); // 'quoted' if string or datetime
 												record[key] = "'" + record[key].ToString() + "'";
 											}
 											else
-												record[key] = record[key].ToString(); // Number and everything else
+												record[key] = System.Convert.ToString(record[key], System.Globalization.CultureInfo.InvariantCulture); // Number and everything else
 										}
 
 										string items = "INSERT INTO " + table + "(";;

@@ -476,7 +476,7 @@ namespace Sysatro.Dorvoza.PlugIns {
             string name = ""; string curves = Path.Combine(DocPath, "Curves");
             string filter = "Dorvoza ECX File (*.ecx)|*.ecx|Excel CSV File (*.csv)|*.csv|MwPharm EXP File (*.exp)|*.exp";
 
-            if (FileBox.OpenFile(ref name, curves, "edx", filter))
+            if (FileBox.OpenFile(ref name, curves, "ecx", filter))
             {
                 var ext = Path.GetExtension(name).ToLower();
 

@@ -121,7 +121,7 @@ namespace Sysatro.Dorvoza.PlugIns {
       String[] fields = new String[] { "CaseID", "CaseDate", "CaseDesc", "RefModelID", "RefDrugID", "ModelName", "DrugName" };
       SearchState.caseLIST = dbMwPharm.List(table, filter, order, true, 1000, fields, hidden);
       if (SearchState.caseLIST == null) { pman.DoStatus(dbMwPharm.Error); return; }
-      String fmt = "{0:16}  {1}";
+      String fmt = "{0,-16}  {1}";
       foreach (TRecord caseREC in SearchState.caseLIST) {
         DateTime caseDate = ((String)caseREC["CaseDate"]).FromISO();  //Convert ISO string to DateTime
         String caseTime = String.Format(cult, "{0:g}", caseDate); //Get Local String
@@ -385,7 +385,7 @@ namespace Sysatro.Dorvoza.PlugIns {
           if (SearchState.caseREC != null) {
             DBUpdateInsertMessage("Casus", caseTime, SearchState.caseREC["ModelName"]);
           } else {
-            DBUpdateInsertMessage("Casus", caseTime, ActiveState.caseREC["CaseDate"]);
+            DBUpdateInsertMessage("Casus", caseTime, ActiveState.caseREC["ModelName"]);
           }
         }
       } else { DBErrorMessage(); }
