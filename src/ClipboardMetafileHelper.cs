@@ -44,16 +44,17 @@ namespace Sysatro.Dorvoza {
 			var hEMF = mf.GetHenhmetafile();
 			if (!hEMF.Equals(new IntPtr(0))) {
 				// The clipboard gets a copy because the original handle is deleted below; on
-				// success the clipboard owns the copy.
+				// success the clipboard owns the copy, else it is deleted too.
 				var hEMF2 = CopyEnhMetaFile(hEMF, new IntPtr(0));
 				if (!hEMF2.Equals(new IntPtr(0))) {
 					if (OpenClipboard(hWnd)) {
 						if (EmptyClipboard()) {
 							var hRes = SetClipboardData(14 /*CF_ENHMETAFILE*/, hEMF2);
 							bResult = hRes.Equals(hEMF2);
-							CloseClipboard();
 						}
+						CloseClipboard();
 					}
+					if (!bResult) DeleteEnhMetaFile(hEMF2);
 				}
 				DeleteEnhMetaFile(hEMF);
 			}
@@ -96,8 +97,9 @@ namespace Sysatro.Dorvoza {
 
 			// save metafile
 			var m = mf.GetHenhmetafile();
-			CopyEnhMetaFile(m, file);
+			DeleteEnhMetaFile(CopyEnhMetaFile(m, file));
 			DeleteEnhMetaFile(m);
+			mf.Dispose();
 		}
 	}
 }

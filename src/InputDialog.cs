@@ -23,7 +23,7 @@ namespace Sysatro.Dorvoza {
 
         public static DialogResult Display(IWorkbook wb, string text, string caption, ref double value, MessageBoxButtons buttons = MessageBoxButtons.OKCancel) {
 
-            InputDialog dialog = new InputDialog();
+            using InputDialog dialog = new InputDialog();
             dialog.view.BackgroundCalculation = false;
 
             dialog.txtCaption = dialog.view.ActiveWorksheet.Range["txtCaption"];

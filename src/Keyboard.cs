@@ -78,7 +78,7 @@ namespace Sysatro.Dorvoza
         /// <returns>true if the key is toggled otherwise, false.</returns>
         public static bool IsKeyToggled(Keys key)
         {
-            return KeyStates.Toggled == (GetKeyState(key) & KeyStates.Toggled);
+            return KeyStates.Toggled == (GetKeyState(key, false) & KeyStates.Toggled);
         }
     }
 }

@@ -70,8 +70,8 @@ namespace Sysatro.Dorvoza {
 		//+++++++++++++++++++++++
 		private int RenderPDF(int zoom, int pages, string file) {
 			PdfSharp.PageSize size = PdfSharp.PageSize.A4;
-			// PaperSize is matched to a PageSize name, ignoring case.
-			Enum.TryParse<PdfSharp.PageSize>(Set.PaperSize, true, out size);
+			// PaperSize is matched to a PageSize name, ignoring case; another name keeps A4.
+			if (!Enum.TryParse<PdfSharp.PageSize>(Set.PaperSize, true, out size)) size = PdfSharp.PageSize.A4;
 
 			var pdf = new PdfDocument();
 			var font = new XFont("Arial", 10);
@@ -88,6 +88,7 @@ namespace Sysatro.Dorvoza {
 			foreach (IWorksheet ws in Workbook.Worksheets) {
 				// The zoom sets the snapshot's pixel size; bands are scaled to the page width, so
 				// a higher zoom gives sharper images rather than larger content.
+				var wsZoom = ws.WindowInfo.Zoom;
 				ws.WindowInfo.Zoom = zoom;
 
 				// Add PDF page
@@ -155,6 +156,7 @@ namespace Sysatro.Dorvoza {
 					var image1 = Snapshot(ws, row1, row2 - 1);
 
 					gfx.DrawImage(image1, rect1.Left, rect1.Top, zoom1 * image1.Width, zoom1 * image1.Height);
+					image1.Dispose();
 
 					// Rule drawn 5 points above the footer text.
 					gfx.DrawLine(new XPen(XColors.Black, 1), rect1.Left, rect2.Top - 5, rect1.Left + rect1.Width, rect2.Top - 5);
@@ -178,7 +180,8 @@ namespace Sysatro.Dorvoza {
 					// Rendering of the sheet stops early when all rows left are blank.
 					image1 = Snapshot(ws, row2, ws.UsedRange.RowCount);
 
-					if (AllOneColor(image1)) { break; }
+					if (AllOneColor(image1)) { image1.Dispose(); break; }
+					image1.Dispose();
 
 					pdfpage = AddPage(pdf, ws, size);
 					page++;
@@ -186,6 +189,7 @@ namespace Sysatro.Dorvoza {
 					tf = new XTextFormatter(gfx);
 				}
 				while (true);
+				ws.WindowInfo.Zoom = wsZoom;
 			}
 
 			// The counting pass has no file, so only the count is returned.
@@ -282,9 +286,9 @@ namespace Sysatro.Dorvoza {
 
 					//find last saved
 					DirectoryInfo dirInfo = new DirectoryInfo(Set.ScreensDir);
-					var lastFile = dirInfo.GetFiles("*.png").OrderByDescending(f => f.LastWriteTime).FirstOrDefault();
+					var lastFile = dirInfo.GetFiles("PRINT-*.png").OrderByDescending(f => f.LastWriteTime).FirstOrDefault();
 
-					// Numbering follows the newest PNG in ScreensDir; without one named PRINT-,
+					// Numbering follows the newest PRINT- PNG in ScreensDir; without one,
 					// numbering restarts at 1.
 					if (lastFile == null || !lastFile.Name.Contains("PRINT-")) {
 						pfile = Path.Combine(Set.ScreensDir, "PRINT-000001.png"); i = 1; 
@@ -333,7 +337,7 @@ namespace Sysatro.Dorvoza {
 
 			// set dimensions
 			PdfSharp.PageSize size = PdfSharp.PageSize.A4;
-			Enum.TryParse<PdfSharp.PageSize>(Set.PaperSize, true, out size);
+			if (!Enum.TryParse<PdfSharp.PageSize>(Set.PaperSize, true, out size)) size = PdfSharp.PageSize.A4;
 
 			page.Size = size;
 			if (landscape) { page.Orientation = PdfSharp.PageOrientation.Landscape; }
@@ -359,6 +363,7 @@ namespace Sysatro.Dorvoza {
 			DrawImage(gfx, dataRect, bmp);
 
 			pdf.Save(file);
+			image.Dispose();
 			if (show) { System.Diagnostics.Process.Start(file); }
 			// A PDF always returns 0; only the PNG path returns a sequence number.
 			return 0;

@@ -29,7 +29,7 @@ namespace Sysatro.Dorvoza {
         public static List<ISeries> SelectSeries(IChart chart, out string prefix, out string postfix) {
 
             prefix = postfix = "";
-            SeriesSelect dialog = new SeriesSelect();
+            using SeriesSelect dialog = new SeriesSelect();
             dialog.Init(dialog.view, chart.Sheet.Workbook);
 
             dialog.txtPrefix = dialog.view.ActiveWorksheet.Range["txtPrefix"];
@@ -52,9 +52,8 @@ namespace Sysatro.Dorvoza {
 
             for (int i = 0; i < chart.SeriesCollection.Count; i++) {
                 ISeries series = chart.SeriesCollection[i];
-                // Dictionary.Add throws ArgumentException when two series share a name, so names
-                // in the chart must be unique.
-                dialog.series.Add(series.Name, series);
+                // Of two series that share a name, the later one is listed and returned.
+                dialog.series[series.Name] = series;
             }
 
             dialog.SetSeries();

@@ -115,7 +115,8 @@ namespace MwPharm.Tests
             Assert.Equal(new List<string> { "C01.C", "C02.C" }, chosen.Select(s => s.Name).ToList());
             Assert.Equal("pre", prefix);
 
-            // Unchecking the one checked series leaves nothing: null.
+            // Unchecking the one checked series leaves nothing: null; a second series named C02.C is one row.
+            chart.SeriesCollection.Add().Name = "C02.C";
             Ui.Run(() =>
             {
                 Ui.When<SeriesSelect>(d =>

@@ -54,13 +54,11 @@ namespace MwPharm.Tests
             Assert.Contains("Page 2 of 2", text);
             Assert.Contains("case-7.mwp", text);
 
-            // An unknown paper size fails before anything is written, and says so.
-            var bad = Path.Combine(TempDir(), "bad.pdf");
-            print.Set.PaperSize = "Napkin";
-            box = null;
-            Ui.Run(() => { using (Ui.When<Form>(f => { box = f.Text; f.Close(); })) print.ReportPDF(bad); });
-            Assert.Equal("Report Error", box);
-            Assert.False(File.Exists(bad));
+            // A blank or unknown paper size keeps A4.
+            var blank = Path.Combine(TempDir(), "blank.pdf");
+            print.Set.PaperSize = "";
+            Ui.Run(() => { using (Ui.When<Form>(f => f.Close())) print.ReportPDF(blank); });
+            Assert.Contains("595 x 842", Tool("pdfinfo", blank));
         }
 
         [Fact]
@@ -84,6 +82,8 @@ namespace MwPharm.Tests
             var info = Tool("pdfinfo", pdf);
             Assert.Contains("Pages:           1", info);
             Assert.Contains("842 x 595", info);
+            Ui.Run(() => first = print.ScreenPDF(range, null, null, false, true, false)); // the logo is the newest PNG
+            Assert.Equal(3, first);
         }
 
         [Fact]
