@@ -2,6 +2,7 @@
 using System;
 using System.Diagnostics;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -104,9 +105,10 @@ public class SettingsTests : PlugInTest
         Sql("INSERT INTO Patient (PatNum, PatName, Bw) VALUES ('1', 'Doe', 80.5);");
         Ui.Run(() => // numbers are written in SQL's form whatever the culture
         {
-            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
-            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("nl-NL");
-            try { Assert.True((bool)Ui.Call(host.Plugin, "DumpDB3", "Patient", "5B-")); } finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+            var thread = System.Threading.Thread.CurrentThread;
+            var culture = thread.CurrentCulture;
+            thread.CurrentCulture = new CultureInfo("nl-NL");
+            try { Assert.True((bool)Ui.Call(host.Plugin, "DumpDB3", "Patient", "5B-")); } finally { thread.CurrentCulture = culture; }
         });
         Assert.Contains(",80.5,175,80,100,40,0.8,0);", Text(Field<string>("DocPath"), "Export", "5B-Patient.sql"));
     }
