@@ -103,6 +103,7 @@ public class SettingsTests : PlugInTest
         Assert.Contains("DatMan.exe", cmd);
         Assert.Equal("Driver=SQLite3;Database=" + db, Text(dir, "Sysatro", "MwPharm++", "DatMan.ini"));
         Sql("INSERT INTO Patient (PatNum, PatName, Bw) VALUES ('1', 'Doe', 80.5);");
+        Directory.CreateDirectory(Path.Combine(Field<string>("DocPath"), "Export")); // as butSetDump does
         Ui.Run(() => // numbers are written in SQL's form whatever the culture
         {
             var thread = System.Threading.Thread.CurrentThread;
