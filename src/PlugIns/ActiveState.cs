@@ -14,7 +14,7 @@ namespace Sysatro.Dorvoza.PlugIns {
         public static string modXML, diaXML;
 
         public static void Clear(bool user = false) {
-            int z = patID = caseID = modID = diaID = drugID= 0;
+            patID = caseID = modID = diaID = drugID= 0;
             patREC = caseREC = null;
             modXML = diaXML = null;
             if (user) { userID = 0; userREC = null; }

@@ -754,17 +754,13 @@ namespace Sysatro.Dorvoza.PlugIns
         int iAUCC;
         int index;
         int indexMax;
-        /// <summary>
-        /// pnum and psize here are different fields from pNum and pSize below; C# treats the
-        /// differently cased names as separate members.
-        /// </summary>
         int pnum;
         double psize;
         double xMin;
         double xMax;
         double factorX;
-        int pNum;
-        double pSize;
+        int userPageNum;
+        double userPageSize;
         double AUCCref;
         /// <summary>
         /// The event list is null until a List instance is assigned; adding to it before then
@@ -772,7 +768,7 @@ namespace Sysatro.Dorvoza.PlugIns
         /// </summary>
         List<TEvent> onEvents;
         double PlotAreaTop;
-        double PlotareaHeight;
+        double PlotAreaHeight;
         ISeries cursor;
         ISeries cursor0;
         ISeries marker;

@@ -392,7 +392,7 @@ namespace Sysatro.Dorvoza.PlugIns {
 						if(ActiveState.patID == 0)
 							MessageDialog.Display(wbPlugin, err, title, MessageBoxButtons.OK);
 						else
-							pman.DoStatus((object)err);
+							pman.DoStatus(err);
 					}
 					return;
 				}
@@ -513,11 +513,11 @@ namespace Sysatro.Dorvoza.PlugIns {
 				txtModelPMID.Value = null;
 				txtModelDesc.Value = null;
 
-				string drugdesc, drugatc, docv, pubmed;
+				string drugdesc, drugatc, modelDesc, pubmed;
 
-				GetC01Notes(wmod, out drugdesc, out drugatc, out docv, out pubmed);
+				GetC01Notes(wmod, out drugdesc, out drugatc, out modelDesc, out pubmed);
 
-				txtModelDesc.Value = docv;
+				txtModelDesc.Value = modelDesc;
 				txtModelPMID.Value = pubmed;
 
 				rec = new TRecord() {
@@ -532,21 +532,21 @@ namespace Sysatro.Dorvoza.PlugIns {
 				rec = dbMwPharm.Store("Model", rec, "ModelID", mode: EStoreMode.Auto);
 
 				{
-					TRecord d4 = new TRecord() {
+					TRecord drugRec = new TRecord() {
 						{ "DrugID", drugID }
 					};
 
-					d4 = dbMwPharm.Select("Drug", d4);
+					drugRec = dbMwPharm.Select("Drug", drugRec);
 
-					if(d4 != null) {
+					if(drugRec != null) {
 						if(drugdesc != null)
-							d4["DrugDesc"] = txtDrugDesc.Value = drugdesc;
+							drugRec["DrugDesc"] = txtDrugDesc.Value = drugdesc;
 
 						if(drugatc != null)
-							d4["ATCode"] = txtDrugATC.Value = drugatc;
+							drugRec["ATCode"] = txtDrugATC.Value = drugatc;
 
 						if(drugdesc != null || drugatc != null)
-							dbMwPharm.Store("Drug", d4, "DrugID", EStoreMode.Update);
+							dbMwPharm.Store("Drug", drugRec, "DrugID", EStoreMode.Update);
 					}
 				}
 

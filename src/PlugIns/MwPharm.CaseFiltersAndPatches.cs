@@ -296,7 +296,7 @@ namespace Sysatro.Dorvoza.PlugIns
       PATCH013 =
       PATCH014 =
       PATCH015 = false;
-      string txtFormerCaption = form.Text;
+      string formerCaption = form.Text;
       string patchMsg = "";
       //
       //  Check if an SQLite database is used ...
@@ -315,27 +315,27 @@ namespace Sysatro.Dorvoza.PlugIns
         dbMwPharm.Execute("CREATE INDEX IF NOT EXISTS idx_ModelDia ON Model ( RefModDiaID );");
         pman.DoStatus(null);
       }
-      TRecord          casID;
-      List <TRecord>   casLst = dbMwPharm.List("Patient");
-      if (casLst == null || casLst.Count == 0)
+      TRecord          rec;
+      List <TRecord>   patList = dbMwPharm.List("Patient");
+      if (patList == null || patList.Count == 0)
       {
-        form.Text = txtFormerCaption;
+        form.Text = formerCaption;
         return;
       }
-      casID = dbMwPharm.Select("Drug", new TRecord() {{ "DrugName", "Eculizumab" }});
-      if (casID != null)
+      rec = dbMwPharm.Select("Drug", new TRecord() {{ "DrugName", "Eculizumab" }});
+      if (rec != null)
       {
-        casID["DrugName"] = "eculizumab";
-        dbMwPharm.Store("Drug", casID);
+        rec["DrugName"] = "eculizumab";
+        dbMwPharm.Store("Drug", rec);
       }
-      if (casLst[0].ContainsKey("LF") && casLst[0].ContainsKey("Term"))
+      if (patList[0].ContainsKey("LF") && patList[0].ContainsKey("Term"))
       {
         //
         //  PATCH001 applied ...
         //
         PATCH001 = true;
       }
-      if (casLst[0].ContainsKey("HidePatient"))
+      if (patList[0].ContainsKey("HidePatient"))
       {
         //
         //  PATCH002 applied ...
@@ -346,12 +346,12 @@ namespace Sysatro.Dorvoza.PlugIns
       //  PATCH003 is applied if the tobramycin_adult_C1 model is absent
       //  or no longer holds the former ME.CL value ...
       //
-      casID = dbMwPharm.Select("Model", new TRecord() {{ "ModelName", "#tobramycin_adult_C1" }});
-      if (casID != null && !casID["PopulationXML"].ToString().Contains(@"ME.CL.UnitValue value=""0.09838"""))
+      rec = dbMwPharm.Select("Model", new TRecord() {{ "ModelName", "#tobramycin_adult_C1" }});
+      if (rec != null && !rec["PopulationXML"].ToString().Contains(@"ME.CL.UnitValue value=""0.09838"""))
       { 
         PATCH003 = true;
       }
-      if (casID == null)
+      if (rec == null)
       { 
         PATCH003 = true;
       }
@@ -360,12 +360,12 @@ namespace Sysatro.Dorvoza.PlugIns
       //  PATCH004 is applied if vancomycin_neonate_0_0.5m_C1 model is absent
       //  or no longer holds the former ME.CL value ...
       //
-      casID = dbMwPharm.Select("Model", new TRecord() {{ "ModelName", "#vancomycin_neonate_0_0.5m_C1" }});
-      if (casID != null && !casID["PopulationXML"].ToString().Contains(@"ME.CL.UnitValue value=""4.6922"""))
+      rec = dbMwPharm.Select("Model", new TRecord() {{ "ModelName", "#vancomycin_neonate_0_0.5m_C1" }});
+      if (rec != null && !rec["PopulationXML"].ToString().Contains(@"ME.CL.UnitValue value=""4.6922"""))
       { 
         PATCH004 = true;
       }
-      if (casID == null)
+      if (rec == null)
       { 
         PATCH004 = true;
       }
@@ -373,16 +373,16 @@ namespace Sysatro.Dorvoza.PlugIns
       //  PATCH005 is applied if phenytoin_C1 model is absent or no longer
       //  holds the former NL.Vmax value ...
       //
-      casID = dbMwPharm.Select("Model", new TRecord() {{ "Modelname", "#phenytoin_C1" }});
-      if (casID != null && !casID["PopulationXML"].ToString().Contains(@"NL.Vmax.UnitValue value=""31.82"""))
+      rec = dbMwPharm.Select("Model", new TRecord() {{ "Modelname", "#phenytoin_C1" }});
+      if (rec != null && !rec["PopulationXML"].ToString().Contains(@"NL.Vmax.UnitValue value=""31.82"""))
       { 
         PATCH005 = true;
       }
-      if (casID == null)
+      if (rec == null)
       { 
         PATCH005 = true;
       }
-      if (casLst[0].ContainsKey("Ccy"))
+      if (patList[0].ContainsKey("Ccy"))
       {
         //
         //  PATCH006 applied ...
@@ -393,20 +393,20 @@ namespace Sysatro.Dorvoza.PlugIns
       //  PATCH007 is applied if gentamicin_child_10_16y_C1 model is absent
       //  or holds no C01.V PopSdev of 0.01 ...
       //
-      casID = dbMwPharm.Select("Model", new TRecord() {{ "ModelName", "#gentamicin_child_10_16y_C1" }});
-      if (casID != null && !casID["PopulationXML"].ToString().Contains(@"C01.V.UnitPopSdev value=""0.01"""))
+      rec = dbMwPharm.Select("Model", new TRecord() {{ "ModelName", "#gentamicin_child_10_16y_C1" }});
+      if (rec != null && !rec["PopulationXML"].ToString().Contains(@"C01.V.UnitPopSdev value=""0.01"""))
       { 
         PATCH007 = true;
       }
-      if (casID == null)
+      if (rec == null)
       { 
         PATCH007 = true;
       }
       //
       //  PATCH008 indicated by @IND in notes field
       //
-      casID = dbMwPharm.QueryOne("SELECT * FROM Model WHERE ModelName LIKE '%Casteele_ADA_2019_C1%'");
-      if (casID != null && casID["PopulationXML"].ToString().Contains("@IND"))
+      rec = dbMwPharm.QueryOne("SELECT * FROM Model WHERE ModelName LIKE '%Casteele_ADA_2019_C1%'");
+      if (rec != null && rec["PopulationXML"].ToString().Contains("@IND"))
       { 
         PATCH008 = true;
       }
@@ -414,20 +414,20 @@ namespace Sysatro.Dorvoza.PlugIns
       //  PATCH009 is applied if gentamicin_adult_C1 model is absent or
       //  holds an @AGE instruction
       //
-      casID = dbMwPharm.Select("Model", new TRecord() {{ "ModelName", "#gentamicin_adult_C1" }});
-      if (casID != null && casID["PopulationXML"].ToString().Contains("@AGE"))
+      rec = dbMwPharm.Select("Model", new TRecord() {{ "ModelName", "#gentamicin_adult_C1" }});
+      if (rec != null && rec["PopulationXML"].ToString().Contains("@AGE"))
       { 
         PATCH009 = true;
       }
-      if (casID == null)
+      if (rec == null)
       { 
         PATCH009 = true;
       }
       //
       //  PATCH010 is applied if tobramycin_obese_adult_C1 model is no longer present ...
       //
-      casID = dbMwPharm.Select("Model", new TRecord() {{ "ModelName", "tobramycin_obese_adult_C1" }});
-      if (casID == null)
+      rec = dbMwPharm.Select("Model", new TRecord() {{ "ModelName", "tobramycin_obese_adult_C1" }});
+      if (rec == null)
       { 
         PATCH010 = true;
       }
@@ -435,44 +435,44 @@ namespace Sysatro.Dorvoza.PlugIns
       //  PATCH011 is considered applied if gentamicin_adult_C1 model is absent
       //  or holds no molweight="1"
       //
-      casID = dbMwPharm.Select("Model", new TRecord() {{ "ModelName", "#gentamicin_adult_C1" }});
-      if (casID != null && !casID["PopulationXML"].ToString().Contains(@"molweight=""1"""))
+      rec = dbMwPharm.Select("Model", new TRecord() {{ "ModelName", "#gentamicin_adult_C1" }});
+      if (rec != null && !rec["PopulationXML"].ToString().Contains(@"molweight=""1"""))
       { 
         PATCH011 = true;
       }
-      if (casID == null)
+      if (rec == null)
       { 
         PATCH011 = true;
       }
       //
       //  PATCH012 is applied if Dalbavancin_Buckwalter_2005_C2 is still present ...
       //
-      casID = dbMwPharm.QueryOne("SELECT * FROM Model WHERE ModelName LIKE '%Dalbavancin_Buckwalter_2005_C2%'");
-      if (casID != null)
+      rec = dbMwPharm.QueryOne("SELECT * FROM Model WHERE ModelName LIKE '%Dalbavancin_Buckwalter_2005_C2%'");
+      if (rec != null)
       {
         PATCH012 = true;
       }
       //
       //  PATCH013 is applied if vanco_adult_JAPAN_Yasuhara_1998_C2 is still present ...
       //
-      casID = dbMwPharm.QueryOne("SELECT * FROM Model WHERE ModelName LIKE '%vanco_adult_JAPAN_Yasuhara_1998_C2%'");
-      if (casID != null)
+      rec = dbMwPharm.QueryOne("SELECT * FROM Model WHERE ModelName LIKE '%vanco_adult_JAPAN_Yasuhara_1998_C2%'");
+      if (rec != null)
       {
         PATCH013 = true;
       }
       //
       //  PATCH014 is applied if Revision="2" is present in the vancomycin_NEO_Aigrain_2019_TDM_C2 model ...
       //
-      casID = dbMwPharm.QueryOne("SELECT * FROM Model WHERE ModelName LIKE '%vancomycin_NEO_Aigrain_2019_TDM_C2%'");
-      if (casID != null && casID["PopulationXML"].ToString().Contains(@"Revision=""2"""))
+      rec = dbMwPharm.QueryOne("SELECT * FROM Model WHERE ModelName LIKE '%vancomycin_NEO_Aigrain_2019_TDM_C2%'");
+      if (rec != null && rec["PopulationXML"].ToString().Contains(@"Revision=""2"""))
       {
         PATCH014 = true;
       }
       //
       //  PATCH015 is applied if risp_thyssen_2010_C2 is still present ...
       //
-      casID = dbMwPharm.QueryOne("SELECT * FROM Model WHERE ModelName LIKE '%risp_thyssen_2010_C2%'");
-      if (casID != null)
+      rec = dbMwPharm.QueryOne("SELECT * FROM Model WHERE ModelName LIKE '%risp_thyssen_2010_C2%'");
+      if (rec != null)
       {
         PATCH015 = true;
       }
@@ -481,7 +481,7 @@ namespace Sysatro.Dorvoza.PlugIns
       //
       //  Local expressions ...
       //
-      string sqlTableRepat = "ALTER TABLE {0} ADD {1} {2} DEFAULT {3}";
+      string sqlAddColumn = "ALTER TABLE {0} ADD {1} {2} DEFAULT {3}";
 
       //
       //  Apply the patch ...
@@ -492,8 +492,8 @@ namespace Sysatro.Dorvoza.PlugIns
         //  Patch the Patient table ...
         //
         form.Text = "Applying PATCH001 to Patient table ...";
-        dbMwPharm.Execute(String.Format(sqlTableRepat, "Patient",     "LF",          "FLOAT(53)",  100.0));
-        dbMwPharm.Execute(String.Format(sqlTableRepat, "Patient",     "Term",        "FLOAT(53)",   40.0));
+        dbMwPharm.Execute(String.Format(sqlAddColumn, "Patient",     "LF",          "FLOAT(53)",  100.0));
+        dbMwPharm.Execute(String.Format(sqlAddColumn, "Patient",     "Term",        "FLOAT(53)",   40.0));
         PATCH001 = dbMwPharm.Error == null || !dbMwPharm.Error.ToUpper().Contains("PATIENT");
         patchMsg += "PATCH001 (" + (PATCH001 ? "OK)" : "ERROR)");
       }
@@ -506,15 +506,15 @@ namespace Sysatro.Dorvoza.PlugIns
         //  Patch the MwpUser, Drug, Model, Casus and Patient tables  ...
         //
         form.Text = "Applying PATCH002 to MwpUser table ...";
-        dbMwPharm.Execute(String.Format(sqlTableRepat, "MwpUser",     "HideMwpUser", "INT",         0));
+        dbMwPharm.Execute(String.Format(sqlAddColumn, "MwpUser",     "HideMwpUser", "INT",         0));
         form.Text = "Applying PATCH002 to Drug table ...";
-        dbMwPharm.Execute(String.Format(sqlTableRepat, "Drug",        "HideDrug",    "INT",         0));
+        dbMwPharm.Execute(String.Format(sqlAddColumn, "Drug",        "HideDrug",    "INT",         0));
         form.Text = "Applying PATCH002 to Model table ...";
-        dbMwPharm.Execute(String.Format(sqlTableRepat, "Model",       "HideModel",   "INT",         0));
+        dbMwPharm.Execute(String.Format(sqlAddColumn, "Model",       "HideModel",   "INT",         0));
         form.Text = "Applying PATCH002 to Casus table ...";
-        dbMwPharm.Execute(String.Format(sqlTableRepat, "Casus",       "HideCasus",   "INT",         0));
+        dbMwPharm.Execute(String.Format(sqlAddColumn, "Casus",       "HideCasus",   "INT",         0));
         form.Text = "Applying PATCH002 to Patient table ...";
-        dbMwPharm.Execute(String.Format(sqlTableRepat, "Patient",     "HidePatient", "INT",         0));
+        dbMwPharm.Execute(String.Format(sqlAddColumn, "Patient",     "HidePatient", "INT",         0));
         PATCH002 = dbMwPharm.Error == null || !dbMwPharm.Error.ToUpper().Contains("PATIENT");
         if (patchMsg != "")
         {
@@ -618,7 +618,7 @@ namespace Sysatro.Dorvoza.PlugIns
       if (!PATCH006)                  // PATCH006 = false
       {
         form.Text = "Applying PATCH006 to Patient table ...";
-        dbMwPharm.Execute(String.Format(System.Globalization.CultureInfo.InvariantCulture, sqlTableRepat, "Patient",     "Ccy",         "FLOAT(53)",   0.8));
+        dbMwPharm.Execute(String.Format(System.Globalization.CultureInfo.InvariantCulture, sqlAddColumn, "Patient",     "Ccy",         "FLOAT(53)",   0.8));
         PATCH006 = dbMwPharm.Error == null || !dbMwPharm.Error.ToUpper().Contains("CCY");
         patchMsg += (patchMsg != "" ? ", " : "") + "PATCH006 (" + (PATCH006 ? "OK)" : "ERROR)");
       }
@@ -678,23 +678,23 @@ namespace Sysatro.Dorvoza.PlugIns
           string modelNote = modelToNote[i + 1];
           pman.DoProgress((int) (2.5 * i));
           pman.DoStatus(modelName);
-          casID = dbMwPharm.Select("Model", new TRecord() {{ "Modelname", modelName }});
-          if (casID != null)
+          rec = dbMwPharm.Select("Model", new TRecord() {{ "Modelname", modelName }});
+          if (rec != null)
           {
-            TWorkModel    workBook  = TWorkModel.CreateFromXMLString(casID["PopulationXML"].ToString());
-            TPolyMon      covariate = workBook.FindObject<TPolyMon>("PK", false);
-            if (covariate != null)
+            TWorkModel    workModel = TWorkModel.CreateFromXMLString(rec["PopulationXML"].ToString());
+            TPolyMon      pk        = workModel.FindObject<TPolyMon>("PK", false);
+            if (pk != null)
             {
-              if (covariate.Notes == null)
+              if (pk.Notes == null)
               {
-                covariate.Notes = modelNote;
+                pk.Notes = modelNote;
               }
-              else if (!covariate.Notes.Contains("@AGE"))
+              else if (!pk.Notes.Contains("@AGE"))
               {
-                covariate.Notes += Environment.NewLine + modelNote;
+                pk.Notes += Environment.NewLine + modelNote;
               }
-              casID["PopulationXML"] = workBook.GetXML(false);
-              dbMwPharm.Store("Model", casID);
+              rec["PopulationXML"] = workModel.GetXML(false);
+              dbMwPharm.Store("Model", rec);
             }
           }
         }
@@ -710,27 +710,27 @@ namespace Sysatro.Dorvoza.PlugIns
         //  BECAUSE PK HAS CHANGED!
         //
         PATCH010 = true;
-        casID = dbMwPharm.Select("Model", new TRecord() {{ "ModelName", "tobramycin_obese_adult_C1" }});
-        if (casID != null)
+        rec = dbMwPharm.Select("Model", new TRecord() {{ "ModelName", "tobramycin_obese_adult_C1" }});
+        if (rec != null)
         {
-          casID["ModelName"] = "tobramycin_obese_adult_C2";
-          dbMwPharm.Store("Model", casID);
+          rec["ModelName"] = "tobramycin_obese_adult_C2";
+          dbMwPharm.Store("Model", rec);
         }
-        casID = dbMwPharm.Select("Model", new TRecord() {{ "ModelName", "gentamicin_obese_adult_C1" }});
-        if (casID != null)
+        rec = dbMwPharm.Select("Model", new TRecord() {{ "ModelName", "gentamicin_obese_adult_C1" }});
+        if (rec != null)
         {
-          casID["ModelName"] = "gentamicin_obese_adult_C2";
-          dbMwPharm.Store("Model", casID);
+          rec["ModelName"] = "gentamicin_obese_adult_C2";
+          dbMwPharm.Store("Model", rec);
         }
         //
         //  Rename Eculizumab_Jodele_2016 to Eculizumab_Jodele_2016_C1
         //  BECAUSE PK HAS CHANGED!
         //
-        casID = dbMwPharm.Select("Model", new TRecord() {{ "ModelName", "Eculizumab_Jodele_2016" }});
-        if (casID != null)
+        rec = dbMwPharm.Select("Model", new TRecord() {{ "ModelName", "Eculizumab_Jodele_2016" }});
+        if (rec != null)
         {
-          casID["ModelName"] = "Eculizumab_Jodele_2016_C1";
-          dbMwPharm.Store("Model", casID);
+          rec["ModelName"] = "Eculizumab_Jodele_2016_C1";
+          dbMwPharm.Store("Model", rec);
         }
         patchMsg += (patchMsg != "" ? ", " : "") + "PATCH10 (" + (PATCH010 ? "OK)" : "ERROR)");
       }
@@ -800,7 +800,7 @@ namespace Sysatro.Dorvoza.PlugIns
       {
         pman.DoStatus(Msg("msgDbPatches") + " " + patchMsg);
       }
-      form.Text = txtFormerCaption;
+      form.Text = formerCaption;
     }
   }
 }

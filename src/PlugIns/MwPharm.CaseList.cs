@@ -96,7 +96,7 @@ namespace Sysatro.Dorvoza.PlugIns {
     #region ClearCase
     private void ClearCase() {
       ActiveState.caseREC = null;
-      Int32 zero  = ActiveState.drugID   = ActiveState.modID = ActiveState.caseID = 0;
+      ActiveState.drugID   = ActiveState.modID = ActiveState.caseID = 0;
       ActiveState.diaXML  = null;
       ActiveState.modXML  = null;
       SetDefaultCase(null);
@@ -126,8 +126,8 @@ namespace Sysatro.Dorvoza.PlugIns {
         DateTime caseDate = ((String)caseREC["CaseDate"]).FromISO();  //Convert ISO string to DateTime
         String caseTime = String.Format(cult, "{0:g}", caseDate); //Get Local String
         lstCase.AddItem(String.Format(fmt, caseTime, caseREC["ModelName"]));
-        Int32 CaseID = ((Object)caseREC["CaseID"]).Convert<Int32>(0);
-        if (((Object)ActiveState.patREC["DefCaseID"]).Convert<Int32>(0) == CaseID) {
+        Int32 CaseID = caseREC["CaseID"].Convert<Int32>(0);
+        if (ActiveState.patREC["DefCaseID"].Convert<Int32>(0) == CaseID) {
           lstCase.ListIndex = lstCase.ListCount - 1;
           SelectCase();
         }
@@ -139,9 +139,9 @@ namespace Sysatro.Dorvoza.PlugIns {
     private void SelectCase() {
       if (lstCase.ListIndex == -1) { return; }
       TRecord caseREC = SearchState.caseREC = SearchState.caseLIST[lstCase.ListIndex];
-      SearchState.caseID    = ((Object)caseREC["CaseID"]).Convert<Int32>(0);
-      SearchState.drugID    = ((Object)caseREC["RefDrugID"]).Convert<Int32>(0);
-      SearchState.modelID   = ((Object)caseREC["RefModelID"]).Convert<Int32>(0);
+      SearchState.caseID    = caseREC["CaseID"].Convert<Int32>(0);
+      SearchState.drugID    = caseREC["RefDrugID"].Convert<Int32>(0);
+      SearchState.modelID   = caseREC["RefModelID"].Convert<Int32>(0);
       chxDrugName.Checked = false;  //Select not all drugs, to be shure in the list 
       ListDrugs(false);             //retain models filters
       txtCaseDrug.Value   = caseREC["DrugName"];
@@ -176,9 +176,9 @@ namespace Sysatro.Dorvoza.PlugIns {
     private void SelectDrug() {
       if (lstDrug.ListIndex == -1) { return; }
       TRecord drugREC = SearchState.drugREC = SearchState.drugLIST[lstDrug.ListIndex];
-      Int32 drugID = ((Object)drugREC["DrugID"]).Convert<Int32>(0);
+      Int32 drugID = drugREC["DrugID"].Convert<Int32>(0);
       if (drugID != SearchState.drugID) {
-        SearchState.modelID = ((Object)drugREC["DefModelID"]).Convert<Int32>(0);
+        SearchState.modelID = drugREC["DefModelID"].Convert<Int32>(0);
         chxModelName.Checked = false;  //Select not all models, to be shure in the list 
         filModelName.Value = null;  
       }
@@ -187,8 +187,8 @@ namespace Sysatro.Dorvoza.PlugIns {
       txtDrugATC.Value = drugREC["ATCode"];
       txtDrugDesc.Value = drugREC["DrugDesc"];
       if (SearchState.caseREC != null) {
-        Int32 drugID2 = ((Object)SearchState.caseREC["RefDrugID"]).Convert<Int32>(0);
-        if (drugID != drugID2) { SearchState.caseREC = null; SearchState.caseID = 0; lstCase.ListIndex = -1; }
+        Int32 caseDrugID = SearchState.caseREC["RefDrugID"].Convert<Int32>(0);
+        if (drugID != caseDrugID) { SearchState.caseREC = null; SearchState.caseID = 0; lstCase.ListIndex = -1; }
       }
       ListModels(false);
     }
@@ -211,10 +211,10 @@ namespace Sysatro.Dorvoza.PlugIns {
         lstModel.AddItem(modelREC["ModelName"].ToString());
 
         #region compute default model
-        Boolean aa = SearchState.modelID != 0 && modelREC["ModelID"] != null && (Int32)modelREC["ModelID"] == SearchState.modelID;
-        Boolean bb = SearchState.modelID == 0 && SearchState.drugREC != null &&  SearchState.drugREC["DefModelID"] != null && ((Int32)modelREC["ModelID"] == (Int32)SearchState.drugREC["DefModelID"]);
-        if (lstCase.ListCount == 0) { aa = false; }
-        if (aa) { found = true; }
+        Boolean isSearchModel = SearchState.modelID != 0 && modelREC["ModelID"] != null && (Int32)modelREC["ModelID"] == SearchState.modelID;
+        Boolean isDrugDefault = SearchState.modelID == 0 && SearchState.drugREC != null &&  SearchState.drugREC["DefModelID"] != null && ((Int32)modelREC["ModelID"] == (Int32)SearchState.drugREC["DefModelID"]);
+        if (lstCase.ListCount == 0) { isSearchModel = false; }
+        if (isSearchModel) { found = true; }
         XmlDocument popdoc = new XmlDocument();
         popdoc.LoadXml(modelREC["PopulationXML"].ToString());
         XmlNode pk = popdoc.SelectSingleNode("/TWorkModel/Notes/Note[@name='PK']");
@@ -225,7 +225,7 @@ namespace Sysatro.Dorvoza.PlugIns {
           }
         }
 
-        if (aa || bb) {
+        if (isSearchModel || isDrugDefault) {
           lstModel.ListIndex = lstModel.ListCount - 1; SelectModel();
         }        
         #endregion compute default model
@@ -241,7 +241,7 @@ namespace Sysatro.Dorvoza.PlugIns {
     private void SelectModel() {
       if (lstModel.ListIndex == -1) { return; }
       TRecord modelREC = SearchState.modelREC = SearchState.modelLIST[lstModel.ListIndex];
-      SearchState.modelID = ((Object)modelREC["ModelID"]).Convert<Int32>(0);
+      SearchState.modelID = modelREC["ModelID"].Convert<Int32>(0);
       txtModelName.Value = modelREC["ModelName"];
       txtModelPMID.Value = modelREC["PubMedID"];
       txtModelDesc.Value = modelREC["ModelDesc"];
@@ -298,7 +298,7 @@ namespace Sysatro.Dorvoza.PlugIns {
       caseREC = dbMwPharm.Store("Casus", caseREC, "CaseID");
 
       if (caseREC != null) {
-        ActiveState.caseID = SearchState.caseID = ((Object)caseREC["CaseID"]).Convert<Int32>(0);
+        ActiveState.caseID = SearchState.caseID = caseREC["CaseID"].Convert<Int32>(0);
         LoadCase(ActiveState.caseID, false, false);
         SearchState.caseREC = ActiveState.caseREC;
         if (warn) {
@@ -363,9 +363,9 @@ namespace Sysatro.Dorvoza.PlugIns {
         String modXML = doc.SelectSingleNode("Dorvoza/TWorkModel").OuterXml;
         String diaXML = Compress.Zip(doc.SelectSingleNode("Dorvoza/Diagram").OuterXml);
         caseREC["ModelXML"] = modXML;
-        Int32 CompID = FindDiagram(diaXML);
-        if (CompID == 0) { CompID = StoreDiagram(diaXML); }
-        caseREC["RefCaseDiaID"] = CompID;
+        Int32 diagramID = FindDiagram(diaXML);
+        if (diagramID == 0) { diagramID = StoreDiagram(diaXML); }
+        caseREC["RefCaseDiaID"] = diagramID;
         ActiveState.modXML = modXML;
         ActiveState.diaXML = diaXML;
       } else {

@@ -71,9 +71,9 @@ namespace Sysatro.Dorvoza.PlugIns
         /// The C01 note of a model file: lines "@DRUG:", "@ATC:" and "@PMID:" give the drug's
         /// description, ATC code and the PubMed id; the other lines the model's description.
         /// </summary>
-        private void GetC01Notes(TWorkModel model, out string drugDesc, out string drugATC, out string docv, out string pubmed)
+        private void GetC01Notes(TWorkModel model, out string drugDesc, out string drugATC, out string modelDesc, out string pubmed)
         {
-            drugDesc = drugATC = docv = pubmed = null;
+            drugDesc = drugATC = modelDesc = pubmed = null;
             TObject c01;
             if (!model.Objects.TryGetValue("C01", out c01) || c01.Notes == null) return;
             foreach (string line in c01.Notes.Split('\n').Select(l => l.Trim()).Where(l => l != ""))
@@ -82,7 +82,7 @@ namespace Sysatro.Dorvoza.PlugIns
                 if (line.StartsWith("@DRUG:")) drugDesc = value;
                 else if (line.StartsWith("@ATC:")) drugATC = value;
                 else if (line.StartsWith("@PMID:")) pubmed = value;
-                else docv = docv == null ? line : docv + "\n" + line;
+                else modelDesc = modelDesc == null ? line : modelDesc + "\n" + line;
             }
         }
 
@@ -129,8 +129,5 @@ namespace Sysatro.Dorvoza.PlugIns
             }
             pman.DoStatus(string.Format(Msg("msgImpCases"), n));
         }
-
-        #region minimal until the History, Simulation, Fitting and Dosing screens are written
-        #endregion
     }
 }

@@ -15,7 +15,7 @@ namespace Sysatro.Dorvoza.PlugIns {
         public static List<TRecord> patLIST, drugLIST, modelLIST, caseLIST;
 
         public static void Clear() {
-            int z = patID = caseID = modelID = drugID = 0;
+            patID = caseID = modelID = drugID = 0;
             patREC = caseREC = modelREC = drugREC = null;
             patLIST = caseLIST = modelLIST = drugLIST = null;
         }
