@@ -204,8 +204,7 @@ namespace Sysatro.Dorvoza.PlugIns
     //----------  ListCIVars  ----------
     List<TVariable> ListCIVars(TModel mod)
     {
-      List<TVariable> civars = mod.Variables.Values.Where(v => v.Observed && !v.Object.NoCI && !(v is TIntVariable) && v.Alias != "").OrderBy(v => v.FullName).ToList();
-      return civars;
+      return mod.Variables.Values.Where(v => v.Observed && !v.Object.NoCI && !(v is TIntVariable) && v.Alias != "").OrderBy(v => v.FullName).ToList();
     }
 
     //----------  IsCIVar  ----------
@@ -235,8 +234,7 @@ namespace Sysatro.Dorvoza.PlugIns
     //----------  ListPOPVars  ----------
     List<TVariable> ListPOPVars(TModel mod)
     {
-      List<TVariable> popvars = mod.Variables.Values.Where(v => v.Observed && v.Observations.Count > 0 && !(v is TIntVariable) && v.Alias != "").OrderBy(v => v.FullName).ToList();
-      return popvars;
+      return mod.Variables.Values.Where(v => v.Observed && v.Observations.Count > 0 && !(v is TIntVariable) && v.Alias != "").OrderBy(v => v.FullName).ToList();
     }
 
     //----------  IsPOPVar  ----------
@@ -261,7 +259,7 @@ namespace Sysatro.Dorvoza.PlugIns
     object[,] CopyCurve(string name, bool sim = true)
     {
       int ix = Index(name);
-      IChart cht = sim ? (IChart)(wsSimulation.Shapes["chtSim"].Chart) : wsFitting.Shapes["chtFit"].Chart;
+      IChart cht = sim ? wsSimulation.Shapes["chtSim"].Chart : wsFitting.Shapes["chtFit"].Chart;
 
       // Get first non-empty series #points
       int len = 0;
@@ -286,7 +284,7 @@ namespace Sysatro.Dorvoza.PlugIns
         return -1;
       }
 
-      IChart cht = sim ? (IChart)(wsSimulation.Shapes["chtSim"].Chart) : wsFitting.Shapes["chtFit"].Chart;
+      IChart cht = sim ? wsSimulation.Shapes["chtSim"].Chart : wsFitting.Shapes["chtFit"].Chart;
       int len = data.Length - 2;
 
       // Copy series

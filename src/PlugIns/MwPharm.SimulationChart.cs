@@ -26,7 +26,7 @@ namespace Sysatro.Dorvoza.PlugIns
         private void SetGmax()
         {
             var value = MathExt.Convert<double>(txtSimGmax.Value);
-            mwp.Drug.Gmax = TSymbol.StdUnitValue(((TModel)model).Symbols[ "C01.C"], value);
+            mwp.Drug.Gmax = TSymbol.StdUnitValue(model.Symbols[ "C01.C"], value);
 
             if (mwp.Drug.Gmax != 0)
             {
@@ -63,8 +63,8 @@ namespace Sysatro.Dorvoza.PlugIns
                     if (var != null)
                     {
                         int jAxis = GetSimAxis (var);
-                        bool hidden = !output.Offset(0, iUser[jj]).EntireColumn.Hidden;
-                        axisY2 = axisY2 || (jAxis == 1 && hidden); // Use of hidden is necessary, because we cannot set the value beforehand
+                        bool visible = !output.Offset(0, iUser[jj]).EntireColumn.Hidden;
+                        axisY2 = axisY2 || (jAxis == 1 && visible); // Use of visible is necessary, because we cannot set the value beforehand
                     }
                 }
             }
@@ -161,22 +161,22 @@ namespace Sysatro.Dorvoza.PlugIns
                     retVal = (double)output.Offset(row, col).Value - offset;
 
                     string name = range.Offset(0, -1).Text;
-                    string ciName;
+                    string baseName;
                     bool isLo;
 
-                    if (IsCIVar(name, out ciName, out isLo))
+                    if (IsCIVar(name, out baseName, out isLo))
                     {
-                        TSymbol sym = GetSimVar(ciName);
-                        int cilo = Index(sym.FullName);
-                        double ciVal = (double)output.Offset(row, cilo).Value - offset;
+                        TSymbol sym = GetSimVar(baseName);
+                        int baseCol = Index(sym.FullName);
+                        double baseVal = (double)output.Offset(row, baseCol).Value - offset;
 
                         if (isLo)
                         {
-                            retVal = ciVal - retVal;
+                            retVal = baseVal - retVal;
                         }
                         else
                         {
-                            retVal = ciVal + retVal;
+                            retVal = baseVal + retVal;
                         }
                     }
 
@@ -194,24 +194,24 @@ namespace Sysatro.Dorvoza.PlugIns
         {
             TReference retVal = null;
 
-            var auc = ((TModel)model).FindObject<TIntegrator>("AUC", false);
+            var auc = model.FindObject<TIntegrator>("AUC", false);
             if (auc != null)
             {
-                retVal = ((TModel)model).Objects.Values.FirstOrDefault(
+                retVal = model.Objects.Values.FirstOrDefault(
                     obj => obj is TReference
                            && ((obj as TReference).M).FullName == auc.M.FullName) as TReference;
             }
             else
             {
                 // If there is no AUC we just take whatever TReference we find, as long as it is a C01.
-                retVal = ((TModel)model).Objects.Values.FirstOrDefault(
+                retVal = model.Objects.Values.FirstOrDefault(
                     obj => obj is TReference
                            && ((obj as TReference).M).FullName == "C01.C") as TReference;
             }
 
             if (retVal == null)
             {
-                retVal = ((TModel)model).FindObject<TReference>("R01", true);
+                retVal = model.FindObject<TReference>("R01", true);
             }
 
             if (mic != null)
@@ -237,7 +237,7 @@ namespace Sysatro.Dorvoza.PlugIns
             field.Offset(0,-2).Value = null;
             field.Offset(0,-3).Value = null;
 
-            if (name == null || ((TModel)model).Variables.ContainsKey(name))
+            if (name == null || model.Variables.ContainsKey(name))
             {
                 SpecialCells.AddCheckBox(field.Offset(0,-2), !hidden, populated:true);
                 SpecialCells.AddColorPicker(field.Offset(0,-3), color.ToArgb(), populated:true);
@@ -258,9 +258,7 @@ namespace Sysatro.Dorvoza.PlugIns
             //
 
             // C01.C
-            TVariable var0 = ((TModel)clone).Variables["C01.C"];
-            Color color = Colors.Red;
-            (var0).Color = color.ToArgb();
+            clone.Variables["C01.C"].Color = Colors.Red.ToArgb();
             Observe("C01.C",   0, txtSimConc              );
             Observe("AUC.AUCC",1, txtSimAUCC);
             Observe(MicRefObj().Mic.FullName, 0, txtSimMIC);
@@ -293,14 +291,14 @@ namespace Sysatro.Dorvoza.PlugIns
         {
             if (name == null) name = "";
 
-            if (((TModel)clone).Variables.ContainsKey(name))
+            if (clone.Variables.ContainsKey(name))
             {
-                ((TModel)clone).Variables[name].Observed = true;
-                ((TModel)clone).Variables[name].NoPlot = !SpecialCells.GetCheckBox(field.Offset(0, -2));
-                ((TModel)clone).Variables[name].Color = SpecialCells.GetColorPicker(field.Offset(0, -3));
-                ((TModel)clone).Variables[name].Axis = axis;
+                clone.Variables[name].Observed = true;
+                clone.Variables[name].NoPlot = !SpecialCells.GetCheckBox(field.Offset(0, -2));
+                clone.Variables[name].Color = SpecialCells.GetColorPicker(field.Offset(0, -3));
+                clone.Variables[name].Axis = axis;
 
-                field.Offset(0, 1).Value = ((TModel)clone).Variables[name].Unit.Name;
+                field.Offset(0, 1).Value = clone.Variables[name].Unit.Name;
             }
             else
             {
@@ -384,7 +382,7 @@ namespace Sysatro.Dorvoza.PlugIns
         {
             for (int jj = 0; jj < series.Count; jj++)
             {
-                if ((series[jj].Name as string).StartsWith(name))
+                if (series[jj].Name.StartsWith(name))
                 {
                     if (line)
                     {
@@ -405,10 +403,10 @@ namespace Sysatro.Dorvoza.PlugIns
         {
             for (int jj = 0; jj < series.Count; jj++)
             {
-                if ((series[jj].Name as string).StartsWith(name))
+                if (series[jj].Name.StartsWith(name))
                 {
                     var c = series[jj].Format.Line.ForeColor.RGB;
-                    c = SsgOutput.ChangeColorBrightness(c, ((TModel)model).PlotSet.CIBrightness);
+                    c = SsgOutput.ChangeColorBrightness(c, model.PlotSet.CIBrightness);
                     if (series[jj].ErrorBars != null)
                     {
                         series[jj].ErrorBars.Format.Line.ForeColor.RGB = c;
@@ -531,7 +529,7 @@ namespace Sysatro.Dorvoza.PlugIns
         private void ShowHideObs(string name, bool state)
         {
             int jValid = 0;
-            foreach (TVariable var in ((TModel)model).Variables.Values)
+            foreach (TVariable var in model.Variables.Values)
             {
                 int n = var.Observations.Where(obs => !obs.Exclude).ToList().Count;
                 if (n > 0)
@@ -586,10 +584,10 @@ namespace Sysatro.Dorvoza.PlugIns
             xMax = axisX.MaximumScale;
 
             // Set cursors depending on user selected page size
-            if (PageSize.Key((string)txtSimPage.Text) == EPageSize.User)
+            if (PageSize.Key(txtSimPage.Text) == EPageSize.User)
             {
-                pnum = pNum;               
-                psize = pSize;
+                pnum = userPageNum;               
+                psize = userPageSize;
 
                 if (xMin > 0)
                 {
@@ -603,8 +601,8 @@ namespace Sysatro.Dorvoza.PlugIns
                 SetSpan();
             }
 
-            axisX.HasMajorGridlines = ((TModel)model).PlotSet.Xgrid;
-            axisY.HasMajorGridlines = ((TModel)model).PlotSet.Ygrid;
+            axisX.HasMajorGridlines = model.PlotSet.Xgrid;
+            axisY.HasMajorGridlines = model.PlotSet.Ygrid;
 
             //
             // Set the axis min and max...
@@ -613,7 +611,7 @@ namespace Sysatro.Dorvoza.PlugIns
             SetScaleY();
 
             // Only apply format if full date
-            if (EScaleX.date == ScaleX.Key((string)txtSimScaleX.Text))
+            if (EScaleX.date == ScaleX.Key(txtSimScaleX.Text))
             {
                 if (cult.DateTimeFormat.ShortDatePattern.ToLower().StartsWith("m"))
                 {
@@ -635,15 +633,15 @@ namespace Sysatro.Dorvoza.PlugIns
             ISeries time = GetSeries("TimeLabels");
             if (time != null) time.Delete();
 
-            if (EScaleX.date == ScaleX.Key((string)txtSimScaleX.Text))
+            if (EScaleX.date == ScaleX.Key(txtSimScaleX.Text))
             {
                 // Will date and times
                 chtSim.PlotArea.Top = PlotAreaTop + 10;
-                chtSim.PlotArea.Height = PlotareaHeight - 10;
+                chtSim.PlotArea.Height = PlotAreaHeight - 10;
 
-                axisX.MajorUnitIsAuto = PageSize.Key((string)txtSimPage.Text) == EPageSize.Full;               
+                axisX.MajorUnitIsAuto = PageSize.Key(txtSimPage.Text) == EPageSize.Full;               
 
-                switch (PageSize.Key((string)txtSimPage.Text))
+                switch (PageSize.Key(txtSimPage.Text))
                 {
                     case EPageSize.Week1:
                         axisX.MajorUnit = 1.0;
@@ -685,7 +683,7 @@ namespace Sysatro.Dorvoza.PlugIns
             {
                 //Reset plot area
                 chtSim.PlotArea.Top = PlotAreaTop;
-                chtSim.PlotArea.Height = PlotareaHeight;
+                chtSim.PlotArea.Height = PlotAreaHeight;
 
                 axisX.MajorUnitIsAuto = true;
             }
@@ -752,12 +750,12 @@ namespace Sysatro.Dorvoza.PlugIns
             for (int jj = 0; jj < 14; jj++)
             {
                 string outputVal = txtSimUserV01.Offset(jj, 0).Text;
-                string ciVal;
+                string baseName;
                 bool lo;
-                if (IsCIVar(outputVal, out ciVal, out lo))
+                if (IsCIVar(outputVal, out baseName, out lo))
                 {
-                    string loName = GetSimVar(ciVal).FullName + (lo ? "_lo" : "_up");
-                    iUser[jj] = Index(loName);
+                    string ciName = GetSimVar(baseName).FullName + (lo ? "_lo" : "_up");
+                    iUser[jj] = Index(ciName);
                 }
                 else
                 {
@@ -815,7 +813,7 @@ namespace Sysatro.Dorvoza.PlugIns
         {
             for (int jj = 0; jj < series.Count; jj++)
             {
-                if ((series[jj].Name as string).StartsWith(name))
+                if (series[jj].Name.StartsWith(name))
                 {
                     return series[jj];
                 }
@@ -838,7 +836,7 @@ namespace Sysatro.Dorvoza.PlugIns
 
         private void ValidateInputs()
         {
-            var absorptions = ((TModel)model).Objects.Values.Where<TObject>(obj => obj is TAbsorption);
+            var absorptions = model.Objects.Values.Where<TObject>(obj => obj is TAbsorption);
 
             //warning message if no absorption value
             foreach (TAbsorption absorption in absorptions)
@@ -862,7 +860,7 @@ namespace Sysatro.Dorvoza.PlugIns
         {
             if (SpecialCells.GetCheckBox(txtSimProf.Offset(0, -2)))
             {
-                ((TModel)clone).AddProfile(mwp.Drug.Tdal, mwp.Drug.Ttop, "C01.C");
+                clone.AddProfile(mwp.Drug.Tdal, mwp.Drug.Ttop, "C01.C");
             }
         }
 
@@ -870,7 +868,7 @@ namespace Sysatro.Dorvoza.PlugIns
         {
             double[] t = null;
             double[] y = null;
-            if (((TModel)clone).GetProfile(ref t, ref y, true))
+            if (clone.GetProfile(ref t, ref y, true))
             {
                 // The profile is always added last, so it must be the last
                 // series
@@ -883,7 +881,7 @@ namespace Sysatro.Dorvoza.PlugIns
                 series1.MarkerForegroundColor = GetColor(txtSimProf);
                 series1.MarkerBackgroundColor = GetColor(txtSimProf);                
                 
-                if (EScaleX.date != ScaleX.Key((string)txtSimScaleX.Text))
+                if (EScaleX.date != ScaleX.Key(txtSimScaleX.Text))
                 {
                     series1.XValues = "={" + string.Join(",", t.Select(t1 => t1 / factorX)) + "}";
                 }

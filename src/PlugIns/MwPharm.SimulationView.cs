@@ -304,7 +304,7 @@ namespace Sysatro.Dorvoza.PlugIns {
             txtSimPage.Value = PageSize[EPageSize.User];
             SetPage();
 
-            pNum = pnum; pSize = psize;
+            userPageNum = pnum; userPageSize = psize;
         }
 
         //-----------------------------------------------------------------------------------------
@@ -529,8 +529,8 @@ namespace Sysatro.Dorvoza.PlugIns {
 
             if (EScaleX.date == ScaleX.Key(txtSimScaleX.Text))
             {
-                var series = GetSeries("TimeLabels");
-                if (series != null) UpdateTimeLabels(series);
+                var time = GetSeries("TimeLabels");
+                if (time != null) UpdateTimeLabels(time);
             }
         }
 
@@ -557,7 +557,7 @@ namespace Sysatro.Dorvoza.PlugIns {
                 case EPageSize.Hour8: psize = 8.0 / factorX; break;
             }
 
-            if (EPageSize.Full == (EPageSize)PageSize.Key(txtSimPage.Text)) pnum = 0;
+            if (EPageSize.Full == PageSize.Key(txtSimPage.Text)) pnum = 0;
             else if (xMin > 0d) psize /= 24d;
             ChangePage(0);
             SetSpan();
