@@ -48,18 +48,18 @@ namespace Sysatro.Dorvoza.PlugIns
             int h = 0, n = files.Length;
             foreach(string file in files) {
                 if(File.Exists(file)) {
-                    string X = "";
-                    if(file.Contains(@"Models#")) X = "#";
-                    else if(file.Contains(@"Models@")) X = "@";
-                    else if(file.Contains(@"Models!")) X = "!";
-                    NAME = X + Path.GetFileNameWithoutExtension(file).Trim();
+                    string prefix = "";
+                    if(file.Contains(@"Models#")) prefix = "#";
+                    else if(file.Contains(@"Models@")) prefix = "@";
+                    else if(file.Contains(@"Models!")) prefix = "!";
+                    NAME = prefix + Path.GetFileNameWithoutExtension(file).Trim();
                     // load current file into XmlDocument
                     XmlDocument doc = new XmlDocument();
                     doc.Load(Application.StartupPath + "\\" + file);
                     // try resolving special exceptions where following NAME conventions would not apply
                     XmlNode NameMOD = doc.SelectSingleNode(@"Dorvoza/TWorkModel/Applications/MwPharm/MwpData/Drug/@NameMOD");
                     if(NameMOD != null && !String.IsNullOrEmpty(NameMOD.Value)) {
-                        NAME = X + NameMOD.Value.Trim();          // use this instead
+                        NAME = prefix + NameMOD.Value.Trim();          // use this instead
                         NameMOD = doc.SelectSingleNode(@"Dorvoza/TWorkModel/Applications/MwPharm/MwpData/Drug/Ncomp");
                         if(NameMOD != null && !String.IsNullOrEmpty(NameMOD.InnerText))
                             NAME += "_C" + NameMOD.InnerText; // plus profile
@@ -151,15 +151,15 @@ namespace Sysatro.Dorvoza.PlugIns
             if(!view.ContainsFocus) return;
             Keys key = (Keys)e.Data;                // argument holds key event
             if(key == Keys.Snapshot || key == (Keys.P | Keys.Control)) {            // Print screen or Ctrl-P pressed
-                if(DateTime.Now.Ticks / 10000 - pmsecs > 500) {
-                    PrintScreen(true, false); pmsecs = DateTime.Now.Ticks / 10000; // half a second debounce
+                if(DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond - pmsecs > 500) {
+                    PrintScreen(true, false); pmsecs = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond; // half a second debounce
                 }
                 return;
             }
             if(key == (Keys.Snapshot | Keys.Shift)                                  // Shift-PrintScreen
             || key == (Keys.Control | Keys.Shift | Keys.P)) {						// Ctrl-Shift-P
-                if(DateTime.Now.Ticks / 10000 - pmsecs > 500) {
-                    PrintScreen(true, true); pmsecs = DateTime.Now.Ticks / 10000; // half a second debounce
+                if(DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond - pmsecs > 500) {
+                    PrintScreen(true, true); pmsecs = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond; // half a second debounce
                 }
             }
         }
@@ -423,8 +423,7 @@ namespace Sysatro.Dorvoza.PlugIns
             if(view.ActiveSheet.ID() == "Simulation") {
                 e.Cancel = e.RangeSelection.Locked; return false;
             }
-            var r = view.ActiveCell.Name;
-            if(r != null) {
+            if(view.ActiveCell.Name != null) {
                 if(view.ActiveCell.LocalName().StartsWith("fil") && view.ActiveCell.Offset(1, 0).Address == e.RangeSelection.Address) 
                         { e.Cancel = true; return false; }
             }

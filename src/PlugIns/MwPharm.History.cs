@@ -240,7 +240,7 @@ namespace Sysatro.Dorvoza.PlugIns
             int last = FindPrevDoseRow(rngHisData.RowCount - 1), from = first ? FindNextDoseRow(0) : last;
             if (last < 0) return;
             int row = FirstEmptyRow();
-            for (int c = 2; c < rngHisDaTi.ColumnCount + rngHisEvt.ColumnCount; c++) rngHisData[row, c].Value = rngHisData[from, c].Value;
+            for (int c = rngHisDaTi.ColumnCount; c < rngHisDaTi.ColumnCount + rngHisEvt.ColumnCount; c++) rngHisData[row, c].Value = rngHisData[from, c].Value;
             SetDateTime(row, mwp.Patient.AddHours(GetDateTime(last), rngHisNevt[last, 0].Value.Convert(1.0) * rngHisTint[last, 0].Value.Convert(0.0)));
             isDoseInserted = true;
             SortHistory(); rngHisEval[FindPrevDoseRow(rngHisData.RowCount - 1), 0].Select();

@@ -549,7 +549,7 @@ namespace Sysatro.Dorvoza.PlugIns
                         string drug = cell.Offset(0, -3).Text;
                         double dStrength =  MathExt.Convert<double>(cell.Offset(0, -2).Value, null, 0.0);
                         double dPlanVol = MathExt.Convert<double>(cell.Offset(0, 2).Value, null, 0.0);
-                        if (drug != null && ((TModel)model).Objects.ContainsKey(drug) && ((TModel)model).Objects[drug] is TInfusion &&
+                        if (drug != null && model.Objects.ContainsKey(drug) && model.Objects[drug] is TInfusion &&
                             dPlanVol > 0.0 && dPlanVol == dTimePlan)
                         {
                             double dFirstTime = nEvents * dTimePlan;
@@ -644,9 +644,9 @@ namespace Sysatro.Dorvoza.PlugIns
                 if (view.ActiveCell.Column == rngHisEval.Column)
                 {
                     string name = view.ActiveCell.Offset(0, -1).Text;
-                    if (name != null && ((TModel)model).Objects.ContainsKey(name))
+                    if (name != null && model.Objects.ContainsKey(name))
                     {
-                        TSymbol s = ((TModel)model).Objects[name].EvtConstants
+                        TSymbol s = model.Objects[name].EvtConstants
                             .Where(c => !c.Value.Hidden).ToArray()[0].Value;
                         if (s.Quantity == TQuantity.Amount)
                         {
@@ -718,8 +718,7 @@ namespace Sysatro.Dorvoza.PlugIns
                     if (!DateTime.TryParseExact(e.Entry, "HHmm", cult, System.Globalization.DateTimeStyles.None, out dt))
                         return;
                 }
-                double val = dt.TimeOfDay.TotalHours / 24;
-                e.Entry = val.ToString(cult);
+                e.Entry = (dt.TimeOfDay.TotalHours / 24).ToString(cult);
             }
         }
     }

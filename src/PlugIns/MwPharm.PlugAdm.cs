@@ -206,7 +206,7 @@ namespace Sysatro.Dorvoza.PlugIns
 
 		private void SaveSettings()
 		{
-			set.MedDate    = MedDate    .First(dict => dict.Value == txtMedDate.Text).Key;
+			set.MedDate    = MedDate    .First(pair => pair.Value == txtMedDate.Text).Key;
 			set.Theme      =                                         txtTheme     .Text;
 			set.Language   =                                         txtLang      .Text;
 			set.ParamErr   = MathExt.Convert<double>(                txtParamErr  .Value, null, 10);
@@ -278,8 +278,8 @@ namespace Sysatro.Dorvoza.PlugIns
 
 					foreach (TRecord record in data)
 					{
-						idx++; int progress = (idx * 100 / data.Count);
-						pman.DoProgress(progress);
+						idx++;
+						pman.DoProgress(idx * 100 / data.Count);
 
 						if (record != null)
 						{
@@ -342,8 +342,7 @@ namespace Sysatro.Dorvoza.PlugIns
 							while ((line = reader.ReadLine()) != null)
 							{
 								count += System.Text.UTF8Encoding.UTF8.GetByteCount(line);
-								int progress = (int) (count * 100 / total);
-								pman.DoProgress(progress);
+								pman.DoProgress((int) (count * 100 / total));
 
 								if (line.StartsWith("DrugNameLOC")) continue; // Header
 
@@ -480,8 +479,7 @@ namespace Sysatro.Dorvoza.PlugIns
 									while (read.Read())
 									{
 										count++;
-										int progress = count * 100 / total;
-										pman.DoProgress(progress);
+										pman.DoProgress(count * 100 / total);
 
 										TRecord record = TOdbc.Record(read);
 
@@ -500,17 +498,17 @@ namespace Sysatro.Dorvoza.PlugIns
 												record[key] = System.Convert.ToString(record[key], System.Globalization.CultureInfo.InvariantCulture); // Number and everything else
 										}
 
-										string items = "INSERT INTO " + table + "(";;
+										string statement = "INSERT INTO " + table + "(";
 
 										for (int i = 0; i < record.Count; i++) // Insert items
-											items += record[i].Key + (i < record.Count - 1 ? "," : ") ");
+											statement += record[i].Key + (i < record.Count - 1 ? "," : ") ");
 
-										items += "VALUES(";;
+										statement += "VALUES(";
 
 										for (int i = 0; i < record.Count; i++) // Insert values
-											items += record[i].Value + (i < record.Count - 1 ? "," : ");");
+											statement += record[i].Value + (i < record.Count - 1 ? "," : ");");
 
-										writer.WriteLine(items);
+										writer.WriteLine(statement);
 									}
 								}
 							}
@@ -621,7 +619,7 @@ namespace Sysatro.Dorvoza.PlugIns
 			SpecialCells.AddListbox(txtSimScaleY, ScaleY  .VList);
 
 			PlotAreaTop    = chtSim.PlotArea.Top;
-			PlotareaHeight = chtSim.PlotArea.Height;
+			PlotAreaHeight = chtSim.PlotArea.Height;
 
 			TSymbol warning = new TSymbol { Description = "See status bar!" };
 			foreach (IRange element in new IRange[] { txtSimN0, txtSimDate, txtSimSpan, txtSimGmax })

@@ -71,13 +71,13 @@ namespace Sysatro.Dorvoza.PlugIns
 
 		void ClearBackupRegs()
 		{
-			IRange reg = wsDosing.Range["Regimen"];
+			IRange range = wsDosing.Range["Regimen"];
 
 			for (int j = 0; j < 6; j++)
 			{
 				for (int i = 0; i < 12; i++)
 				{
-					if (i != 5) reg.Offset(i, j * 2).Validation.InputMessage = "";
+					if (i != 5) range.Offset(i, j * 2).Validation.InputMessage = "";
 				}
 			}
 		}
@@ -131,13 +131,13 @@ namespace Sysatro.Dorvoza.PlugIns
 
 		void CopyRegimen(int j)
 		{
-			IRange reg = wsDosing.Range["Regimen"];
+			IRange range = wsDosing.Range["Regimen"];
 
 			if (chxSingle.Checked && j > 1) return;
 
 			for (int i = 0; i < 12; i++)
 			{
-				if (i != 5) reg.Offset(i, 0).Value = reg.Offset(i, j * 2).Value;
+				if (i != 5) range.Offset(i, 0).Value = range.Offset(i, j * 2).Value;
 			}
 			
 			//adjust doses in practical regimen for body size
@@ -149,8 +149,8 @@ namespace Sysatro.Dorvoza.PlugIns
 						{
 							double bw = MathExt.Convert<double>(txtPatBw.Value, null, 70.0);
 
-							reg.Offset(0, 0).Value = (double)reg.Offset(0, 0).Value * bw;
-							reg.Offset(1, 0).Value = (double)reg.Offset(1, 0).Value * bw;
+							range.Offset(0, 0).Value = (double)range.Offset(0, 0).Value * bw;
+							range.Offset(1, 0).Value = (double)range.Offset(1, 0).Value * bw;
 						}
 						break;
 
@@ -158,8 +158,8 @@ namespace Sysatro.Dorvoza.PlugIns
 						{
 							double bsa = MathExt.Convert<double>(txtPatBsa.Value, null, 1.85);
 
-							reg.Offset(0, 0).Value = (double)reg.Offset(0, 0).Value * bsa;
-							reg.Offset(1, 0).Value = (double)reg.Offset(1, 0).Value * bsa;
+							range.Offset(0, 0).Value = (double)range.Offset(0, 0).Value * bsa;
+							range.Offset(1, 0).Value = (double)range.Offset(1, 0).Value * bsa;
 						}
 						break;
 				}
@@ -363,7 +363,7 @@ namespace Sysatro.Dorvoza.PlugIns
 					robj.ILoad[pidx].Value = R.Load;
 					robj.IDose[pidx].Value = R.Dose;
 					robj.ITint[pidx].Value = R.Tint;
-					robj.INdos[pidx].Value = (int)R.Ndos;
+					robj.INdos[pidx].Value = R.Ndos;
 					robj.ITdur[pidx].Value = input is TInfusion || input is TIPeriDialysis ? R.Tdur : 0;
 				}
 				else
@@ -559,7 +559,7 @@ namespace Sysatro.Dorvoza.PlugIns
 			return R.CalcReg() ? R.Tdur : 0;
 		}
 
-		void Activity() //MyRegimen Alive callback
+		void Activity() //Regimen Alive callback
 		{
 			ticks++;
 			if (ticks % 50 == 1) pman.DoProgress(-1);

@@ -37,8 +37,7 @@ namespace Sysatro.Dorvoza.PlugIns
             Mwp2Eds(mwp.Patient.Hsd);
             pman.DoBuild(ref model);
             model.Simulator.SmartXend(set.DecayFactor);
-            string xml = model.GetXML(false);
-            clone = TWorkModel.CreateFromXMLString(xml);
+            clone = TWorkModel.CreateFromXMLString(model.GetXML(false));
             AddProfileObs();
             clone.TermEvent = true;     // terminate infusion events
             clone.Build(); // add infusion terminators as extra events
@@ -163,11 +162,11 @@ namespace Sysatro.Dorvoza.PlugIns
             // for int var reset scheduled observations to last scheduled observation
             foreach (var v in tmpClone.Variables.Values.Where(s => s is TIntVariable))
             {
-                var oizer = v as TIntVariable;
-                if (oizer.IntObservations.Count > 0)
+                var intVar = v as TIntVariable;
+                if (intVar.IntObservations.Count > 0)
                 {
-                    oizer.ResetObservations();
-                    oizer.UnitValue = oizer.IntObservations.Last().UnitValue;
+                    intVar.ResetObservations();
+                    intVar.UnitValue = intVar.IntObservations.Last().UnitValue;
                 }
             }
             // rebuild model
