@@ -99,8 +99,7 @@ namespace Sysatro.Dorvoza {
 				XTextFormatter tf = new XTextFormatter(gfx);
 
 				// Get dimension
-				XSize si = gfx.PageSize;
-				SizeF pagesize = si.ToSizeF();
+				SizeF pagesize = gfx.PageSize.ToSizeF();
 				SizeF rect = new SizeF(pagesize);
 
 				var diagonal = (float)Math.Sqrt(2);
@@ -124,12 +123,12 @@ namespace Sysatro.Dorvoza {
 				var x_offset = (pagesize.Width - rect.Width) / 2;
 
 				// auto margin changes
-				var m_offset = rect.Height / 842;
-				var topmargin = (float)ws.PageSetup.TopMargin * m_offset;
-				var bottommargin = (float)ws.PageSetup.BottomMargin * m_offset;
-				var fmargin = (float)ws.PageSetup.FooterMargin * m_offset;
+				var marginScale = rect.Height / 842;
+				var topmargin = (float)ws.PageSetup.TopMargin * marginScale;
+				var bottommargin = (float)ws.PageSetup.BottomMargin * marginScale;
+				var fmargin = (float)ws.PageSetup.FooterMargin * marginScale;
 
-				// Set tis page's geometry
+				// Set this page's geometry
 				RectangleF rect1 = new RectangleF(footermargin + x_offset, topmargin,
 					rect.Width - 2 * footermargin, rect.Height - topmargin - bottommargin);
 				// The footer band sits below the image area, half a footer margin lower.
@@ -139,8 +138,7 @@ namespace Sysatro.Dorvoza {
 				// initial page clip
 				var bmp_size = new SpreadsheetGear.Drawing.Image(ws.Cells[0, 0, 0, ws.UsedRange.ColumnCount]).GetSize();
 
-				var txtWidth = bmp_size.Width;
-				double zoom1 = rect1.Width / txtWidth;
+				double zoom1 = rect1.Width / bmp_size.Width;
 
 				int row1 = 0, row2 = 0;
 
@@ -204,10 +202,8 @@ namespace Sysatro.Dorvoza {
 			pdfpage.Size = pagesize;
 
 			// set Orientation
-			SpreadsheetGear.PageOrientation p = ws.PageSetup.Orientation;
-
 			// Any other orientation leaves the page's default.
-			switch (p) {
+			switch (ws.PageSetup.Orientation) {
 				case SpreadsheetGear.PageOrientation.Portrait: pdfpage.Orientation = PdfSharp.PageOrientation.Portrait; break;
 				case SpreadsheetGear.PageOrientation.Landscape: pdfpage.Orientation = PdfSharp.PageOrientation.Landscape; break;
 			}
@@ -265,10 +261,9 @@ namespace Sysatro.Dorvoza {
 
 			// adusting quality
 			var zoom = range.Worksheet.WindowInfo.Zoom;
-			var quality = Set.Quality.ToLower();
 
 			// The old zoom is restored in the finally block on both the PNG and the PDF paths.
-			switch (quality) {
+			switch (Set.Quality.ToLower()) {
 				case "draft": range.Worksheet.WindowInfo.Zoom = 100; break;
 				case "medium": range.Worksheet.WindowInfo.Zoom = 200; break;
 				case "high": range.Worksheet.WindowInfo.Zoom = 300; break;
@@ -308,7 +303,7 @@ namespace Sysatro.Dorvoza {
 
 					// The PNG opens on a background task, and the returned number is the one in
 					// its file name.
-					if (show) { Task r = Task.Factory.StartNew(() => { System.Diagnostics.Process.Start(pfile); }); }
+					if (show) { Task.Factory.StartNew(() => { System.Diagnostics.Process.Start(pfile); }); }
 					return i;
 				}
 			}

@@ -1,4 +1,4 @@
-// The library's jobs (L1-L10), each run from a short caller through the first commit's classes.
+// The library's jobs (L1-L10), each run from a short caller through the library's own classes.
 using System;
 using System.Collections.Generic;
 using System.IO;
