@@ -46,11 +46,11 @@ namespace SpreadsheetGear
 
     internal class FontAccess : IFont
     {
-        private readonly Action<Action<Format>> set;
-        private readonly Format get;
-        public FontAccess(Action<Action<Format>> set, Format get) { this.set = set; this.get = get; }
-        public bool Bold { get => get.Bold ?? false; set => set(f => f.Bold = value); }
-        public Color Color { get => get.FontColor ?? Colors.Black; set => set(f => f.FontColor = value); }
+        private readonly Action<Action<Format>> setFormat;
+        private readonly Format effective;
+        public FontAccess(Action<Action<Format>> setFormat, Format effective) { this.setFormat = setFormat; this.effective = effective; }
+        public bool Bold { get => effective.Bold ?? false; set => setFormat(f => f.Bold = value); }
+        public Color Color { get => effective.FontColor ?? Colors.Black; set => setFormat(f => f.FontColor = value); }
     }
 
     internal class Validation : IValidation

@@ -121,7 +121,7 @@ namespace SpreadsheetGear
                                 var a = rg();
                                 var sizes = col ? a.sheet.colWidths : a.sheet.rowHeights;
                                 foreach (string o in t.Skip(2)) {
-                                    if (o == "hidden") ((IRange)(col ? a.EntireColumn : a.EntireRow)).Hidden = true;
+                                    if (o == "hidden") (col ? a.EntireColumn : a.EntireRow).Hidden = true;
                                     else if (Key(o) == (col ? "width" : "height")) for (int i = col ? a.c1 : a.r1; i <= (col ? a.c2 : a.r2); i++) sizes[i] = D(Val(o));
                                     else throw new FormatException("unknown option " + o);
                                 }

@@ -75,7 +75,7 @@ namespace SpreadsheetGear.Windows.Forms
         public event ShapeActionEventHandler ShapeAction;
         public event RangeSelectionChangingEventHandler RangeSelectionChanging;
         public event ShowErrorEventHandler ShowError;
-        // events no caller subscribes to yet (the host routes them to the plug-in)
+        // events only the host subscribes to (it routes them to the plug-in)
         public event EventHandler<CellBeginEditEventArgs> CellBeginEdit;
         public event EventHandler<CellEndEditEventArgs> CellEndEdit;
         public event EventHandler<RangeChangedEventArgs> RangeChanged;

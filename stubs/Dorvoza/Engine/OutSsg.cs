@@ -88,7 +88,7 @@ namespace Sysatro.Dorvoza.OutSsg
             {
                 double[] y = new double[n];
                 for (int i = 0; i < n; i++) y[i] = v.UsrUnitValue(Value(v, t[i], c[i], aucAt));
-                ISeries ser = Column(output, cht, col++, v.FullName, v.Unit.Name, y, v.NoPlot, t.Count);
+                ISeries ser = Column(output, cht, col++, v.FullName, v.Unit.Name, y, v.NoPlot, n);
                 ser.Format.Line.ForeColor.RGB = Color.FromArgb(v.Color == 0 ? unchecked((int)0xFF000000) : v.Color);
                 if (v.Axis == 1) ser.AxisGroup = AxisGroup.Secondary;
                 if (!ci.Contains(v)) continue;
